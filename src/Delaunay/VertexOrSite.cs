@@ -1,0 +1,12 @@
+namespace Delaunay
+{
+	public enum VertexOrSite 
+    {
+        /// <summary>
+        /// VERTEX is zero, so an unset value means VERTEX.
+        /// </summary>
+        VERTEX,
+        SITE
+    };
+
+}

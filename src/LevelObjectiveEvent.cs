@@ -1,0 +1,7 @@
+/// <summary>
+/// Carries the objective that raised the event.
+/// </summary>
+public class LevelObjectiveEvent : GameEvent
+{
+	public LevelObjective objective;
+}

@@ -1,0 +1,93 @@
+using UnityEngine;
+using UnityEngine.UI;
+using SmartLocalization;
+using DG.Tweening;
+
+/// <summary>
+/// Dialog announcing a newly unlocked power-up; hidden by deactivation, so it can be shown again.
+/// </summary>
+public class PowerupUnlockDialog : MonoBehaviour
+{
+	const string descriptionFormat = "Powerup.NewPowerup";
+	const string nextUnlockFormat = "Powerup.NextPowerup";
+	
+	RectTransform unlockPanel;
+	Text descriptionText;
+	Text nextUnlockText;
+	Image powerupImage;
+	Button okButton;
+	
+	public string Description
+	{
+		set
+		{
+			string format = LanguageManager.Instance.GetTextValue(descriptionFormat).Replace("[", "<color=#e19c14>").Replace("]", "</color>");
+			descriptionText.text = string.Format(format, LanguageManager.Instance.GetTextValue(value));
+		}
+	}
+	
+	public int NextUnlock
+	{
+		set
+		{
+			// -1 means no further unlock is pending, so the hint text is cleared.
+			if (value != -1)
+			{
+				string format = LanguageManager.Instance.GetTextValue(nextUnlockFormat);
+				// {0} in the localized format receives the unlock threshold value.
+				nextUnlockText.text = string.Format(format, value);
+			}
+			else
+			{
+				nextUnlockText.text = string.Empty;
+			}
+		}
+	}
+	
+	public Sprite PowerupIcon
+	{
+		get
+		{
+			return powerupImage.sprite;
+		}
+		set
+		{
+			powerupImage.sprite = value;
+		}
+	}
+
+	public Vector2 IconOffset
+	{
+		set
+		{
+			RectTransform iconRect = (RectTransform)powerupImage.transform;
+			iconRect.anchoredPosition = value;
+		}
+	}
+	
+	public void Awake()
+	{
+		unlockPanel = (RectTransform)transform.Find("UnlockPanel");
+		descriptionText = unlockPanel.Find("Description").GetComponent<Text>();
+		nextUnlockText = unlockPanel.Find("NextUnlockText").GetComponent<Text>();
+		powerupImage = unlockPanel.Find("PowerupImage").GetComponent<Image>();		
+		okButton = unlockPanel.Find("OkButton").GetComponent<Button>();
+		okButton.onClick.AddListener(OkPressed);
+	}
+	
+	public void Hide()
+	{
+		Vector2 referenceResolution = UICanvas.Instance.referenceResolution;
+		Vector2 pos = new Vector2(-referenceResolution.x, unlockPanel.anchoredPosition.y);
+		// No SetUpdate(true), so this slide uses scaled time and stalls while Time.timeScale is 0.
+		unlockPanel.DOAnchorPos(pos, 0.3f).SetEase(Ease.OutQuad).OnComplete(() =>
+		{
+			gameObject.SetActive(false);
+		});
+	}
+	
+	public void OkPressed()
+	{
+		Hide();
+	}
+}

@@ -1,0 +1,6 @@
+public interface RatcherVehicle
+{
+	bool FindRatcher();
+
+	void MakeRatcherJumpOut();
+}

@@ -1,0 +1,8 @@
+public enum ScorePopupType
+{
+	/// <summary>
+	/// Score is zero, so an unassigned popup type reads as Score.
+	/// </summary>
+	Score,
+	Multiplier
+}
