@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's Application, Time, Screen, SleepTimeout, SystemLanguage, Debug, Input,
-// KeyCode and LayerMask. Input is fed by the start program or a test, as a device would.
+// KeyCode, LayerMask, TouchPhase and UnityException. Input is fed by the start program or a test, as a
+// device would.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -167,5 +168,14 @@ namespace UnityEngine {
             }
             return m;
         }
+    }
+}
+
+namespace UnityEngine {
+    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+
+    public class UnityException : System.Exception {
+        public UnityException() { }
+        public UnityException(string message) : base(message) { }
     }
 }
