@@ -100,8 +100,3 @@ public class BuildingPieceManager : MonoBehaviour
     }
 }
 
-public struct BuildingPiece
-{
-    public Vector2 center;
-    public GameObject rubble;       // The object
-}

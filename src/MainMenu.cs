@@ -5,16 +5,6 @@ using System.Collections;
 using DG.Tweening;
 
 /// <summary>
-/// Picks what ReallyStart opens once the muted warm-up ends. ReallyStart resets it to Default
-/// afterwards, so the request is used only once.
-/// </summary>
-public enum MainMenuLoadState {
-    Default,
-    ShowLevels,
-    ShowBriefing,
-}
-
-/// <summary>
 /// The menu is a slidable panel itself. It is also the delegate that hears when the options and
 /// levels panels finish their warm-up slides.
 /// </summary>
