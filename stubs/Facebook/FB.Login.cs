@@ -1,10 +1,5 @@
 // Stand-in for the Facebook SDK's login (FB.LogInWithReadPermissions), part of FB.cs: a local login
 // that gives a local token (the user id "local-user"), or fails if FB.LoginFails is set.
-// It answers with an ILoginResult, whose file, src/Facebook/Unity/ILoginResult.cs, is still on the
-// exclusion list of Game.csproj (it named AccessToken, which FB.cs now declares). So this part is
-// compiled only with FACEBOOK_LOGIN defined; once ILoginResult.cs comes off the list, remove the
-// #if and #endif lines.
-#if FACEBOOK_LOGIN
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,4 +27,3 @@ namespace Facebook.Unity {
         public AccessToken AccessToken { get; private set; }
     }
 }
-#endif
