@@ -97,6 +97,7 @@ namespace UnityEngine {
         public static void Log(object message) { Console.Error.WriteLine(message); }
         public static void LogWarning(object message) { Write("Warning: " + message); }
         public static void LogError(object message) { Write("Error: " + message); }
+        public static void LogError(object message, Object context) { Write("Error: " + message); }
         public static void LogException(Exception e) { Write("Exception: " + e); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }

@@ -497,6 +497,27 @@ namespace UnityEngine {
             return g;
         }
 
+        /// <summary>A script's serialized fields that are null get what Unity's serializer gives them:
+        /// "" for strings, empty arrays and lists, new [Serializable] objects.</summary>
+        internal static void InitSerializedFields(object o, int depth = 0) {
+            if (depth > 6) return;
+            for (Type t = o.GetType(); t != null && !IsBuiltIn(t) && t != typeof(object); t = t.BaseType) {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+                    if (f.IsNotSerialized || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+                    Type ft = f.FieldType;
+                    if (f.GetValue(o) != null || typeof(Object).IsAssignableFrom(ft) || typeof(Delegate).IsAssignableFrom(ft)) continue;
+                    if (ft == typeof(string)) f.SetValue(o, "");
+                    else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
+                    else if (ft.IsClass && !ft.IsAbstract && ft.IsDefined(typeof(SerializableAttribute), false) && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null) {
+                        object v = Activator.CreateInstance(ft, true);
+                        InitSerializedFields(v, depth + 1);
+                        f.SetValue(o, v);
+                    }
+                }
+            }
+        }
+
         static readonly HashSet<string> engineFields = new HashSet<string> { "attachedTo", "instanceId", "destroyed", "awoken", "started", "enabledSent" };
 
         // Built-in components (UnityEngine) keep all their state; scripts keep their serialized fields:

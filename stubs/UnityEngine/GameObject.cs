@@ -82,6 +82,7 @@ namespace UnityEngine {
                 ReplaceTransform(t);
                 return t;
             }
+            Engine.InitSerializedFields(c);
             AttachComponent(c);
             Engine.ComponentAdded(c);
             return c;
