@@ -84,12 +84,12 @@ public class ArmedTruck : GroundCrawler
 		base.Awake();
 
 		Thing.State active;
-		this.states.TryGetValue(Thing.StateActive, out active);
+		this.states.TryGetValue(this.StateActive, out active);
 		// Hooks the truck's own updates into the active and stopped states.
 		active.update = new Action(this.MovingUpdate);
 
 		Thing.State stopped;
-		this.states.TryGetValue(Thing.StateStopped, out stopped);
+		this.states.TryGetValue(this.StateStopped, out stopped);
 		stopped.update = new Action(this.StoppedUpdate);
 
 		// Any object named "KillGuns" in the scene stops every truck from firing.
@@ -203,7 +203,7 @@ public class ArmedTruck : GroundCrawler
 		float zeppy_distance = 0.1f;
 
 		// Add in how much the bullet drops in travel, then aim for that
-		Vector3 zeppy_difference = (zeppy_targetPosition - startPos - Physics2D.gravity * zeppy_distance * 2.5f * 2.5f / 2f) / 2.5f;
+		Vector3 zeppy_difference = (zeppy_targetPosition - startPos - (Vector3)Physics2D.gravity * zeppy_distance * 2.5f * 2.5f / 2f) / 2.5f;
 		float angle = -Vector3.Angle(-Vector3.right, zeppy_difference);
 
 		mGUN.localEulerAngles = new Vector3(0f, 0f, angle);
@@ -297,7 +297,7 @@ public class ArmedTruck : GroundCrawler
 		// state and stops firing.
 		if (zeppy_transform.position.x - transform.position.x > 40)
 		{
-			this.SetState(ArmedTruck.StateDefault);
+			this.SetState(this.StateDefault);
 		}
 		else
 		{ 

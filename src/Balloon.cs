@@ -26,8 +26,8 @@ public class Balloon : Thing {
 	public override void Awake()
 	{
 		base.Awake();
-		this.states[Thing.StateDefault].onTriggerEnter2D = new System.Action<Collider2D>(this.OnTrigger);
-		this.states[Thing.StateDefault].applyDamage = new System.Action<Damage>(this.DoApplyDamage);
+		this.states[this.StateDefault].onTriggerEnter2D = new System.Action<Collider2D>(this.OnTrigger);
+		this.states[this.StateDefault].applyDamage = new System.Action<Damage>(this.DoApplyDamage);
 		// Movement runs only while cargo is connected. CargoDisconnected stops the Move loop.
 		this.isCargoConnected = true;
 	}

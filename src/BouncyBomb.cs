@@ -33,7 +33,7 @@ public class BouncyBomb : Bomb, IBomb, IPoolable {
 	
 	public override Damage MakeDamage() {
 		Damage d = new Damage {
-			type = bounces > 0 ? DamageType.ExtraBounceMatrixDamage : DamageType.Bomb,
+			type = bounces > 0 ? DamageType.BombBounce : DamageType.Bomb,
 			owner = Owner,
 			position = transform.position,
 			startPosition = launchPosition,

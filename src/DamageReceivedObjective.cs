@@ -26,7 +26,7 @@ public class DamageReceivedObjective : LevelObjective {
 
 	public void DamageReceived(Damage damage) {
 		// NONE accepts any damage type.
-		if (requiredDamageType == DamageType.NONE || damage.type == requiredDamageType) {
+		if (requiredDamageType == DamageType.None || damage.type == requiredDamageType) {
 			if (iDamageable.HitPoints < maxHitPoints * (hitpointPercentage / 100)) {
 				ObjectiveComplete();
 				iDamageable.OnDamageReceived -= DamageReceived;

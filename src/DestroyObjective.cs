@@ -4,7 +4,7 @@ using System.Collections.Generic;
 public class DestroyObjective : LevelObjective {
 	public float requiredPercentage;
 	public int numberOfTargets;
-	public DamageType requiredDamageType = DamageType.NONE;
+	public DamageType requiredDamageType = DamageType.None;
 	public GameObject[] targets;
 	private List<GameObject> targetList;
 	int numberDestroyed;
@@ -51,7 +51,7 @@ public class DestroyObjective : LevelObjective {
 			}
 
 			// Check damage type
-			if (requiredDamageType == DamageType.NONE || e.damage.type == requiredDamageType) {
+			if (requiredDamageType == DamageType.None || e.damage.type == requiredDamageType) {
 				numberDestroyed++;
 
 				// Listeners are removed once the count is met so ObjectiveComplete runs only once.
@@ -70,7 +70,7 @@ public class DestroyObjective : LevelObjective {
 			}
 
 			// Check damage type
-			if (requiredDamageType == DamageType.NONE || e.damage.type == requiredDamageType) {
+			if (requiredDamageType == DamageType.None || e.damage.type == requiredDamageType) {
 				targetList.Remove (e.target.gameObject);
 				CheckTargetCount();
 			}
@@ -89,7 +89,7 @@ public class DestroyObjective : LevelObjective {
 			}
 
 			// Check damage type
-			if (requiredDamageType == DamageType.NONE || e.damage.type == requiredDamageType) {
+			if (requiredDamageType == DamageType.None || e.damage.type == requiredDamageType) {
 				numberDestroyed++;
 
 				if (numberDestroyed >= numberOfTargets) {
@@ -105,7 +105,7 @@ public class DestroyObjective : LevelObjective {
 			}
 
 			// Check damage type
-			if (requiredDamageType == DamageType.NONE || e.damage.type == requiredDamageType) {
+			if (requiredDamageType == DamageType.None || e.damage.type == requiredDamageType) {
 				targetList.Remove (e.thing.gameObject);
 				CheckTargetCount();
 			}

@@ -244,7 +244,7 @@ public class GroundCrawler : Thing
             Vector3 textStart = new Vector3(GetComponent<Renderer>().bounds.center.x, GetComponent<Renderer>().bounds.center.y + GetComponent<Renderer>().bounds.extents.y, 0.5f);
             GameObject text = ObjectPool.GetObject(scoreTextPrefab, textStart);
             ScorePopup popup = text.GetComponent<ScorePopup>();
-            popup.ShowPopup(scoreValue, damage: damage);
+            popup.ShowPopup(scoreValue, ScorePopupType.Score, damage);
 
             // Destroy the enemy
             Destroy(gameObject);

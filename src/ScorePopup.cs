@@ -53,7 +53,7 @@ public class ScorePopup : MonoBehaviour, IPoolable
 	{
 		bool ownerIsPlayer = damage !=null && damage.owner != null && damage.owner.CompareTag("Player");
 		
-		if (type == ScorePopupType.Points)
+		if (type == ScorePopupType.Score)
 		{
 			if(score < 0) //penalty
 			{

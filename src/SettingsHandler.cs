@@ -570,7 +570,7 @@ public class SettingsHandler
 	/// </summary>
 	public bool IsZeppelinSkinUnlocked(ZeppelinSkin skin)
 	{
-		if(skin.unlockType == ZeppelinSkinUnlockType.Free)
+		if(skin.unlockType == ZeppelinSkinUnlockType.None)
 			return true;
 
 		bool unlocked = false;

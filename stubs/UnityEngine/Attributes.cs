@@ -1,5 +1,6 @@
-// Stand-in for the attributes of UnityEngine and UnityEngine.Serialization that scripts carry; the
-// engine stand-in reads SerializeField and RequireComponent, the others are marks for the editor.
+// Stand-in for the attributes of UnityEngine and UnityEngine.Serialization that scripts carry, and the
+// (unused) UnityEngine.SceneManagement namespace; the engine stand-in reads SerializeField and
+// RequireComponent, the others are marks for the editor.
 using System;
 
 namespace UnityEngine {
@@ -54,9 +55,11 @@ namespace UnityEngine {
         public int order { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteInEditMode : Attribute { }
 }
+
+// Imported by the splash screen; nothing in it is used.
+namespace UnityEngine.SceneManagement { }
 
 namespace UnityEngine.Serialization {
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
