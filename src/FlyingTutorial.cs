@@ -130,6 +130,20 @@ public class FlyingTutorial : LevelObjective {
 	}
 
 	/// <summary>
+	/// Marks one lesson done: its banana turns gold and its text green, its line (if any) and
+	/// arrow fade out, and its panel slides away.
+	/// </summary>
+	private void MiniObjectiveDone(RectTransform textPanel, Image image, Image arrow) {
+		textPanel.Find("Banana").GetComponent<Image>().sprite = goldBanana;
+		textPanel.Find("Text").GetComponent<Text>().DOColor(Color.green, 0.2f);
+		if (image != null) {
+			image.DOFade(0f, 1f);
+		}
+		arrow.DOFade(0f, 1f).OnComplete(() => arrow.gameObject.SetActive(false));
+		textPanel.DOAnchorPos(new Vector2(1000f, textPanel.anchoredPosition.y), 0.25f).SetDelay(1.5f).SetEase(Ease.InBack);
+	}
+
+	/// <summary>
 	/// Update the position of the high and low altitude arrows relative to the touch ring.
 	/// </summary>
 	private void UpdateArrowPositions() {

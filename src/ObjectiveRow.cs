@@ -78,6 +78,22 @@ public class ObjectiveRow : MonoBehaviour {
         SetColor(banana ? bananaSetColor : bananaUnsetColor);
     }
 
+    /// <summary>
+    /// Shows the banana as set or unset; animated, a set banana drops in and BananaComplete
+    /// colours and shakes the row when it lands.
+    /// </summary>
+    public void SetBanana(bool isSet, bool animated)
+    {
+        banana.gameObject.SetActive(isSet);
+        banana.GetComponent<Image>().sprite = isSet ? setBananaIcon : unsetBananaIcon;
+        if (animated && isSet) {
+            banana.localScale = new Vector3(3f, 3f, 1f);
+            banana.DOScale(Vector3.one, 0.3f).SetEase(Ease.InQuad).OnComplete(BananaComplete);
+        } else {
+            SetColor(isSet ? bananaSetColor : bananaUnsetColor);
+        }
+    }
+
     private void SetColor(Color c)
     {
         if (thumbPanel != null) {

@@ -75,6 +75,17 @@ public class PowerupUnlockDialog : MonoBehaviour
 		okButton.onClick.AddListener(OkPressed);
 	}
 	
+	/// <summary>
+	/// Counterpart of Hide: the panel slides in from the right.
+	/// </summary>
+	public void Show()
+	{
+		gameObject.SetActive(true);
+		Vector2 referenceResolution = UICanvas.Instance.referenceResolution;
+		unlockPanel.anchoredPosition = new Vector2(referenceResolution.x, unlockPanel.anchoredPosition.y);
+		unlockPanel.DOAnchorPos(new Vector2(0, unlockPanel.anchoredPosition.y), 0.3f).SetEase(Ease.OutQuad);
+	}
+
 	public void Hide()
 	{
 		Vector2 referenceResolution = UICanvas.Instance.referenceResolution;
