@@ -118,14 +118,16 @@ namespace UnityEngine {
             return default(T);
         }
 
-        /// <summary>The first active object with this name, or a path of names ("Canvas/Panel").</summary>
+        /// <summary>The first active object with this name, or with a path of names ("Canvas/Panel"),
+        /// whose first name must be a root's when the path starts with '/'.</summary>
         public static GameObject Find(string name) {
             if (name.Contains("/")) {
+                bool rooted = name.StartsWith("/");
                 string[] parts = name.Trim('/').Split('/');
-                foreach (GameObject root in Engine.SceneObjects().Where(g => g.transform.parent == null)) {
-                    if (root.name != parts[0] || !root.activeInHierarchy) continue;
-                    Transform t = root.transform.Find(string.Join("/", parts.Skip(1)));
-                    if (parts.Length == 1) return root;
+                string rest = string.Join("/", parts.Skip(1));
+                foreach (GameObject first in Engine.SceneObjects()) {
+                    if (first.name != parts[0] || !first.activeInHierarchy || (rooted && first.transform.parent != null)) continue;
+                    Transform t = rest.Length == 0 ? first.transform : first.transform.Find(rest);
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
                 return null;
