@@ -8,7 +8,7 @@ namespace Facebook.Unity {
     public static partial class FB {
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null) {
             List<string> granted = permissions == null ? new List<string>() : permissions.ToList();
-            answers.Add(() => {
+            UnityEngine.Engine.Later(() => {
                 string error = !IsInitialized ? "FB.Init() has not been called." : LoginFails ? "The login failed." : null;
                 if (error == null) AccessToken.CurrentAccessToken = new AccessToken("local-token-" + Guid.NewGuid().ToString("N"), "local-user", granted);
                 var result = new LoginResult(error, error == null ? AccessToken.CurrentAccessToken : null);

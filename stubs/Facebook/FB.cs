@@ -18,13 +18,10 @@ namespace Facebook.Unity {
         /// <summary>How many times the app's activation was logged.</summary>
         public static int ActivateAppCount { get; private set; }
 
-        static readonly List<Action> answers = new List<Action>();
         static int posts;
 
         static FB() {
-            Engine.FrameUpdated += Answer;
             Engine.Resetting += () => {
-                answers.Clear();
                 IsInitialized = LoginFails = false;
                 AccessToken.CurrentAccessToken = null;
                 LastFeedShare = null;
@@ -37,7 +34,7 @@ namespace Facebook.Unity {
 
         /// <summary>Initializes the SDK; onHideUnity is never called, since no Facebook view covers the game here.</summary>
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null) {
-            answers.Add(() => {
+            Engine.Later(() => {
                 IsInitialized = true;
                 if (onInitComplete != null) onInitComplete();
             });
@@ -51,24 +48,12 @@ namespace Facebook.Unity {
                 ToId = toId, Link = link, LinkName = linkName, LinkCaption = linkCaption,
                 LinkDescription = linkDescription, Picture = picture, MediaSource = mediaSource
             };
-            answers.Add(() => {
+            Engine.Later(() => {
                 string error = IsInitialized ? null : "FB.Init() has not been called.";
                 var result = new ShareResult(error, error == null ? "local-post-" + (++posts) : null);
                 if (error == null) result.ResultDictionary["id"] = result.PostId;
                 if (callback != null) callback(result);
             });
-        }
-
-        static void Answer() {
-            Action[] due = answers.ToArray();
-            answers.Clear();
-            foreach (Action a in due) {
-                try { a(); }
-                catch (Exception e) {
-                    Engine.Exceptions.Add(e);
-                    Debug.LogException(e);
-                }
-            }
         }
 
         public class FeedShareArguments {

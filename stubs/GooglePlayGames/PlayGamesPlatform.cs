@@ -23,14 +23,11 @@ namespace GooglePlayGames {
 
         const string DefaultPlayerId = "local-player";
         static PlayGamesPlatform instance;
-        static readonly List<Action> answers = new List<Action>();
         readonly LocalUser user = new LocalUser();
 
         static PlayGamesPlatform() {
-            Engine.FrameUpdated += Answer;
             Engine.Resetting += () => {
                 instance = null;
-                answers.Clear();
                 SignInRefused = false;
                 LocalPlayerId = DefaultPlayerId;
                 LocalPlayerName = Environment.UserName;
@@ -119,19 +116,7 @@ namespace GooglePlayGames {
 
         // ---------------------------------------------------------------- answers in the next frame
 
-        internal static void Later(Action answer) { answers.Add(answer); }
-
-        static void Answer() {
-            Action[] due = answers.ToArray();
-            answers.Clear();
-            foreach (Action a in due) {
-                try { a(); }
-                catch (Exception e) {
-                    Engine.Exceptions.Add(e);
-                    Debug.LogException(e);
-                }
-            }
-        }
+        internal static void Later(Action answer) { Engine.Later(answer); }
 
         // ---------------------------------------------------------------- players and scores
 

@@ -20,6 +20,7 @@ namespace UnityEngine {
         static readonly List<Component> deferred = new List<Component>();
         static readonly List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
         static readonly List<KeyValuePair<AsyncOperation, int>> asyncLoads = new List<KeyValuePair<AsyncOperation, int>>();
+        static readonly List<Action> answers = new List<Action>();
         static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
         static int deferDepth;
         static int prefabDepth;
@@ -67,6 +68,7 @@ namespace UnityEngine {
 
             foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.started) Send(mb, "Update");
             if (FrameUpdated != null) FrameUpdated();
+            Answer();
             ResumeCoroutines(c => c.yieldedFrame < FrameCount && !(c.waitFor is WaitForEndOfFrame) && !(c.waitFor is WaitForFixedUpdate) && Ready(c));
             RunInvokes();
             foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.started) Send(mb, "LateUpdate");
@@ -121,6 +123,19 @@ namespace UnityEngine {
                     any = true;
                     Send(mb, "Start");
                 }
+            }
+        }
+
+        /// <summary>Runs an answer of a plug-in (a callback) in the next frame, after Update, as the
+        /// plug-ins that talk to a service do.</summary>
+        internal static void Later(Action answer) { answers.Add(answer); }
+
+        static void Answer() {
+            Action[] due = answers.ToArray();
+            answers.Clear();
+            foreach (Action a in due) {
+                try { a(); }
+                catch (Exception e) { Report(e); }
             }
         }
 
@@ -679,6 +694,7 @@ namespace UnityEngine {
             deferred.Clear();
             scenes.Clear();
             asyncLoads.Clear();
+            answers.Clear();
             Exceptions.Clear();
             SceneLoaded = null;
             deferDepth = prefabDepth = 0;
