@@ -20,14 +20,14 @@ public class AvoidStormCloudsObjective : LevelObjective {
 		if(other.gameObject.CompareTag("Player")){
 			ObjectiveComplete();
 			goalTrigger.enabled = false;
-			Object.Destroy(goalTrigger.gameObject);
+			Object.Destroy(goalTrigger);
 			Events.instance.RemoveListener<CloudCollisionEvent>(OnCloudCollision);
 		}
 	}
 
 	public void OnCloudCollision(CloudCollisionEvent e) {
 		goalTrigger.enabled = false;
-		Object.Destroy(goalTrigger.gameObject);
+		Object.Destroy(goalTrigger);
 		Events.instance.RemoveListener<CloudCollisionEvent>(OnCloudCollision);
 	}
 }

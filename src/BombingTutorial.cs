@@ -64,7 +64,7 @@ public class BombingTutorial : LevelObjective {
 			return;
 		}
 		targetsDestroyed += 1;
-		targetsText.text = targetsDestroyed + "/5";
+		targetsText.text = targetsDestroyed + "/" + targetsToDestroy;
 		targetsRect.DOPunchScale(new Vector3(1.5f, 1.5f, 1f), 0.3f, 10, 1f);
 		if(targetsDestroyed >= targetsToDestroy) {
 			// Unsubscribed before finishing, so extra kills cannot start FinishTutorial twice.

@@ -122,10 +122,10 @@ public class LandsharkWithoutTreesObjective : LevelObjective
 					return;
 				}
 			}
+
+			return;
 		}
 		
-		// Counting mode falls through to the percentage check here, unlike OnTargetDead, which
-		// returns.
 		if (!targetList.Contains(e.thing.gameObject))
 			return;
 

@@ -40,6 +40,7 @@ public class RandomDialogueTrigger : SimpleDialogueTrigger
         if (Zeppelin.isDead)
         {
             EndDialogue();
+            return;
         }
 
         float dialogueDurationOverride = 0f;

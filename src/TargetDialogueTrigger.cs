@@ -171,6 +171,7 @@ public class TargetDialogueTrigger : SimpleDialogueTrigger
         if (Zeppelin.isDead)
         {
             EndDialogue();
+            return;
         }
 
         //This must be set correctly before calling show or the data that is displayed will not be setup with the correct index into the arrays :

@@ -56,14 +56,16 @@ public class TutorialTrigger : MonoBehaviour {
     IEnumerator ShowGraphics()
     {
         int numShown = 0;
+        bool[] shown = new bool[graphics.Length];
         float startTime = Time.time;
         while (numShown < graphics.Length)
         {
             for (int i = 0; i < graphics.Length; i++)
             {
                 // Each delay counts from the moment of the trigger, not from the previous hint.
-                if (!graphics[i].graphic.gameObject.activeSelf && Time.time > startTime+graphics[i].delay)
+                if (!shown[i] && Time.time > startTime+graphics[i].delay)
                 {
+                    shown[i] = true;
                     graphics[i].graphic.gameObject.SetActive(true);
                     StartCoroutine(ShowGraphic(graphics[i]));
                     numShown++;
