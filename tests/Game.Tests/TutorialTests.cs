@@ -202,7 +202,7 @@ public class TutorialTests : GameTest {
     }
 
     [Fact] // J97
-    public void TutorialEndHidesTheHudAndOpensTheLevelList() {
+    public void TutorialEndHidesTheHudThenLeavesForTheMenu() {
         GameController gc = Level();
         Ahead<TutorialEnd>(3);
         Until(() => gc.gameState == GameState.Ended, 1);
