@@ -21,7 +21,7 @@ public class EngineSound : SoundSource
         // ThingDeadEvent is raised for every Thing, so only this owner's death stops the sound.
         if (e.thing == owner)
         {
-            source.Stop();
+            AudioController.instance.StopLoop(source);
             Events.instance.RemoveListener<ThingDeadEvent>(OnThingDead);
         }
     }

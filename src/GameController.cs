@@ -49,7 +49,7 @@ public class GameController : MonoBehaviour {
 
     private static int _selectedLevel = -1;
 
-    private GameState _gameState = GameState.Prewarming;
+    private GameState _gameState = GameState.None;
 
     public bool isPaused = false;
 
@@ -226,7 +226,7 @@ public class GameController : MonoBehaviour {
     public void Start() {
         if (gameState != GameState.Prewarming) {
             // Starts at 1 because index 0 is the main menu. This covers starting a level scene
-            // directly; a controller that is still Prewarming does nothing here.
+            // directly; a controller that is already Prewarming does nothing here.
             for (int i = 1; i < LevelData.Count; ++i) {
                 if (LevelData[i].sceneName == Application.loadedLevelName) {
                     selectedLevel = i;
@@ -325,9 +325,8 @@ public class GameController : MonoBehaviour {
     }
 
     void Update() {
-        // GetKey fires on every frame the key is held, so holding Escape in a level can start
-        // loading the main menu more than once.
-        if (Input.GetKey(KeyCode.Escape)) {
+        // GetKeyDown fires once per press, so holding Escape loads the main menu once.
+        if (Input.GetKeyDown(KeyCode.Escape)) {
             if (Application.loadedLevel == 0) {
                 Application.Quit();
             }

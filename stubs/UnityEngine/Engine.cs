@@ -24,6 +24,7 @@ namespace UnityEngine {
         static int deferDepth;
         static int prefabDepth;
         static int pendingLevel = -1;
+        static bool anySceneLoaded;
         static float fixedTime;
 
         /// <summary>Exceptions thrown by the game's messages and coroutines, in order.</summary>
@@ -116,7 +117,7 @@ namespace UnityEngine {
             while (any) {
                 any = false;
                 foreach (MonoBehaviour mb in LiveBehaviours()) {
-                    if (mb.started || !mb.awoken) continue;
+                    if (mb.started || !mb.awoken || DestroyQueued(mb)) continue;
                     mb.started = true;
                     any = true;
                     Send(mb, "Start");
@@ -353,6 +354,13 @@ namespace UnityEngine {
         // ---------------------------------------------------------------- destruction
 
         internal static void DestroyLater(Object o, float time) { delayedDestroys.Add(new KeyValuePair<Object, float>(o, time)); }
+
+        // An object destroyed before its first frame (in Awake, say) gets no Start, as in Unity.
+        static bool DestroyQueued(MonoBehaviour mb) {
+            if (destroyQueue.Contains(mb)) return true;
+            for (Transform t = mb.transform; t != null; t = t.parent) if (destroyQueue.Contains(t.gameObject)) return true;
+            return false;
+        }
 
         internal static void DestroyAtEndOfFrame(Object o) {
             if (!destroyQueue.Contains(o)) destroyQueue.Add(o);
@@ -641,7 +649,8 @@ namespace UnityEngine {
             }
         }
 
-        /// <summary>Loads a scene at once: the old scene's objects go, the builder runs, OnLevelWasLoaded is sent.</summary>
+        /// <summary>Loads a scene at once: the old scene's objects go, the builder runs, OnLevelWasLoaded is sent
+        /// (not for the first scene, which the player opens at start-up, as in Unity).</summary>
         public static void LoadScene(string name) {
             int i = SceneIndex(name);
             if (i >= 0) LoadSceneNow(i);
@@ -649,10 +658,12 @@ namespace UnityEngine {
 
         static void LoadSceneNow(int index) {
             foreach (GameObject g in SceneObjects().Where(g => g.transform.parent == null && !g.dontDestroyOnLoad).ToArray()) DestroyNow(g);
+            bool first = !anySceneLoaded;
+            anySceneLoaded = true;
             Application.loadedLevelValue = index;
             Application.loadedLevelNameValue = scenes[index].Key;
             Build(scenes[index].Value);
-            Broadcast("OnLevelWasLoaded", index);
+            if (!first) Broadcast("OnLevelWasLoaded", index);
             if (SceneLoaded != null) SceneLoaded(scenes[index].Key);
         }
 
@@ -683,6 +694,7 @@ namespace UnityEngine {
             SceneLoaded = null;
             deferDepth = prefabDepth = 0;
             pendingLevel = -1;
+            anySceneLoaded = false;
             fixedTime = 0f;
             FrameCount = 0;
             QuitRequested = false;

@@ -1,0 +1,379 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GameAnalyticsSDK;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class FlowTests : GameTest {
+    static GameController Gc { get { return GameController.instance; } }
+
+    static void Level(string scene) {
+        Scenes.Register();
+        Engine.LoadScene(scene);
+        Assert.True(Engine.RunUntil(() => Gc.gameState == GameState.Playing && !Gc.loadingScreen.enabled, 3));
+    }
+
+    // A scene with only the objects every scene holds, registered after the game's scenes.
+    static void Quiet(string name = "Quiet") {
+        Engine.AddScene(name, Scenes.Persistent);
+        Engine.LoadScene(name);
+        Engine.Step();
+    }
+
+    // DestroyObjective.OnDestroy throws when the scene's Events object is torn down first (reported);
+    // tests that leave a level take its objectives out beforehand.
+    static void DropObjectives() { Object.DestroyImmediate(GameObject.Find("Objectives")); }
+
+    EncryptedSaveData SavedFile() {
+        bool imported = false;
+        return SettingsHandler.DeserializeSaveGame(File.ReadAllText(Path.Combine(dataPath, "savegame.dat")), ref imported).save;
+    }
+
+    void WriteSave(EncryptedSaveData save) {
+        Directory.CreateDirectory(dataPath);
+        save.timestamp = System.DateTime.Now;
+        var c = new SaveGameContainerV2 { version = 2, save = save };
+        File.WriteAllText(Path.Combine(dataPath, "savegame.dat"), SettingsHandler.SerializeSaveGame(c));
+    }
+
+    static SavedLevelData LevelSave(string scene, int score, params bool[] bananas) {
+        return new SavedLevelData { sceneName = scene, score = score, bananas = bananas };
+    }
+
+    static int Count(GAProgressionStatus status) { return GameAnalytics.RecordedEvents.Count(e => e.Status == status); }
+
+    static SplashScreen Splash() {
+        Scenes.Register();
+        Engine.LoadScene("SplashScreen");
+        var s = Object.FindObjectOfType<SplashScreen>();
+        s.fadeTime = s.logoShowDuration = 0.1f;
+        return s;
+    }
+
+    static float TimeToMenu() {
+        Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MainMenu", 15));
+        return Time.time;
+    }
+
+    [Fact] // J1
+    public void SplashShowsTheLogosThenOpensTheMenu() {
+        Splash();
+        Assert.InRange(TimeToMenu(), 1.05f, 1.25f);
+    }
+
+    [Fact] // J1
+    public void SplashWaitsTenSecondsForACloudSaveThatNeverComes() {
+        PlayerPrefs.SetString("SaveGameName", "not a saved game name");
+        Splash();
+        Engine.Run(5);
+        Assert.True(Handheld.ActivityIndicatorShown);
+        Assert.InRange(TimeToMenu(), 11.05f, 11.25f);
+        Assert.False(Handheld.ActivityIndicatorShown);
+    }
+
+    [Fact] // J1
+    public void SkippingTheLogosOrSigningOutLeavesAtOnce() {
+        Splash();
+        Engine.Run(0.2f);
+        Object.FindObjectOfType<SplashScreen>().OnButton();
+        Assert.InRange(TimeToMenu(), 0.2f, 0.25f);
+
+        Assert.Empty(Engine.Exceptions);
+        Engine.Reset();
+        PlayerPrefs.SetInt("SkipSignIn", 1);
+        PlayerPrefs.SetString("SaveGameName", "not a saved game name");
+        Splash();
+        Assert.InRange(TimeToMenu(), 1.05f, 1.25f);
+    }
+
+    [Fact] // J2
+    public void OneControllerStartsALevelOpenedDirectly() {
+        Application.targetFrameRate = -1;
+        Level("L1");
+        Assert.Equal(60, Application.targetFrameRate);
+        Assert.Equal(0.75f, AudioListener.volume);
+        Assert.Equal(2, Gc.settings.SavedGame.version);
+        Assert.Equal(1, Gc.selectedLevel);
+        GameController first = Gc;
+        Engine.Build(Scenes.Persistent);
+        Engine.Step();
+        Assert.Same(first, Object.FindObjectsOfType<GameController>().Single());
+        Assert.Equal(GameState.Playing, first.gameState);
+    }
+
+    [Fact] // J6
+    public void EscapeQuitsInSceneZeroAndGoesBackToTheMenuOnceElsewhere() {
+        Quiet("Zero");
+        Input.SetKey(KeyCode.Escape, true);
+        Engine.Step();
+        Assert.True(Engine.QuitRequested);
+        Assert.Empty(Engine.Exceptions);
+
+        Engine.Reset();
+        Scenes.Register();
+        Quiet("Level3");
+        Gc.selectedLevel = 2;
+        int menus = 0;
+        Engine.SceneLoaded += n => { if (n == "MainMenu") menus++; };
+        Input.SetKey(KeyCode.Escape, true);
+        Engine.Run(0.5f);
+        Assert.Equal(1, menus);
+        Assert.Equal(2, SavedFile().lastPlayedLevelIndex);
+        Assert.False(Engine.QuitRequested);
+    }
+
+    [Fact] // J13
+    public void PlayTimeCountsOnlyWhileTheGameIsInFront() {
+        Quiet();
+        Engine.Run(0.1f);
+        Gc.TimePlayedSinceLastCheck();
+        string file = Path.Combine(dataPath, "savegame.dat");
+        Engine.Run(30, 0.5f);
+        Engine.Pause(true);
+        Assert.False(File.Exists(file));
+        Engine.Pause(false);
+        Engine.Run(40, 0.5f);
+        Engine.Pause(true);
+        Assert.True(File.Exists(file));
+        Engine.Run(130, 0.5f);
+        Engine.Pause(false);
+        Engine.Run(10, 0.5f);
+        Assert.InRange(Gc.TimePlayedSinceLastCheck(), 79.9f, 80.1f);
+        Assert.InRange(Gc.TimePlayedSinceLastCheck(), 0f, 0.01f);
+
+        File.Delete(file);
+        Application.Quit();
+        Assert.True(File.Exists(file));
+    }
+
+    [Fact] // J15
+    public void LoadingALevelFadesToWhiteAndTurnsTheGauge() {
+        Level("L1");
+        DropObjectives();
+        var needle = Gc.transform.Find("LoadingGauge/Needle");
+        var hint = Gc.transform.Find("LoadingHint").GetComponent<Text>();
+        Gc.LoadLevel(3);
+        Assert.Equal(3, SavedFile().lastPlayedLevelIndex);
+        var angles = new List<float>();
+        float clear = -1, white = -1;
+        Assert.True(Engine.RunUntil(() => {
+            if (clear < 0 && Gc.loadingScreen.color.a == 0) clear = Time.unscaledTime;
+            if (clear >= 0 && white < 0 && Gc.loadingScreen.color == Color.white) white = Time.unscaledTime;
+            angles.Add(needle.rotation.eulerAngles.z);
+            return Application.loadedLevelName == "L3";
+        }, 1));
+        Assert.InRange(white - clear, 0.29f, 0.32f);
+        Assert.Contains(angles, a => Mathf.Abs(a - 46.5f) < 0.01f);
+        Assert.Contains(hint.text, Enumerable.Range(1, 5).Select(i => SmartLocalization.LanguageManager.Instance.GetTextValue("Hint." + i)));
+        Assert.True(Engine.RunUntil(() => Gc.gameState == GameState.Playing && !Gc.loadingScreen.enabled, 3));
+    }
+
+    [Fact] // J15
+    public void OnlyRegularLevelsAreRememberedAndTheMenuOpensWhereAsked() {
+        Scenes.Register();
+        Quiet();
+        Gc.LoadLevel(Gc.LevelData.Count - 1);
+        Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Tutorial", 2));
+        Assert.Equal(0, Gc.settings.LastPlayedLevel);
+
+        Engine.Run(1);
+        DropObjectives();
+        Gc.LoadMainMenu(MainMenuLoadState.ShowBriefing, 4);
+        Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MainMenu", 2));
+        var levels = Object.FindObjectOfType<LevelsPanel>();
+        Assert.True(Engine.RunUntil(() => levels.briefingPanel.activeSelf && !Gc.loadingScreen.enabled, 3));
+        Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("Level.L4.Title"), levels.briefingTitle.text);
+    }
+
+    [Fact] // J16
+    public void StartingALevelSwapsInTheSkinAndShowsTheSavedBananas() {
+        var save = new EncryptedSaveData();
+        save.levels.Add(LevelSave("L1", 0, true, true, false, false, false));
+        WriteSave(save);
+        Scenes.Register();
+        Engine.LoadScene("L1");
+        var placeholder = GameObject.Find("Zeppelin").GetComponent<Zeppelin>();
+        placeholder.maxYPos = 12;
+        placeholder.bossFightMode = true;
+        placeholder.bombType1Prefab = Prefabs.MegaBomb;
+        placeholder.GetComponent<SpriteRenderer>().color = Color.red;
+        var states = new List<GameState>();
+        global::Events.instance.AddListener<GameStateChangedEvent>(e => states.Add(e.state));
+        Assert.True(Engine.RunUntil(() => Gc.gameState == GameState.Playing, 3));
+
+        Zeppelin z = Gc.zeppelin;
+        Assert.NotSame(placeholder, z);
+        Assert.False(placeholder);
+        Assert.Equal(12, z.maxYPos);
+        Assert.True(z.bossFightMode);
+        Assert.Same(Prefabs.MegaBomb, z.bombType1Prefab);
+        Assert.Equal(Color.red, z.GetComponent<SpriteRenderer>().color);
+        Assert.Equal(new[] { GameState.Prewarming, GameState.Playing }, states);
+        Assert.Equal(2, UICanvas.Instance.bananaPanel.transform.Cast<Transform>().Count(t => t.name == "Banana"));
+    }
+
+    [Fact] // J17
+    public void PlayerHitsScoreByDistanceAndCombo() {
+        Level("L1");
+        var hit = new Damage { type = DamageType.Bomb, owner = Gc.zeppelin.gameObject, startPosition = Vector3.zero, position = new Vector3(13, 0, 0) };
+        Assert.Equal(150, Gc.CalculateScore(hit, 10));
+        Assert.Equal("X 2", UICanvas.Instance.multiplierDisplay.text);
+        Assert.Equal(300, Gc.CalculateScore(hit, 10));
+        Assert.Equal(450, Gc.score);
+        Assert.Equal("450", UICanvas.Instance.scoreDisplay.text);
+        Assert.Equal(-30, Gc.CalculateScore(hit, -3));
+        Assert.Equal("X 2", UICanvas.Instance.multiplierDisplay.text);
+        Assert.Equal(420, Gc.score);
+    }
+
+    [Fact] // J17
+    public void ComboStaysWithinOneToFiveAndOthersScoreOnlyForWoodcutters() {
+        Level("L1");
+        var hit = new Damage { type = DamageType.Bomb, owner = Gc.zeppelin.gameObject, startPosition = Vector3.zero, position = new Vector3(30, 0, 0) };
+        for (int i = 0; i < 6; i++) Gc.CalculateScore(hit, 1);
+        Assert.Equal(5, Gc.multiplier);
+        Assert.Equal("X 5", UICanvas.Instance.multiplierDisplay.text);
+        Assert.Equal(20 * (1 + 2 + 3 + 4 + 5 + 5), Gc.score);
+        Gc.CalculateScore(hit, -1, 9);
+        Assert.Equal(1, Gc.multiplier);
+
+        int before = Gc.score;
+        var other = new Damage { type = DamageType.Bomb, owner = new GameObject("Enemy"), position = new Vector3(13, 0, 0) };
+        Assert.Equal(150, Gc.CalculateScore(other, 10));
+        Assert.Equal(before, Gc.score);
+        Assert.Equal(0, Gc.CalculateScore(hit, 0));
+        other.type = DamageType.Woodcutter;
+        Gc.CalculateScore(other, 10);
+        Assert.Equal(before + 150, Gc.score);
+        Assert.Equal(1, Gc.multiplier);
+
+        Gc.SetGameState(GameState.Ended);
+        Gc.CalculateScore(hit, 10);
+        Assert.Equal(before + 150, Gc.score);
+    }
+
+    static void CrossTheLine() {
+        Gc.zeppelin.transform.position = new Vector3(Object.FindObjectOfType<LevelEnd>().transform.position.x - 1, 8, 0);
+        Assert.True(Engine.RunUntil(() => Gc.gameState == GameState.Ended, 2));
+    }
+
+    static Transform Debrief() {
+        Transform screen = UICanvas.Instance.transform.Find("LevelEndCanvas(Clone)");
+        Assert.False(screen.gameObject.activeSelf);
+        Assert.True(Engine.RunUntil(() => screen.gameObject.activeSelf, 3));
+        return screen;
+    }
+
+    static void Press(Transform screen, string button) { screen.Find(button).GetComponent<Button>().onClick.Invoke(); }
+
+    [Fact] // J19
+    public void CrossingTheLineEndsTheLevelAndDebriefs() {
+        var save = new EncryptedSaveData();
+        save.levels.Add(LevelSave("L1", 2000, false, false, true, false, false));
+        WriteSave(save);
+        Level("L1");
+        Gc.score = 1234;
+        CrossTheLine();
+        var complete = GameAnalytics.RecordedEvents.Single(e => e.Status == GAProgressionStatus.Complete);
+        Assert.Equal("L1", complete.EventId);
+        Assert.Equal(1234f, complete.Value);
+
+        Transform screen = Debrief();
+        Assert.Equal("1234", screen.Find("Score").GetComponent<Text>().text);
+        Assert.Equal("2000", screen.Find("BestScore").GetComponent<Text>().text);
+        EncryptedSaveData saved = SavedFile();
+        Assert.Equal(2000, saved.levels.Single().score);
+        Assert.Equal(new[] { false, false, true, false, false }, saved.levels.Single().bananas);
+        Assert.True(Engine.RunUntil(() => screen.Find("PowerupUnlockDialog").gameObject.activeSelf, 2));
+        Assert.Equal(new[] { "mega" }, SavedFile().unlockedPowerups);
+
+        DropObjectives();
+        Press(screen, "ContinueButton");
+        Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MainMenu", 2));
+        var levels = Object.FindObjectOfType<LevelsPanel>();
+        Assert.True(Engine.RunUntil(() => levels.briefingPanel.activeSelf && !Gc.loadingScreen.enabled, 3));
+        Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("Level.L2.Title"), levels.briefingTitle.text);
+    }
+
+    [Fact] // J19
+    public void ContinueSkipsDisabledLevelsAndWrapsBeforeTheTutorial() {
+        Level("LevelBoss");
+        Gc.LevelData[1].isEnabled = false;
+        try {
+            CrossTheLine();
+            Transform screen = Debrief();
+            DropObjectives();
+            Press(screen, "ContinueButton");
+            Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MainMenu", 2));
+            var levels = Object.FindObjectOfType<LevelsPanel>();
+            Assert.True(Engine.RunUntil(() => !Gc.loadingScreen.enabled, 3));
+            Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("Level.L2.Title"), levels.briefingTitle.text);
+        }
+        finally { Gc.LevelData[1].isEnabled = true; }
+    }
+
+    [Fact] // J19
+    public void DebriefSharesReportsAndShowsTheLeaderboard() {
+        Level("L1");
+        Engine.Build(() => Make<FacebookManager>().shareUrl = "https://example.com/game");
+        Gc.score = 1234;
+        CrossTheLine();
+        Transform screen = Debrief();
+        Press(screen, "ShareButton");
+        Engine.Run(0.1f);
+        Assert.Equal("I just got 1234 points on level 1!", Facebook.Unity.FB.LastFeedShare.LinkCaption);
+
+        Press(screen, "LeaderboardButton");
+        Engine.Run(0.1f);
+        var board = Object.FindObjectOfType<LeaderboardPanel>();
+        Assert.Equal("1234", board.content.GetChild(0).Find("Score").GetComponent<Text>().text);
+        Assert.Equal(board.playerColor, board.content.GetChild(0).Find("Name").GetComponent<Text>().color);
+    }
+
+    [Fact] // J20
+    public void BeatingTheBossSavesFullMarksThenRollsTheEnding() {
+        Level("LevelBoss");
+        var bossObject = new GameObject("Boss");
+        bossObject.SetActive(false);
+        var boss = bossObject.AddComponent<BossZeppelin>();
+        BossLevelEnd end = null;
+        Engine.Build(() => {
+            end = Make<BossLevelEnd>();
+            end.boss = boss;
+            end.zeppelin = Gc.zeppelin;
+            end.fallingSound = Build.Sound("Falling", 3);
+        });
+        Engine.Step();
+        global::Events.instance.Raise(new ThingDeadEvent { thing = boss });
+        Assert.Equal(GameState.Ended, Gc.gameState);
+        SavedLevelData saved = SavedFile().levels.Single(l => l.sceneName == "LevelBoss");
+        Assert.Equal(100000, saved.score);
+        Assert.All(saved.bananas, Assert.True);
+        Assert.Same(boss.transform, Camera.main.GetComponent<MainCamera>().target);
+
+        DropObjectives();
+        end.BossExploded();
+        Engine.Run(8.9f);
+        Assert.Null(Handheld.LastMovie);
+        Engine.Run(0.2f);
+        Assert.Equal(Color.black, Gc.loadingScreen.color);
+        Assert.Equal("EndingMovie.mp4", Handheld.LastMovie);
+        Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "CreditsLevel", 1));
+    }
+
+    [Fact] // J21
+    public void DyingEndsTheLevelWithDeathMusicAndOneGameOverScreen() {
+        Level("L2");
+        Gc.zeppelin.transform.position = new Vector3(42, 8, 0);
+        Gc.zeppelin.Die(DeathReason.Crash);
+        Assert.Equal(GameState.Ended, Gc.gameState);
+        Assert.Equal("L2", GameAnalytics.RecordedEvents.Single(e => e.Status == GAProgressionStatus.Fail).EventId);
+        Assert.Equal(42f, GameAnalytics.RecordedEvents.Single(e => e.EventId == "Death:L2:Crash").Value);
+        Assert.Equal(0, Count(GAProgressionStatus.Complete));
+        Assert.Same(Gc.deathMusic, GameObject.Find("Music Object").GetComponent<AudioSource>().clip);
+        Engine.Run(1);
+        Assert.Single(Object.FindObjectsOfType<Transform>().Where(t => t.name == "GameOverScreen(Clone)"));
+    }
+}
