@@ -376,4 +376,121 @@ public class FlowTests : GameTest {
         Engine.Run(1);
         Assert.Single(Object.FindObjectsOfType<Transform>().Where(t => t.name == "GameOverScreen(Clone)"));
     }
+
+    static AudioController Audio(int pool) {
+        Engine.Build(() => {
+            Scenes.MainCamera(false);
+            Make<Events>();
+            var a = Make<AudioController>();
+            a.numOfPooledSources = pool;
+            a.uiGroup = new UnityEngine.Audio.AudioMixerGroup();
+        });
+        return AudioController.instance;
+    }
+
+    [Fact] // J103
+    public void PooledSoundsAreFreedWhenTheyEndAndLoopsWhenStopped() {
+        AudioController a = Audio(2);
+        AudioClip three = Build.Sound("Three", 3), five = Build.Sound("Five", 5);
+        AudioSource first = a.Play(three);
+        a.Play(three);
+        Assert.Equal("Audio Object 2", a.Play(Build.Sound("One", 1)).name);
+        Engine.Run(2.9f);
+        Assert.True(first.isPlaying);
+        Engine.Run(0.2f);
+        Assert.False(first.isPlaying);
+
+        AudioSource loop = a.Play(three, null, true);
+        Engine.Run(5);
+        Assert.True(loop.isPlaying);
+        a.StopLoop(loop);
+        Assert.False(loop.isPlaying);
+        for (int i = 0; i < 3; i++) a.Play(three);
+        Assert.Null(GameObject.Find("Audio Object 3"));
+
+        AudioSource said = a.PlayDialogue(five);
+        Engine.Run(0.1f);
+        AudioSource next = a.PlayDialogue(five);
+        Engine.Run(0.55f);
+        Assert.Equal(0f, said.volume);
+        Assert.Equal(1f, next.volume);
+    }
+
+    [Fact] // J103
+    public void MutingReachesPlayingAndLaterSoundsAndPitchSetsTheLength() {
+        AudioController a = Audio(3);
+        AudioClip three = Build.Sound("Three", 3);
+        AudioSource playing = a.Play(three, null, true);
+        a.MuteSounds();
+        Assert.True(playing.mute);
+        Assert.True(a.Play(three).mute);
+        Assert.Equal("Muted", a.uiGroup.audioMixer.CurrentSnapshot.name);
+        a.UnMuteSounds();
+        Assert.False(playing.mute);
+
+        AudioSource fast = a.Play(three, Vector3.zero, false, 1.5f);
+        Assert.Null(fast.transform.parent);
+        Engine.Run(1.9f);
+        Assert.True(fast.isPlaying);
+        Engine.Run(0.2f);
+        Assert.False(fast.isPlaying);
+        Assert.Equal(2.95f, a.Play(three, null, false, -1).time, 3);
+    }
+
+    [Fact] // J104
+    public void AmbientSoundsStartOnceWhenTheLevelPlays() {
+        Scenes.Register();
+        Engine.LoadScene("L1");
+        AudioClip hum = Build.Sound("Hum", 2);
+        FactorySound factory = null;
+        Engine.Build(() => {
+            var ambient = Make<SoundSource>();
+            ambient.audioClip = hum;
+            ambient.ambientSound = ambient.loop = true;
+            ambient.volume = 0.4f;
+            ambient.pitch = 1.2f;
+            factory = Make<FactorySound>();
+            factory.elevatorSound = Build.Sound("Elevator", 1);
+        });
+        System.Func<AudioSource[]> humming = () => Object.FindObjectsOfType<AudioSource>().Where(s => s.clip == hum && s.isPlaying).ToArray();
+        Engine.Step();
+        factory.PlayElevatorSound();
+        Assert.Empty(humming());
+        Assert.DoesNotContain(Object.FindObjectsOfType<AudioSource>(), s => s.clip == factory.elevatorSound);
+
+        Assert.True(Engine.RunUntil(() => Gc.gameState == GameState.Playing, 3));
+        AudioSource loop = humming().Single();
+        Assert.True(loop.loop);
+        Assert.Equal(new[] { 0.4f, 1.2f }, new[] { loop.volume, loop.pitch });
+        Gc.SetGameState(GameState.Playing);
+        Assert.Single(humming());
+        factory.PlayElevatorSound();
+        Assert.Equal(0.15f, Object.FindObjectsOfType<AudioSource>().Single(s => s.clip == factory.elevatorSound).volume);
+    }
+
+    [Fact] // J104
+    public void AnEngineSoundGoesBackToThePoolWhenItsOwnerDies() {
+        Level("L1");
+        GroundCrawler truck = null;
+        EngineSound engine = null;
+        Engine.Build(() => {
+            truck = Make<GroundCrawler>();
+            Build.Looks(truck.gameObject, "Truck", 2, 1);
+            Build.Body(truck.gameObject, true);
+            truck.hitPoints = 1;
+            truck.scoreTextPrefab = Prefabs.ScoreText;
+            engine = truck.gameObject.AddComponent<EngineSound>();
+            engine.audioClip = Build.Sound("Engine", 2);
+            engine.loop = true;
+        });
+        Engine.Run(3);
+        AudioSource source = engine.source;
+        Assert.True(source.isPlaying);
+        truck.ApplyDamage(new Damage { type = DamageType.Bomb, strength = 1, owner = Gc.zeppelin.gameObject });
+        Engine.Step();
+        Assert.False(truck);
+        Assert.True(source);
+        Assert.False(source.isPlaying);
+        Assert.Null(source.transform.parent);
+    }
 }

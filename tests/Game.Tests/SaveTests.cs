@@ -1,0 +1,205 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Serialization;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class SaveTests : GameTest {
+    static GameController Gc { get { return GameController.instance; } }
+
+    string SaveFile { get { return Path.Combine(dataPath, "savegame.dat"); } }
+    string CloudFile { get { return Path.Combine(dataPath, "GooglePlayGames", "SavedGames", "local-player", "savegame"); } }
+
+    static void Quiet() {
+        Engine.AddScene("Quiet", Scenes.Persistent);
+        Engine.LoadScene("Quiet");
+        Engine.Run(0.1f);
+    }
+
+    static EncryptedSaveData Read(string text) {
+        bool imported = false;
+        return SettingsHandler.DeserializeSaveGame(text, ref imported).save;
+    }
+
+    static string Container(EncryptedSaveData save, DateTime time) {
+        save.timestamp = time;
+        return SettingsHandler.SerializeSaveGame(new SaveGameContainerV2 { version = 2, save = save });
+    }
+
+    static EncryptedSaveData Progress(int score, params string[] powerups) {
+        var save = new EncryptedSaveData();
+        save.levels.Add(new SavedLevelData { sceneName = "L1", score = score, bananas = new bool[5] });
+        save.unlockedPowerups.AddRange(powerups);
+        return save;
+    }
+
+    void Write(string file, string text) {
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, text);
+    }
+
+    [Fact] // J8
+    public void PreferencesStartAtTheirDefaultsAndKeepWhatIsSaved() {
+        Quiet();
+        SettingsHandler s = Gc.settings;
+        Assert.Equal(new[] { 0.75f, 1f, 1f, 0.5f }, new[] { s.Volume, s.MusicVolume, s.DialogueVolume, s.ControlOpacity });
+        Assert.All(new[] { s.PlaySounds, s.PlayMusic, s.ShowDialogueText, s.PlayDialogueVoice, s.FloatingStick, s.FloatingBombButton }, Assert.True);
+        Assert.False(s.SkipSignIn);
+
+        s.Volume = 0.3f;
+        s.PlayMusic = false;
+        s.FloatingBombButton = false;
+        s.ControlOpacity = 0.7f;
+        s.SaveGameName = "slot2";
+        s.SavePreferences();
+        PlayerPrefs.Reload();
+        var again = new SettingsHandler();
+        again.Load();
+        Assert.Equal(2, PlayerPrefs.GetInt("SaveVersion"));
+        Assert.Equal(new[] { 0.3f, 0.7f }, new[] { again.Volume, again.ControlOpacity });
+        Assert.False(again.PlayMusic || again.FloatingBombButton);
+        Assert.True(again.FloatingStick);
+        Assert.Equal("slot2", again.SaveGameName);
+    }
+
+    [Fact] // J10
+    public void ScoresAreKeptOnlyWhenBetterUnlessForced() {
+        Quiet();
+        SettingsHandler s = Gc.settings;
+        Assert.Equal(2, s.SavedGame.version);
+        Assert.Empty(s.SavedGame.save.levels);
+        Assert.True(s.SetLevelScore("L1", 1200));
+        Assert.False(s.SetLevelScore("L1", 1200));
+        Assert.False(s.SetLevelScore("L1", 900));
+        Assert.True(s.SetLevelScore("L1", 900, true, true));
+        string text = File.ReadAllText(SaveFile);
+        Assert.Contains("<data>", text);
+        Assert.DoesNotContain("L1", text);
+        Assert.Equal(900, Read(text).levels.Single().score);
+    }
+
+    [Fact] // J10
+    public void ProgressRulesOfTheSaveFile() {
+        Write(SaveFile, "not a save");
+        Quiet();
+        SettingsHandler s = Gc.settings;
+        Assert.Equal(2, s.SavedGame.version);
+        Assert.Empty(s.SavedGame.save.levels);
+        Assert.True(s.SetLevelScore("L2", 50, false));
+        Assert.Equal("not a save", File.ReadAllText(SaveFile));
+        Assert.Equal(new bool[5], s.GetLevelBananas("L9"));
+        Assert.False(s.CheckBanana("L9", 2));
+        s.SetLevelBananas("L9", new[] { true, true, true, true, true });
+        s.SetLevelBananas("L2", new[] { true, false, true, false, false });
+        Assert.Equal(2, s.GetTotalBananas());
+        Assert.True(s.CheckBanana("L2", 2));
+        Assert.Equal(2, Read(File.ReadAllText(SaveFile)).levels.Single().bananas.Count(b => b));
+
+        Assert.Equal("mega", s.UnlockPowerup(2).id);
+        Assert.Null(s.UnlockPowerup(2));
+        Assert.Equal(5, s.BananasToNextPowerup());
+        Assert.Equal("shrapnel", s.UnlockPowerup(5).id);
+        Assert.Equal(new[] { "mega", "shrapnel" }, s.UnlockedPowerups.Select(p => p.id));
+        Assert.False(s.PowerupUsed("mega"));
+        Assert.True(s.PowerupUsed("mega"));
+        EncryptedSaveData saved = Read(File.ReadAllText(SaveFile));
+        Assert.Equal(new[] { "mega", "shrapnel" }, saved.unlockedPowerups);
+        Assert.Equal(new[] { "mega" }, saved.usedPowerups);
+    }
+
+    [Fact] // J11
+    public void AVersionOneSaveIsImportedAndRewritten() {
+        var v1 = new SaveGameContainer { version = 1, timestamp = DateTime.Now, tutorialPlayed = true, lastPlayedLevelIndex = 3 };
+        v1.levels.Add(new SavedLevelData { sceneName = "L1", score = 50, bananas = new[] { true, false, false, false, false } });
+        var xml = new StringBuilder();
+        using (var w = new StringWriter(xml)) new XmlSerializer(typeof(SaveGameContainer)).Serialize(w, v1);
+        Write(SaveFile, xml.ToString());
+        Quiet();
+        EncryptedSaveData save = Gc.settings.SavedGame.save;
+        Assert.Equal(2, Gc.settings.SavedGame.version);
+        Assert.True(save.tutorialPlayed && save.analyticsEnabled);
+        Assert.Equal(3, save.lastPlayedLevelIndex);
+        Assert.Equal(50, Gc.settings.GetLevelScore("L1"));
+        string text = File.ReadAllText(SaveFile);
+        Assert.Contains("<data>", text);
+        Assert.Equal(50, Read(text).levels.Single().score);
+    }
+
+    static Transform Options() { return GameObject.Find("OptionsPanel/OptionsBgPanel/ScrollView/OptionsContent").transform; }
+
+    static void Answer(string button) {
+        Options().Find("ResetSaveButton").GetComponent<Button>().onClick.Invoke();
+        Engine.Run(0.4f);
+        GameObject.Find("ResetConfirmDialog(Clone)/ResetDialog/" + button).GetComponent<Button>().onClick.Invoke();
+    }
+
+    [Fact] // J12
+    public void ResetEmptiesTheSaveAndTheCloudCopyCancelKeepsIt() {
+        Scenes.Register();
+        Engine.LoadScene("MainMenu");
+        Engine.Run(1);
+        Gc.settings.SetLevelScore("L1", 500);
+        Gc.settings.TutorialPlayed = true;
+        Engine.Run(0.1f);
+
+        Answer("CancelButton");
+        Engine.Run(0.3f);
+        Assert.Null(GameObject.Find("ResetConfirmDialog(Clone)"));
+        Assert.Equal(500, Gc.settings.GetLevelScore("L1"));
+
+        Answer("ResetButton");
+        Engine.Run(0.2f);
+        Assert.Equal(500, Gc.settings.GetLevelScore("L1"));
+        Engine.Run(0.1f);
+        Assert.Null(GameObject.Find("ResetConfirmDialog(Clone)"));
+        Assert.Equal(0, Gc.settings.GetLevelScore("L1"));
+        Assert.False(Gc.settings.TutorialPlayed);
+        Assert.Empty(Read(File.ReadAllText(SaveFile)).levels);
+        Assert.Empty(Read(File.ReadAllText(CloudFile)).levels);
+    }
+
+    [Fact] // J106
+    public void ANewerCloudSaveIsAdopted() {
+        var cloud = Progress(700, "shrapnel");
+        cloud.analyticsEnabled = false;
+        Write(CloudFile, Container(cloud, DateTime.Now.AddHours(1)));
+        Write(SaveFile, Container(Progress(100), DateTime.Now));
+        Scenes.Register();
+        Engine.LoadScene("SplashScreen");
+        int changes = 0;
+        Gc.settings.onSaveGameChanged += () => changes++;
+        GameObject analytics = UnityEngine.Object.FindObjectOfType<SplashScreen>().analytics;
+        Engine.Run(0.3f);
+        Assert.Equal(700, Gc.settings.GetLevelScore("L1"));
+        Assert.Equal(new[] { "shrapnel" }, Gc.settings.UnlockedPowerups.Select(p => p.id));
+        Assert.Equal(1, changes);
+        Assert.False(Gc.settings.AnalyticsEnabled);
+        Assert.False(analytics.activeSelf);
+    }
+
+    [Fact] // J106
+    public void AnOlderOrEmptyCloudSaveGetsTheLocalOne() {
+        Write(SaveFile, Container(Progress(100), DateTime.Now));
+        Quiet();
+        Assert.Equal(100, Gc.settings.GetLevelScore("L1"));
+        Assert.Equal(100, Read(File.ReadAllText(CloudFile)).levels.Single().score);
+
+        Write(CloudFile, Container(Progress(700), DateTime.Now.AddHours(-1)));
+        Gc.settings.SetLevelScore("L1", 200);
+        CloudSaveManager.Instance.ChooseGPSave();
+        Engine.Run(0.1f);
+        Assert.Equal(200, Gc.settings.GetLevelScore("L1"));
+        Assert.Equal(200, Read(File.ReadAllText(CloudFile)).levels.Single().score);
+    }
+
+    [Fact] // J106
+    public void NoSaveAnywhereStartsAnEmptyOne() {
+        Quiet();
+        Assert.Null(CloudSaveManager.Instance.GetCloudSave());
+        Assert.Equal(2, Gc.settings.SavedGame.version);
+        Assert.Empty(Gc.settings.SavedGame.save.levels);
+    }
+}
