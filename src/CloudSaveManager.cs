@@ -134,12 +134,12 @@ public class CloudSaveManager : MonoBehaviour
 
 	/// <summary>
 	/// Holds the container as the cloud's copy and writes it to the saved game while signed in; a
-	/// write made before the game is open goes up once it is.
+	/// write made before the game is open goes up once it is. HasValidData is left as the last read
+	/// set it, so that a local save sent up is not taken for a cloud save to adopt.
 	/// </summary>
 	public void UpdateCloudSave(SaveGameContainerV2 data, bool isReset)
 	{
 		cloudSave = data;
-		hasValidData = true;
 		if (!initialized)
 		{
 			return;

@@ -14,6 +14,7 @@ public class LeaderboardPanel : MonoBehaviour
 
 	private int level;
 	private SocialManager.LeaderboardScope scope = SocialManager.LeaderboardScope.All;
+	private int lastRequest;
 
 	public void Show(int levelNumber)
 	{
@@ -52,8 +53,10 @@ public class LeaderboardPanel : MonoBehaviour
 			Destroy(row.gameObject);
 		}
 		emptyText.gameObject.SetActive(false);
+		int request = ++lastRequest;
 		GameController.instance.Social.GetScores(level, scope, (success, scores) => {
-			if (this == null)
+			// An answer to an earlier tab or level, or to a panel since destroyed, is dropped.
+			if (this == null || request != lastRequest)
 			{
 				return;
 			}

@@ -9,14 +9,14 @@ using Xunit;
 public class FlowTests : GameTest {
     static GameController Gc { get { return GameController.instance; } }
 
-    static void Level(string scene) {
+    internal static void Level(string scene) {
         Scenes.Register();
         Engine.LoadScene(scene);
         Assert.True(Engine.RunUntil(() => Gc.gameState == GameState.Playing && !Gc.loadingScreen.enabled, 3));
     }
 
     // A scene with only the objects every scene holds, registered after the game's scenes.
-    static void Quiet(string name = "Quiet") {
+    internal static void Quiet(string name = "Quiet") {
         Engine.AddScene(name, Scenes.Persistent);
         Engine.LoadScene(name);
         Engine.Step();
@@ -254,12 +254,12 @@ public class FlowTests : GameTest {
         Assert.Equal(before + 150, Gc.score);
     }
 
-    static void CrossTheLine() {
+    internal static void CrossTheLine() {
         Gc.zeppelin.transform.position = new Vector3(Object.FindObjectOfType<LevelEnd>().transform.position.x - 1, 8, 0);
         Assert.True(Engine.RunUntil(() => Gc.gameState == GameState.Ended, 2));
     }
 
-    static Transform Debrief() {
+    internal static Transform Debrief() {
         Transform screen = UICanvas.Instance.transform.Find("LevelEndCanvas(Clone)");
         Assert.False(screen.gameObject.activeSelf);
         Assert.True(Engine.RunUntil(() => screen.gameObject.activeSelf, 3));
@@ -374,7 +374,7 @@ public class FlowTests : GameTest {
         Assert.Equal(0, Count(GAProgressionStatus.Complete));
         Assert.Same(Gc.deathMusic, GameObject.Find("Music Object").GetComponent<AudioSource>().clip);
         Engine.Run(1);
-        Assert.Single(Object.FindObjectsOfType<Transform>().Where(t => t.name == "GameOverScreen(Clone)"));
+        Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "GameOverScreen(Clone)");
     }
 
     static AudioController Audio(int pool) {

@@ -183,16 +183,23 @@ public class SaveTests : GameTest {
     [Fact] // J106
     public void AnOlderOrEmptyCloudSaveGetsTheLocalOne() {
         Write(SaveFile, Container(Progress(100), DateTime.Now));
-        Quiet();
+        Engine.AddScene("Quiet", Scenes.Persistent);
+        Engine.LoadScene("Quiet");
+        int changes = 0;
+        Gc.settings.onSaveGameChanged += () => changes++;
+        Engine.Run(0.1f);
+        Assert.Equal(0, changes);
         Assert.Equal(100, Gc.settings.GetLevelScore("L1"));
         Assert.Equal(100, Read(File.ReadAllText(CloudFile)).levels.Single().score);
 
-        Write(CloudFile, Container(Progress(700), DateTime.Now.AddHours(-1)));
         Gc.settings.SetLevelScore("L1", 200);
+        Engine.Run(0.1f);
+        Write(CloudFile, Container(Progress(700), DateTime.Now.AddHours(-1)));
         CloudSaveManager.Instance.ChooseGPSave();
         Engine.Run(0.1f);
         Assert.Equal(200, Gc.settings.GetLevelScore("L1"));
         Assert.Equal(200, Read(File.ReadAllText(CloudFile)).levels.Single().score);
+        Assert.Equal(0, changes);
     }
 
     [Fact] // J106
