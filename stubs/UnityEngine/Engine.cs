@@ -384,27 +384,7 @@ namespace UnityEngine {
         internal static void DestroyNow(Object o) {
             if (o.destroyed) return;
             if (o is GameObject g) {
-                List<GameObject> tree = Subtree(g);
-                foreach (GameObject x in tree) {
-                    foreach (Component c in x.components.ToArray()) {
-                        if (c is MonoBehaviour mb && mb.enabledSent) {
-                            mb.enabledSent = false;
-                            Send(mb, "OnDisable");
-                        }
-                    }
-                }
-                foreach (GameObject x in tree) {
-                    foreach (Component c in x.components.ToArray()) {
-                        if (c is MonoBehaviour mb && mb.awoken) Send(mb, "OnDestroy");
-                    }
-                }
-                foreach (GameObject x in tree) {
-                    foreach (Component c in x.components) Forget(c);
-                    x.destroyed = true;
-                    sceneObjects.Remove(x);
-                }
-                Transform p = g.transform.parentTransform;
-                if (p != null) p.children.Remove(g.transform);
+                DestroyTrees(new[] { g });
             }
             else if (o is Component c) {
                 if (c is Transform) {
@@ -423,6 +403,28 @@ namespace UnityEngine {
             }
             else {
                 o.destroyed = true;
+            }
+        }
+
+        /// <summary>Destroys object trees together, as a scene unload does: every behaviour is disabled,
+        /// then every one gets OnDestroy, and only then are the objects gone.</summary>
+        static void DestroyTrees(IEnumerable<GameObject> roots) {
+            List<GameObject> all = roots.Where(r => !r.destroyed).SelectMany(Subtree).ToList();
+            foreach (MonoBehaviour mb in all.SelectMany(x => x.components.ToArray()).OfType<MonoBehaviour>()) {
+                if (mb.enabledSent) {
+                    mb.enabledSent = false;
+                    Send(mb, "OnDisable");
+                }
+            }
+            foreach (MonoBehaviour mb in all.SelectMany(x => x.components.ToArray()).OfType<MonoBehaviour>()) {
+                if (mb.awoken) Send(mb, "OnDestroy");
+            }
+            foreach (GameObject x in all) {
+                foreach (Component c in x.components) Forget(c);
+                x.destroyed = true;
+                sceneObjects.Remove(x);
+                Transform p = x.transform.parentTransform;
+                if (p != null && !p.gameObject.destroyed) p.children.Remove(x.transform);
             }
         }
 
@@ -672,7 +674,7 @@ namespace UnityEngine {
         }
 
         static void LoadSceneNow(int index) {
-            foreach (GameObject g in SceneObjects().Where(g => g.transform.parent == null && !g.dontDestroyOnLoad).ToArray()) DestroyNow(g);
+            DestroyTrees(SceneObjects().Where(g => g.transform.parent == null && !g.dontDestroyOnLoad).ToArray());
             bool first = !anySceneLoaded;
             anySceneLoaded = true;
             Application.loadedLevelValue = index;
