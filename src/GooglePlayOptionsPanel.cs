@@ -27,9 +27,14 @@ public class GooglePlayOptionsPanel : MonoBehaviour
 		SocialManager.Instance().Authenticate(success => UpdatePanel(true));
 	}
 
+	/// <summary>
+	/// Signing out is remembered, so the next start does not sign in again until the player does.
+	/// </summary>
 	public void OnSignOut()
 	{
 		SocialManager.Instance().SignOut();
+		GameController.instance.settings.SkipSignIn = true;
+		GameController.instance.settings.SavePreferences();
 		UpdatePanel(true);
 	}
 }

@@ -27,32 +27,55 @@ public class LevelsPanel : SlidablePanel
 		objectiveLayout.Initialize();
 		briefingPanel.SetActive(false);
 		BuildButtons();
+		// A save adopted from the cloud, after signing in from Options, can change scores and locks.
+		GameController.instance.settings.onSaveGameChanged += UpdateButtons;
+	}
+
+	public void OnDestroy()
+	{
+		if (GameController.instance != null && GameController.instance.settings != null)
+		{
+			GameController.instance.settings.onSaveGameChanged -= UpdateButtons;
+		}
 	}
 
 	// Level 0 is the main menu and the last entry the tutorial, so neither gets a button.
 	void BuildButtons()
 	{
-		GameController controller = GameController.instance;
-		List<LevelDescription> levels = controller.LevelData;
-		int totalBananas = controller.settings.GetTotalBananas();
+		List<LevelDescription> levels = GameController.instance.LevelData;
 		buttons = new List<Button>();
 		for (int i = 1; i < levels.Count - 1; i++)
 		{
-			LevelDescription level = levels[i];
 			GameObject go = Instantiate(levelButtonPrefab);
 			go.transform.SetParent(buttonContent, false);
-
-			bool locked = !controller.levelsUnlockedDebug && (!level.isEnabled || totalBananas < level.bananasToUnlock);
-			go.transform.Find("Title").GetComponent<Text>().text = LanguageManager.Instance.GetTextValue(level.title);
-			go.transform.Find("Score").GetComponent<Text>().text = controller.settings.GetLevelScore(level.sceneName).ToString();
-			go.transform.Find("Bananas").GetComponent<Text>().text = controller.settings.GetNumberOfBananas(level.sceneName) + "/5";
-			go.transform.Find("Lock").gameObject.SetActive(locked);
+			go.GetComponent<Image>().sprite = levels[i].levelButtonImage;
+			go.transform.Find("Title").GetComponent<Text>().text = LanguageManager.Instance.GetTextValue(levels[i].title);
 
 			Button button = go.GetComponent<Button>();
-			button.interactable = !locked;
 			int index = i;
 			button.onClick.AddListener(() => SelectLevel(index, true));
 			buttons.Add(button);
+		}
+		UpdateButtons();
+	}
+
+	/// <summary>
+	/// Shows each level's best score and bananas, and locks it until the player has the bananas it
+	/// needs.
+	/// </summary>
+	void UpdateButtons()
+	{
+		GameController controller = GameController.instance;
+		int totalBananas = controller.settings.GetTotalBananas();
+		for (int i = 0; i < buttons.Count; i++)
+		{
+			LevelDescription level = controller.LevelData[i + 1];
+			Transform go = buttons[i].transform;
+			bool locked = !controller.levelsUnlockedDebug && (!level.isEnabled || totalBananas < level.bananasToUnlock);
+			go.Find("Score").GetComponent<Text>().text = controller.settings.GetLevelScore(level.sceneName).ToString();
+			go.Find("Bananas").GetComponent<Text>().text = controller.settings.GetNumberOfBananas(level.sceneName) + "/5";
+			go.Find("Lock").gameObject.SetActive(locked);
+			buttons[i].interactable = !locked;
 		}
 	}
 
