@@ -166,9 +166,9 @@ public class LightningShieldPowerup : Powerup
 
 			lightning.Strike(0.25f + Random.Range(-0.08f, 0.08f));
 
-			// Vector2.Angle is unsigned (0..180), so it cannot tell a target on the left from one
-			// on the right.
+			// Vector2.Angle is unsigned (0..180), so the target's side gives the sign.
 			float angle = Vector2.Angle(target.transform.position - zeppelin.transform.position, new Vector3(0, -1));
+			if (target.transform.position.x < zeppelin.transform.position.x) angle = -angle;
 			lightning.transform.rotation = Quaternion.Euler(0, 0, angle);
 
 			damageable.ApplyDamage(new Damage() {type = DamageType.Bomb, owner = zeppelin.gameObject, position = target.transform.position,

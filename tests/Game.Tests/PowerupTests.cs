@@ -1,0 +1,222 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Build;
+
+public class PowerupTests : GameTest {
+    static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+    static Zeppelin Zeppelin { get { return GameController.instance.zeppelin; } }
+    static string SavePath { get { return Path.Combine(Application.persistentDataPath, "savegame.dat"); } }
+
+    static void WriteSave(Action<EncryptedSaveData> edit) {
+        var c = new SaveGameContainerV2 { version = 2 };
+        c.save.timestamp = DateTime.Now;
+        edit(c.save);
+        Directory.CreateDirectory(Application.persistentDataPath);
+        File.WriteAllText(SavePath, SettingsHandler.SerializeSaveGame(c));
+    }
+
+    /// <summary>A power-up as a level holds it: under a holder, beside the balloon it hangs from.</summary>
+    static GameObject Prefab<T>(string id, Action<T> set = null) where T : Powerup {
+        return Engine.Prefab("Powerup." + id, g => {
+            var balloon = Obj("Balloon", g.transform, 0, 3);
+            Add<Balloon>(balloon, b => {
+                b.basePointValue = 25;
+                b.scoreTextPrefab = Prefabs.ScoreText;
+                b.balloonExplosion = Prefabs.SmallExplosion;
+            });
+            Body(balloon, true);
+            Box(balloon, 1, 1, true);
+            var p = Obj("Powerup", g.transform);
+            Layer(p, "Default", "powerup");
+            Looks(p, "Powerup." + id);
+            Obj("Rope", p.transform);
+            Box(p, 1, 1);
+            Body(p, true);
+            p.AddComponent<HingeJoint2D>().connectedBody = balloon.GetComponent<Rigidbody2D>();
+            Add<T>(p, u => {
+                u.powerupId = id;
+                u.duration = 2;
+                u.pickupSounds = new AudioClip[0];
+                if (set != null) set(u);
+            });
+        });
+    }
+
+    static GameObject MegaPrefab { get { return Prefab<MegaBombPowerup>("mega", m => m.explosionAnim = Prefabs.Explosion); } }
+
+    /// <summary>A power-up already used once, so it starts without its help dialog.</summary>
+    static T Activate<T>(string id, Action<T> set = null) where T : Powerup {
+        GameController.instance.settings.PowerupUsed(id);
+        T p = Place<T>(Prefab(id, set), Zeppelin.transform.position + new Vector3(0, 20, 0));
+        p.Activate();
+        return p;
+    }
+
+    static Target House(float x, float y) {
+        GameObject h = null;
+        Engine.Build(() => h = (GameObject)UnityEngine.Object.Instantiate(Prefabs.House, new Vector3(x, y, 0), Quaternion.identity));
+        return h.GetComponent<Target>();
+    }
+
+    /// <summary>Level 1, its power-up prefabs handed to Resources as the data names them.</summary>
+    static void Level(Action<EncryptedSaveData> save = null) {
+        WriteSave(s => { if (save != null) save(s); });
+        Scenes.Register();
+        Engine.AddResource("Powerup.Mega", MegaPrefab);
+        Engine.LoadScene("L1");
+        GameController.instance.selectedLevel = 1;
+        Assert.True(Engine.RunUntil(() => GameController.instance.gameState == GameState.Playing, 3));
+    }
+
+    static T Place<T>(GameObject prefab, Vector2 at) where T : Powerup {
+        GameObject holder = null;
+        Engine.Build(() => holder = (GameObject)UnityEngine.Object.Instantiate(prefab, at, Quaternion.identity));
+        Engine.Step();
+        return holder.GetComponentInChildren<T>();
+    }
+
+    [Fact] // J45
+    public void PowerupSpawnsAndPickingItUpRunsItsTimer() {
+        Level(s => s.unlockedPowerups.Add("mega"));
+        float x = Zeppelin.transform.position.x + 8;
+        Engine.Build(() => Add<PowerupGenerator>(Obj("PowerupGenerator"), g => g.areas = new System.Collections.Generic.List<PowerupArea> {
+            new PowerupArea { rect = new Rect(x, 8, 10, 0), chanceOfPowerup = 1 } }));
+        Engine.Step();
+        var p = Find<MegaBombPowerup>();
+        Assert.InRange(p.transform.position.x, x, x + 10);
+        Assert.True(Engine.RunUntil(() => Zeppelin.activePowerup == p, 5));
+        Engine.Run(0.3f);
+        Assert.Equal(0f, Time.timeScale);
+        var help = Find<PowerupHelpDialog>();
+        Assert.Equal("You got <color=#e19c14>Mega Bomb</color>!", help.transform.Find("Panel/PickupText").GetComponent<Text>().text);
+        help.transform.Find("Panel/OkButton").GetComponent<Button>().onClick.Invoke();
+        Engine.Run(0.05f);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(UICanvas.Instance.powerupPanel.activeSelf);
+        Engine.Run(1f);
+        Assert.Equal(0.5f, UICanvas.Instance.powerupDurationGauge.fillAmount, 1);
+        Engine.Run(1.05f);
+        Assert.Null(Zeppelin.activePowerup);
+        Assert.False(UICanvas.Instance.powerupPanel.activeSelf);
+        Assert.Null(Find<PowerupHelpDialog>());
+    }
+
+    [Fact] // J45
+    public void BombKnocksThePowerupOffItsBalloonAndASecondPickupEndsTheFirst() {
+        Level();
+        var p = Place<MegaBombPowerup>(MegaPrefab, Zeppelin.transform.position + new Vector3(10, 10, 0));
+        Engine.Build(() => ObjectPool.GetObject(Prefabs.NormalBomb, p.transform.position));
+        Engine.Step();
+        Assert.Null(p.GetComponent<HingeJoint2D>());
+        var mega = Activate<MegaBombPowerup>("mega", m => m.explosionAnim = Prefabs.Explosion);
+        Engine.Step();
+        var shrapnel = Activate<ShrapnelBombPowerup>("shrapnel");
+        Engine.Step();
+        Assert.Equal(shrapnel, Zeppelin.activePowerup);
+        Assert.Equal(BombType.Shrapnel, Zeppelin.ActiveBombType);
+        Assert.True(UICanvas.Instance.powerupPanel.activeSelf);
+        Engine.Run(2.1f);
+        Assert.Equal(BombType.Normal, Zeppelin.ActiveBombType);
+    }
+
+    [Fact] // J46
+    public void BananasUnlockPowerupsOneAtATimeInDataOrder() {
+        WriteSave(s => s.levels.Add(new SavedLevelData { sceneName = "L1", score = 1, bananas = new[] { true, true, true, false, false } }));
+        var settings = new SettingsHandler();
+        settings.Load();
+        Assert.Equal("mega", settings.UnlockPowerup(12).id);
+        Assert.Equal("shrapnel", settings.UnlockPowerup(12).id);
+        Assert.Equal("shield", settings.UnlockPowerup(12).id);
+        Assert.Null(settings.UnlockPowerup(12));
+        Assert.Equal(15, settings.BananasToNextPowerup());
+        Assert.False(settings.PowerupUsed("mega"));
+        Assert.True(settings.PowerupUsed("mega"));
+        var reloaded = new SettingsHandler();
+        reloaded.Load();
+        Assert.Equal(new[] { "mega", "shrapnel", "shield" }, reloaded.UnlockedPowerups.Select(d => d.id));
+        Assert.True(reloaded.PowerupUsed("mega"));
+        reloaded.SetLevelBananas("L1", new[] { true, true, true, true, true });
+        for (int i = 2; i <= 8; i++) {
+            reloaded.SetLevelScore("L" + i, 1);
+            reloaded.SetLevelBananas("L" + i, new[] { true, true, true, true, true });
+        }
+        Assert.Equal(-1, reloaded.BananasToNextPowerup());
+    }
+
+    [Fact] // J49
+    public void MegaAndShrapnelSwapTheBombForTheirDuration() {
+        Level();
+        Activate<MegaBombPowerup>("mega", m => m.explosionAnim = Prefabs.Explosion);
+        Assert.Equal(BombType.Mega, Zeppelin.ActiveBombType);
+        Engine.Run(2.1f);
+        Assert.Equal(BombType.Normal, Zeppelin.ActiveBombType);
+        Zeppelin.SelectBomb(BombType.Bouncy);
+        Activate<ShrapnelBombPowerup>("shrapnel");
+        Assert.Equal(BombType.Shrapnel, Zeppelin.ActiveBombType);
+        InControl.InputManager.ActiveDevice.Action1.SetPressed(true);
+        Engine.Run(2.1f);
+        Assert.Equal(BombType.Bouncy, Zeppelin.ActiveBombType);
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<ShrapnelBomb>(), b => b.gameObject.activeSelf);
+    }
+
+    LightningShieldPowerup Shield(float chargeSpeed) {
+        Engine.Build(() => Add<Light>(Obj("Directional light")));
+        var bolt = Engine.Prefab("Lightning", g => {
+            g.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+            g.AddComponent<Lightning>();
+        });
+        var glow = Engine.Prefab("LightningShield", g => Looks(g, "Shield", 4, 3));
+        return Activate<LightningShieldPowerup>("shield", l => {
+            l.baseChargeSpeed = chargeSpeed;
+            l.shotChargeBonus = 1;
+            l.shotTimeDecrease = 2;
+            l.maxLightningRange = 30;
+            l.lightningPrefab = bolt;
+            l.lightningShieldPrefab = glow;
+            l.lightningSounds = new[] { Sound("Zap") };
+            l.shieldSound = Sound("Hum", 2);
+        });
+    }
+
+    [Fact] // J50
+    public void LightningShieldStrikesATargetInViewAndShrugsOffLightningAndShots() {
+        Level();
+        Vector3 z = Zeppelin.transform.position;
+        Target house = House(z.x + 6, 2);
+        Shield(2);
+        for (int i = 0; i < 4; i++) Engine.Step(0.1f);
+        Assert.False(house.IsDead);
+        Engine.Step(0.1f);
+        Assert.True(house.IsDead);
+        Assert.True(GameController.instance.score > 0);
+        Zeppelin.Die(DeathReason.Lightning);
+        var shot = Obj("Shot");
+        shot.tag = "shot";
+        Zeppelin.OnShotCollision(shot);
+        Assert.False(Zeppelin.isDead);
+        Engine.Run(0.1f);
+        Assert.Null(Zeppelin.activePowerup);
+        Zeppelin.Die(DeathReason.Lightning);
+        Assert.True(Zeppelin.isDead);
+    }
+
+    [Fact] // J50
+    public void LightningBoltIsTurnedTowardATargetOnEitherSide() {
+        Level();
+        Vector3 z = Zeppelin.transform.position;
+        Target left = House(z.x - 8, 2), right = null;
+        var shield = Shield(20);
+        Engine.Step(0.1f);
+        Assert.True(left.IsDead);
+        Transform bolt = Find<Lightning>().transform;
+        Assert.InRange(Vector3.Angle(bolt.rotation * Vector3.down, left.transform.position - Zeppelin.transform.position), 0, 1);
+        right = House(Zeppelin.transform.position.x + 8, 2);
+        Engine.Step(0.1f);
+        Assert.True(right.IsDead);
+        Assert.InRange(Vector3.Angle(bolt.rotation * Vector3.down, right.transform.position - Zeppelin.transform.position), 0, 1);
+    }
+}
