@@ -31,6 +31,14 @@ public class MenuTests : GameTest {
         File.WriteAllText(SavePath, SettingsHandler.SerializeSaveGame(c));
     }
 
+    static void AdoptCloudSave(Action<EncryptedSaveData> edit) {
+        var cloud = new SaveGameContainerV2 { version = 2 };
+        cloud.save.timestamp = DateTime.Now.AddDays(1);
+        edit(cloud.save);
+        CloudSaveManager.Instance.UpdateCloudSave(cloud, false);
+        CloudSaveManager.Instance.onCloudSaveReceived();
+    }
+
     void OpenMenu() {
         Scenes.Register();
         Engine.LoadScene("MainMenu");
@@ -204,11 +212,7 @@ public class MenuTests : GameTest {
         OpenMenu();
         var buttons = levels.buttonContent.GetComponentsInChildren<Button>();
         Assert.False(buttons[3].interactable);
-        var cloud = new SaveGameContainerV2 { version = 2 };
-        cloud.save.timestamp = DateTime.Now.AddDays(1);
-        cloud.save.levels.Add(new SavedLevelData { sceneName = "L1", score = 700, bananas = B("TTTTF") });
-        CloudSaveManager.Instance.UpdateCloudSave(cloud, false);
-        CloudSaveManager.Instance.onCloudSaveReceived();
+        AdoptCloudSave(s => s.levels.Add(new SavedLevelData { sceneName = "L1", score = 700, bananas = B("TTTTF") }));
         Assert.True(buttons[3].interactable);
         Assert.Equal("700", buttons[0].transform.Find("Score").GetComponent<Text>().text);
         Assert.Equal("4/5", buttons[0].transform.Find("Bananas").GetComponent<Text>().text);
@@ -308,5 +312,22 @@ public class MenuTests : GameTest {
         Engine.Run(1.3f);
         Assert.Equal(Vector2.zero, Pos(Find<LevelsPanel>()));
         Assert.Equal(0.25f, Find<LevelsPanel>().scrollbar.value, 3);
+    }
+
+    static string RowText(PowerupInfoRow r, string child) { return r.transform.Find(child).GetComponent<Text>().text; }
+
+    [Fact] // J47
+    public void PowerupListShowsLockedOnesWithTheirPriceAndFollowsTheSave() {
+        WriteSave(s => s.unlockedPowerups.Add("mega"));
+        OpenMenu();
+        Find<ExtrasPanel>().OnPowerupsPressed();
+        var rows = Find<PowerupInfoPanel>().GetComponentsInChildren<PowerupInfoRow>();
+        Assert.Equal(7, rows.Length);
+        Assert.Equal(780f, ((RectTransform)rows[0].transform.parent).sizeDelta.y);
+        Assert.Equal("Mega Bomb", RowText(rows[0], "Title"));
+        Assert.Equal("???", RowText(rows[2], "Title"));
+        Assert.Equal("<color=#e19c14>Unlocked at 10 bananas</color>", RowText(rows[2], "Info/Description"));
+        AdoptCloudSave(s => s.unlockedPowerups.AddRange(new[] { "mega", "shrapnel", "shield" }));
+        Assert.Equal("Lightning Shield", RowText(rows[2], "Title"));
     }
 }

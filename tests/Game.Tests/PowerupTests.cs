@@ -46,7 +46,8 @@ public class PowerupTests : GameTest {
         });
     }
 
-    static GameObject MegaPrefab { get { return Prefab<MegaBombPowerup>("mega", m => m.explosionAnim = Prefabs.Explosion); } }
+    GameObject megaPrefab;
+    GameObject MegaPrefab { get { return megaPrefab ?? (megaPrefab = Prefab<MegaBombPowerup>("mega", m => m.explosionAnim = Prefabs.Explosion)); } }
 
     /// <summary>A power-up already used once, so it starts without its help dialog.</summary>
     static T Activate<T>(string id, Action<T> set = null) where T : Powerup {
@@ -63,7 +64,7 @@ public class PowerupTests : GameTest {
     }
 
     /// <summary>Level 1, its power-up prefabs handed to Resources as the data names them.</summary>
-    static void Level(Action<EncryptedSaveData> save = null) {
+    void Level(Action<EncryptedSaveData> save = null) {
         WriteSave(s => { if (save != null) save(s); });
         Scenes.Register();
         Engine.AddResource("Powerup.Mega", MegaPrefab);
@@ -84,9 +85,10 @@ public class PowerupTests : GameTest {
         Level(s => s.unlockedPowerups.Add("mega"));
         float x = Zeppelin.transform.position.x + 8;
         Engine.Build(() => Add<PowerupGenerator>(Obj("PowerupGenerator"), g => g.areas = new System.Collections.Generic.List<PowerupArea> {
-            new PowerupArea { rect = new Rect(x, 8, 10, 0), chanceOfPowerup = 1 } }));
+            new PowerupArea { rect = new Rect(x, 8, 10, 0), chanceOfPowerup = 1 },
+            new PowerupArea { rect = new Rect(x, 8, 10, 0), chanceOfPowerup = 1, excludePowerups = new System.Collections.Generic.List<GameObject> { MegaPrefab } } }));
         Engine.Step();
-        var p = Find<MegaBombPowerup>();
+        var p = UnityEngine.Object.FindObjectsOfType<MegaBombPowerup>().Single();
         Assert.InRange(p.transform.position.x, x, x + 10);
         Assert.True(Engine.RunUntil(() => Zeppelin.activePowerup == p, 5));
         Engine.Run(0.3f);
@@ -94,15 +96,15 @@ public class PowerupTests : GameTest {
         var help = Find<PowerupHelpDialog>();
         Assert.Equal("You got <color=#e19c14>Mega Bomb</color>!", help.transform.Find("Panel/PickupText").GetComponent<Text>().text);
         help.transform.Find("Panel/OkButton").GetComponent<Button>().onClick.Invoke();
-        Engine.Run(0.05f);
+        Engine.Run(0.35f);
         Assert.Equal(1f, Time.timeScale);
+        Assert.Null(Find<PowerupHelpDialog>());
         Assert.True(UICanvas.Instance.powerupPanel.activeSelf);
-        Engine.Run(1f);
+        Engine.Run(0.7f);
         Assert.Equal(0.5f, UICanvas.Instance.powerupDurationGauge.fillAmount, 1);
         Engine.Run(1.05f);
         Assert.Null(Zeppelin.activePowerup);
         Assert.False(UICanvas.Instance.powerupPanel.activeSelf);
-        Assert.Null(Find<PowerupHelpDialog>());
     }
 
     [Fact] // J45
@@ -112,7 +114,7 @@ public class PowerupTests : GameTest {
         Engine.Build(() => ObjectPool.GetObject(Prefabs.NormalBomb, p.transform.position));
         Engine.Step();
         Assert.Null(p.GetComponent<HingeJoint2D>());
-        var mega = Activate<MegaBombPowerup>("mega", m => m.explosionAnim = Prefabs.Explosion);
+        Activate<MegaBombPowerup>("mega", m => m.explosionAnim = Prefabs.Explosion);
         Engine.Step();
         var shrapnel = Activate<ShrapnelBombPowerup>("shrapnel");
         Engine.Step();
@@ -218,5 +220,148 @@ public class PowerupTests : GameTest {
         Engine.Step(0.1f);
         Assert.True(right.IsDead);
         Assert.InRange(Vector3.Angle(bolt.rotation * Vector3.down, right.transform.position - Zeppelin.transform.position), 0, 1);
+    }
+
+    [Fact] // J51
+    public void RamHeadKeepsTheZeppelinGoingThroughCrashesAndMines() {
+        Level();
+        Activate<RamHeadPowerup>("ramhead", r => {
+            r.ramHeadAttachment = Engine.Prefab("RamHead", g => Looks(g, "RamHead"));
+            r.pickupSound = Sound("Baa");
+        });
+        var look = Zeppelin.GetComponent<SpriteRenderer>();
+        Assert.Equal(Color.red, look.color);
+        Zeppelin.Velocity = new Vector2(5, 0);
+        Engine.Step();
+        Vector2 before = Zeppelin.Velocity;
+        Zeppelin.Velocity = new Vector2(-1, 3);
+        Zeppelin.OnTerrainCollision(GameObject.Find("Terrain"));
+        Assert.Equal(before, Zeppelin.Velocity);
+        Zeppelin.Die(DeathReason.Mine);
+        Assert.False(Zeppelin.isDead);
+        Zeppelin.Die(DeathReason.Shot);
+        Assert.True(Zeppelin.isDead);
+        Assert.Equal(Color.white, look.color);
+    }
+
+    [Fact] // J52
+    public void ShrinkerShrinksAndSpeedsUpTheZeppelinUntilItRunsOut() {
+        Level();
+        Activate<ShrinkerPowerup>("shrinker", p => p.pickupSound = Sound("Shrink"));
+        Assert.Equal(new[] { 7.5f, 12f, 7.5f }, new[] { Zeppelin.horizontalAcceleration, Zeppelin.upwardAcceleration, Zeppelin.downwardAcceleration });
+        Engine.Run(1.1f);
+        Assert.Equal(0.3f, Zeppelin.transform.localScale.x, 3);
+        Engine.Run(1.1f);
+        Assert.Null(Zeppelin.activePowerup);
+        Assert.Equal(7.5f, Zeppelin.horizontalAcceleration);
+        Engine.Run(1.1f);
+        Assert.Equal(new[] { 5f, 8f, 5f }, new[] { Zeppelin.horizontalAcceleration, Zeppelin.upwardAcceleration, Zeppelin.downwardAcceleration });
+        Assert.Equal(Vector3.one, Zeppelin.transform.localScale);
+    }
+
+    static Vector2 Screen(float x, float y) { return Camera.main.WorldToScreenPoint(new Vector3(x, y, 0)); }
+
+    [Fact] // J53
+    public void GuidedMissileFliesTheDrawnPathIntoATarget() {
+        Level();
+        float x = Zeppelin.transform.position.x;
+        Target house = House(x + 15, 2);
+        var missile = Engine.Prefab("Missile", g => {
+            Looks(g, "Missile");
+            Body(g, true);
+            Box(g, 1, 0.3f, true);
+            Add<GuidedMissile>(g, m => m.explosion = Prefabs.Explosion);
+        });
+        Activate<GuidedMissilePowerup>("missile", p => {
+            p.pathRendererPrefab = Engine.Prefab("Path", g => g.AddComponent<LineRenderer>());
+            p.missilePrefab = missile;
+            p.tickSound = Sound("Tick");
+            p.whooshSound = Sound("Whoosh");
+            p.activationSound = Sound("Croak");
+        });
+        Assert.False(UICanvas.Instance.bombButton.activeSelf || InControl.TouchManager.ControlsEnabled);
+        Engine.Run(1.05f);
+        Assert.Equal(0.05f, Time.timeScale, 3);
+        InControl.TouchManager.BeginTouch(0, Screen(x + 5, 6));
+        Engine.Step();
+        InControl.TouchManager.MoveTouch(0, Screen(x + 15, 2));
+        Engine.Step();
+        var path = Find<LineRenderer>();
+        Assert.Equal(2, path.positionCount);
+        Assert.Equal(x + 15, path.GetPosition(1).x, 1);
+        InControl.TouchManager.EndTouch(0);
+        Engine.Run(0.05f);
+        var flying = Find<GuidedMissile>();
+        Assert.Equal(Camera.main.ViewportToWorldPoint(Vector3.zero).x, flying.transform.position.x, 1);
+        Assert.Equal(11f, flying.transform.position.y, 1);
+        Assert.Null(Find<LineRenderer>());
+        Assert.True(Engine.RunUntil(() => house.IsDead, 5));
+        Assert.True(GameController.instance.score > 0);
+        Assert.Null(Find<GuidedMissile>());
+        Engine.Run(1f);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(UICanvas.Instance.bombButton.activeSelf && InControl.TouchManager.ControlsEnabled);
+        Assert.Equal(BombType.Normal, Zeppelin.ActiveBombType);
+    }
+
+    [Fact] // J54
+    public void MojoShroomThrowsABombAtEachTappedSpot() {
+        Level();
+        Zeppelin.SelectBomb(BombType.Bouncy);
+        Activate<MojoShroomPowerup>("mojo", p => {
+            p.targetIndicatorPrefab = Engine.Prefab("Indicator", g => Looks(g, "Crosshair"));
+            p.tickSound = Sound("Tick");
+            p.whooshSound = Sound("Whoosh");
+        });
+        Engine.Run(1.05f);
+        Vector2 spot = new Vector2(Zeppelin.transform.position.x + 5, 2);
+        InControl.TouchManager.BeginTouch(0, Screen(spot.x, spot.y));
+        Engine.Step();
+        InControl.TouchManager.EndTouch(0);
+        Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Bomb>().Any(b => b.GetType() == typeof(Bomb) && b.gameObject.activeSelf), 4));
+        Bomb bomb = UnityEngine.Object.FindObjectsOfType<Bomb>().First(b => b.GetType() == typeof(Bomb) && b.gameObject.activeSelf);
+        Engine.Run(1f);
+        Assert.InRange(Vector2.Distance(bomb.transform.position, spot), 0, 0.5f);
+        Assert.Equal(BombType.Bouncy, Zeppelin.ActiveBombType);
+        Assert.Equal(0.3f, Zeppelin.minTimeBetweenBombs);
+    }
+
+    [Fact] // J27
+    public void BombButtonFiresOnPressOrChargesTheBouncyBomb() {
+        Level();
+        var button = UICanvas.Instance.bombButton;
+        Assert.Equal(new Vector2(1728, 162), ((RectTransform)button.transform).anchoredPosition);
+        var a = InControl.InputManager.ActiveDevice.Action1;
+        Zeppelin.SelectBomb(BombType.Bouncy);
+        a.SetPressed(true);
+        Engine.Step();
+        for (int i = 0; i < 9; i++) Engine.Step(0.0625f);
+        a.SetPressed(false);
+        Engine.Step(0.0625f);
+        BouncyBomb bouncy = UnityEngine.Object.FindObjectsOfType<BouncyBomb>().Single(b => b.gameObject.activeSelf);
+        Assert.Equal(0.5f, bouncy.bounceSpeed, 3);
+        Assert.Equal(37.5f, button.transform.Find("BouncingBombGauge/Needle").eulerAngles.z, 1);
+        Engine.Run(0.5f);
+        Zeppelin.SelectBomb(BombType.Mega);
+        a.SetPressed(true);
+        Engine.Step();
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<MegaBomb>(), b => b.gameObject.activeSelf);
+    }
+
+    [Fact] // J48
+    public void DebriefingAnnouncesTheUnlockedPowerupUntilOk() {
+        Level();
+        Zeppelin.transform.position = new Vector3(238, 8, 0);
+        Assert.True(Engine.RunUntil(() => GameObject.Find("PowerupUnlockDialog") != null, 5));
+        Transform panel = GameObject.Find("UnlockPanel").transform;
+        Assert.Equal("New power-up: <color=#e19c14>Mega Bomb</color>!", panel.Find("Description").GetComponent<Text>().text);
+        Assert.Equal("Next power-up at 5 bananas", panel.Find("NextUnlockText").GetComponent<Text>().text);
+        Assert.Equal(1920f, ((RectTransform)panel).anchoredPosition.x, 0);
+        Engine.Run(0.35f);
+        Assert.Equal(0f, ((RectTransform)panel).anchoredPosition.x, 0);
+        Assert.Equal(new[] { "mega" }, GameController.instance.settings.SavedGame.save.unlockedPowerups);
+        panel.Find("OkButton").GetComponent<Button>().onClick.Invoke();
+        Engine.Run(0.35f);
+        Assert.Null(GameObject.Find("PowerupUnlockDialog"));
     }
 }
