@@ -31,12 +31,14 @@ public class MenuTests : GameTest {
         File.WriteAllText(SavePath, SettingsHandler.SerializeSaveGame(c));
     }
 
-    static void AdoptCloudSave(Action<EncryptedSaveData> edit) {
+    void AdoptCloudSave(Action<EncryptedSaveData> edit) {
         var cloud = new SaveGameContainerV2 { version = 2 };
         cloud.save.timestamp = DateTime.Now.AddDays(1);
         edit(cloud.save);
-        CloudSaveManager.Instance.UpdateCloudSave(cloud, false);
-        CloudSaveManager.Instance.onCloudSaveReceived();
+        string file = System.IO.Path.Combine(dataPath, "GooglePlayGames", "SavedGames", "local-player", "savegame");
+        System.IO.File.WriteAllText(file, SettingsHandler.SerializeSaveGame(cloud));
+        CloudSaveManager.Instance.ChooseGPSave();
+        Engine.Run(0.2f);
     }
 
     void OpenMenu() {

@@ -112,7 +112,7 @@ public class PowerupTests : GameTest {
         Level();
         var p = Place<MegaBombPowerup>(MegaPrefab, Zeppelin.transform.position + new Vector3(10, 10, 0));
         Engine.Build(() => ObjectPool.GetObject(Prefabs.NormalBomb, p.transform.position));
-        Engine.Step();
+        Engine.Run(0.05f);
         Assert.Null(p.GetComponent<HingeJoint2D>());
         Activate<MegaBombPowerup>("mega", m => m.explosionAnim = Prefabs.Explosion);
         Engine.Step();
