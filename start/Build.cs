@@ -62,15 +62,28 @@ static class Build {
         return s;
     }
 
+    static Material spriteMaterial;
+
+    /// <summary>A sprite renderer with blank art and the default sprite material.</summary>
     public static SpriteRenderer Looks(GameObject go, string art, float w = 1, float h = 1) {
         var r = go.AddComponent<SpriteRenderer>();
         r.sprite = Art(art, w, h);
+        r.sharedMaterial = spriteMaterial ?? (spriteMaterial = new Material(Shader.Find("Sprites/Default")));
         return r;
     }
 
     /// <summary>A silent clip of a length in seconds.</summary>
     public static AudioClip Sound(string name, float seconds = 1) {
         return AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false);
+    }
+
+    /// <summary>Silent clips for a component's sound fields left empty, as its asset would hold them.</summary>
+    public static T Clips<T>(T c) where T : Component {
+        foreach (var f in c.GetType().GetFields()) {
+            if (f.FieldType == typeof(AudioClip) && f.GetValue(c) == null) f.SetValue(c, Sound(f.Name));
+            if (f.FieldType == typeof(AudioClip[]) && ((AudioClip[])f.GetValue(c) ?? new AudioClip[0]).Length == 0) f.SetValue(c, new[] { Sound(f.Name) });
+        }
+        return c;
     }
 
     public static BoxCollider2D Box(GameObject go, float w, float h, bool trigger = false) {

@@ -9,6 +9,8 @@ static class Report {
     static Zeppelin watched;
     static Events bus;
     static DateTime savedAt;
+    static bool lost;
+    static Powerup power;
 
     static void Say(string what) { Console.WriteLine(string.Format("[{0,7:F2}s] {1}", Time.unscaledTime, what)); }
 
@@ -24,9 +26,16 @@ static class Report {
             bus.AddListener<GameStateChangedEvent>(e => Say("game state: " + e.state));
             bus.AddListener<TargetDeadEvent>(e => Say("target destroyed: " + e.target.gameObject.name));
             bus.AddListener<ThingDeadEvent>(e => Say("enemy destroyed: " + e.thing.gameObject.name));
+            bus.AddListener<BalloonPoppedEvent>(e => Say("balloon popped" + (e.poppedByZeppelin ? " by the zeppelin" : "")));
+            bus.AddListener<AnimalFreeEvent>(e => Say("animal freed: " + e.animal.name));
             bus.AddListener<LevelObjectiveEvent>(e => Say("objective done: " + e.objective.id + (gc != null && gc.Bananas != null ? ", bananas " + gc.NumberOfBananas() : "")));
         }
         if (gc == null) return;
+        if (gc.zeppelin != null && gc.zeppelin == watched && Zeppelin.isDead && !lost) Say("zeppelin lost");
+        lost = Zeppelin.isDead;
+        Powerup p = gc.zeppelin != null ? gc.zeppelin.activePowerup : null;
+        if (p != power && p != null) Say("power-up: " + p.powerupId);
+        power = p;
         if (gc.zeppelin != null && gc.zeppelin != watched) {
             watched = gc.zeppelin;
             watched.onBombLaunch += (ref BombType type, ref Vector2 velocity) => Say("bomb launched: " + type);

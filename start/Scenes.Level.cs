@@ -1,5 +1,6 @@
 // The level scenes: the HUD canvas, the camera, the zeppelin, the ground, the targets, the objectives
 // and the level end.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -72,7 +73,10 @@ static partial class Scenes {
 
     static PausePanel PausePanel(Transform canvas) {
         RectTransform root = Ui("PausePanel", canvas, 1920, 1080);
-        ObjectiveList("ObjectiveLayout", Ui("ObjectiveTab", root));
+        ObjectiveLayout objectives = ObjectiveList("ObjectiveLayout", Ui("ObjectiveTab", root));
+        var bossRow = (GameObject)Object.Instantiate(ObjectiveRowPrefab);
+        bossRow.name = "BossObjectiveRow";
+        bossRow.transform.SetParent(objectives.transform, false);
         OptionsPanel options = Options("OptionsTab", root, null);
         options.moveDirection = MoveDirection.None;
         Ui("Scrollbar", root).gameObject.AddComponent<Scrollbar>();
@@ -87,11 +91,12 @@ static partial class Scenes {
         return panel;
     }
 
-    /// <summary>The touch controls: InControl's manager and its stick.</summary>
-    static void TouchControls() {
+    /// <summary>The touch controls: InControl's manager, its camera and its stick.</summary>
+    static TouchStickControl TouchControls() {
         var inControl = Obj("InControl");
-        inControl.AddComponent<TouchManager>();
-        Obj("TouchStickControl", inControl.transform).AddComponent<TouchStickControl>();
+        Camera cam = Add<Camera>(Obj("TouchCamera", inControl.transform), c => c.orthographicSize = 5);
+        Add<TouchManager>(inControl, t => t.touchCamera = cam);
+        return Obj("TouchStickControl", inControl.transform).AddComponent<TouchStickControl>();
     }
 
     /// <summary>Flat ground from x -50 to the level's end, its top at y 0, on the Terrain layer.</summary>
@@ -108,7 +113,7 @@ static partial class Scenes {
         });
     }
 
-    static void Background(Camera camera) {
+    static ParallaxLayer Background() {
         var sprites = Obj("SpritePool").AddComponent<SpritePool>();
         sprites.spriteLists = new[] { new SpritePool.SpriteList() };
         for (int i = 0; i < 4; i++) sprites.spriteLists[0].list.Add(Art("Explosion" + i, 2, 2));
@@ -118,7 +123,7 @@ static partial class Scenes {
         Transform near = Obj("NearLayer", parallax.transform).transform;
         Looks(far.gameObject, "Mountains", 80, 20);
         Looks(near.gameObject, "Hills", 80, 10);
-        Add<ParallaxLayer>(parallax, p => {
+        var layer = Add<ParallaxLayer>(parallax, p => {
             p.layers = new[] { far, near };
             p.followFactors = new[] { 0.9f, 0.6f };
         });
@@ -126,49 +131,143 @@ static partial class Scenes {
         var clouds = Obj("Cloud Controller");
         Add<CloudController>(clouds, c => c.cloudPrefabs = new[] { Engine.Prefab("Cloud", g => Looks(g, "Cloud", 6, 3)) });
         Add<SpeedLineController>(clouds, s => s.linePrefab = Engine.Prefab("SpeedLine", g => Looks(g, "SpeedLine", 3, 0.05f)));
+        return layer;
     }
 
-    /// <summary>A level: built from its entry in LevelData, 300 units long with a row of houses.</summary>
-    static void Level(int index) {
-        LevelDescription description = ((LevelData)Resources.Load("LevelData")).levels[index];
-        const float length = 300;
-        Persistent();
-        Camera camera = MainCamera(true);
-        Hud();
+    /// <summary>What every level scene holds besides the persistent objects: the camera, the HUD, the
+    /// touch controls, the background, the light the lightning flashes, the ground, and the zeppelin
+    /// placeholder (at x 0, y 8) that the controller swaps for the chosen skin. The level builders
+    /// make the persistent objects last, so that the scene's event bus goes after its listeners
+    /// when the scene is unloaded.</summary>
+    static UICanvas Stage(float length, bool bossFight = false) {
+        MainCamera(true);
+        UICanvas hud = Hud();
         TouchControls();
-        Background(camera);
+        Background();
         Ground(length);
-
+        Obj("Directional light").AddComponent<Light>();
+        Obj("Controllers");
         var zeppelin = (GameObject)Object.Instantiate(Prefabs.Zeppelin("classic"), new Vector3(0, 8, 0), Quaternion.identity);
         zeppelin.name = "Zeppelin";
+        zeppelin.GetComponent<Zeppelin>().bossFightMode = bossFight;
+        return hud;
+    }
 
-        var houses = new GameObject[8];
-        for (int i = 0; i < houses.Length; i++) {
-            houses[i] = (GameObject)Object.Instantiate(Prefabs.House, new Vector3(30 + 25 * i, 2, 0), Quaternion.identity);
+    static GameObject Put(GameObject prefab, float x, float y, string name = null) {
+        var g = (GameObject)Object.Instantiate(prefab, new Vector3(x, y, 0), Quaternion.identity);
+        if (name != null) g.name = name;
+        return g;
+    }
+
+    static T Objective<T>(string name, int id, string description, System.Action<T> set) where T : LevelObjective {
+        return Add<T>(Obj(name, GameObject.Find("Controllers").transform), o => {
+            o.id = id;
+            o.description = description;
+            o.awardsBanana = true;
+            set(o);
+        });
+    }
+
+    /// <summary>A level of LevelData: buildings, trees, vehicles, balloons with power-ups, caged animals
+    /// and the five objectives its entry describes; by level index, a woodcutter, birds, mines, storm
+    /// clouds, a loop and the lab with the boss's departure. The level end is at x 160 + 20 x index.</summary>
+    static void Level(int index) {
+        LevelDescription description = ((LevelData)Resources.Load("LevelData")).levels[index];
+        float end = 160 + 20 * index;
+        Stage(end + 110);
+        Transform controllers = GameObject.Find("Controllers").transform;
+
+        var buildings = new GameObject[6];
+        for (int i = 0; i < 6; i++) buildings[i] = Put(Prefabs.Building, 25 + 24 * i, 3);
+        for (int i = 0; i < 3; i++) Put(Prefabs.Tree, 37 + 48 * i, 2);
+        if (index % 3 == 0) Put(Prefabs.Woodcutter, 20, 1).GetComponent<Woodcutter>().zeppelinTriggerX = 10;
+
+        var vehicles = new GroundCrawler[2];
+        for (int i = 0; i < 2; i++) {
+            vehicles[i] = Put(i == 1 && index >= 3 ? Prefabs.ArmedTruck : Prefabs.Truck, 50 + 40 * i, 1).GetComponent<GroundCrawler>();
+            vehicles[i].zeppelinTriggerX = 20 + 40 * i;
+            vehicles[i].stopAtX = 90 + 40 * i;
+        }
+        Add<VehicleManager>(controllers.gameObject, m => m.managedVehicles = vehicles);
+
+        for (int i = 0; i < 3; i++) Put(Prefabs.Balloon, 45 + 35 * i, 12 + i % 2);
+        if (index % 2 == 0) for (int i = 0; i < 2; i++) Put(Prefabs.MineBalloon, 70 + 50 * i, 12.5f);
+        Add<PowerupGenerator>(controllers.gameObject, g => g.areas = new List<PowerupArea> {
+            new PowerupArea { rect = new Rect(60, 13, 20, 1), chanceOfPowerup = 1 },
+            new PowerupArea { rect = new Rect(130, 13, 20, 1), chanceOfPowerup = 0.5f }
+        });
+
+        var animals = new GameObject[2];
+        for (int i = 0; i < 2; i++) animals[i] = Put(Prefabs.CageSet(i == 1, index % 4 == 0), 75 + 45 * i, 0).transform.Find("Cage/Animal").gameObject;
+
+        if (index >= 2) Add<FlockController>(Obj("Flock", null, 100, 10), f => {
+            f.birdPrefab = Prefabs.Bird;
+            f.numOfBirds = 4;
+            f.distanceBetweenBirds = 2;
+            f.formation = FlockFormation.Wedge;
+            f.flyAltitude = 10;
+            f.flyVector = new Vector2(-4, 0);
+            f.hoverTimer = 1;
+            f.waitForZeppelin = true;
+            f.zeppelinTriggerX = 70;
+        });
+        if (index >= 7) for (int i = 0; i < 2; i++) Put(Prefabs.StormCloud, 110 + 50 * i, 17, "StormCloud");
+        if (index == 10) Add<LevelLooper>(Obj("LevelLooper"), l => l.levelSegments = new[] {
+            new LevelLooper.LevelSegment { loopStartObject = Obj("LoopStart", null, 10).transform, loopEndObject = Obj("LoopEnd", null, 160).transform, respawnTargets = true }
+        });
+        if (index == 12) {
+            Add<LabDestroyer>(Obj("LabDestroyer"), l => {
+                l.labBase = Put(Prefabs.Building, end - 20, 3, "Lab").GetComponent<Target>();
+                l.explosion = Prefabs.Explosion;
+                l.explosionSound = Sound("LabExplosion", 3);
+            });
+            GameObject boss = Obj("BossReveal", null, end - 30, 14);
+            Looks(boss, "Boss", 8, 3);
+            Body(boss, true);
+            Looks(Obj("ZeppelinWheel", boss.transform, end - 30, 12.2f), "Wheel", 0.5f, 0.5f);
+            boss.AddComponent<BossReveal>();
         }
 
-        var objectives = Obj("Objectives").transform;
-        Add<DestroyObjective>(Obj("DestroyBuildings", objectives), o => {
-            o.id = 0;
-            o.description = description.objectiveDescriptions[0];
-            o.awardsBanana = true;
-            o.requiredPercentage = 50;
-            o.targets = houses;
+        var welcome = Obj("Dialogue", null, 8);
+        Box(welcome, 1, 100, true);
+        Add<RandomDialogueTrigger>(welcome, d => {
+            d.dialogueTexts = new[] { "Bombs away!<br>Mind the trees.", "Level " + index + ": show them!" };
+            d.dialogueMugSprites = new[] { Art("Mug.Pilot"), Art("Mug.Pilot") };
+            d.useAudioClipLength = false;
         });
-        Add<ScoreObjective>(Obj("Score", objectives), o => {
-            o.id = 4;
-            o.description = "Level.ScoreObjective";
-            o.awardsBanana = true;
-            o.targetScore = description.scoreObjectiveValue;
+        Add<TargetDialogueTrigger>(Obj("WinDialogue"), d => {
+            d.objectiveId = 0;
+            d.triggerImmediately = d.randomizeDialogue = true;
+            d.onWinTexts = new[] { "That's the buildings done!" };
+            d.onWinMugSprites = new[] { Art("Mug.Pilot") };
+            d.onFailTexts = new[] { "Oh no!" };
+            d.onFailMugSprites = new[] { Art("Mug.Pilot") };
+            d.useAudioClipLength = false;
         });
 
-        Add<LevelEnd>(Obj("LevelEnd", null, length - 60, 0), e => {
+        Objective<DestroyObjective>("DestroyBuildings", 0, description.objectiveDescriptions[0], o => {
+            o.requiredPercentage = 50;
+            o.targets = buildings;
+        });
+        Objective<DestroyObjective>("DestroyVehicles", 1, description.objectiveDescriptions[1], o => {
+            o.requiredPercentage = 100;
+            o.targets = System.Array.ConvertAll(vehicles, v => v.gameObject);
+        });
+        Objective<PopBalloonsObjective>("PopBalloons", 2, description.objectiveDescriptions[2], o => o.numberOfBalloons = 2);
+        Objective<FreeAnimalsObjective>("FreeAnimals", 3, description.objectiveDescriptions[3], o => {
+            o.requiredPercentage = 50;
+            o.animals = animals;
+        });
+        Objective<ScoreObjective>("Score", 4, "Level.ScoreObjective", o => o.targetScore = description.scoreObjectiveValue);
+
+        Add<LevelEnd>(Obj("LevelEnd", null, end, 0), e => {
             e.waitBeforeDebriefing = 2f;
             e.successSound = Sound("Success", 2f);
             e.bananaSplatSound = Sound("BananaSplat", 0.3f);
             e.levelEndScreen = LevelEndScreen();
             e.leaderboardPrefab = Leaderboard();
         });
+        Persistent();
     }
 
     static GameObject LevelEndScreen() {

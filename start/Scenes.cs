@@ -12,6 +12,8 @@ using static Build;
 static partial class Scenes {
     public const string FirstScene = "Boot";
     public static readonly Vector2 ReferenceResolution = new Vector2(1920, 1080);
+    /// <summary>The controller's debug field that opens every level in the list.</summary>
+    public static bool LevelsUnlocked;
 
     /// <summary>Registers every scene, in build order, and the prefabs that the data names.</summary>
     public static void Register() {
@@ -22,7 +24,8 @@ static partial class Scenes {
         var levels = ((LevelData)Resources.Load("LevelData")).levels;
         for (int i = 1; i < levels.Count; i++) {
             int index = i;
-            Engine.AddScene(levels[i].sceneName, () => Level(index));
+            string name = levels[i].sceneName;
+            Engine.AddScene(name, name == "LevelBoss" ? Boss : name == "Tutorial" ? Tutorial : (System.Action)(() => Level(index)));
         }
         Engine.AddScene("CreditsLevel", Credits);
     }
@@ -51,6 +54,7 @@ static partial class Scenes {
             c.gameOverScreen = GameOverScreen();
             c.inGameMusic = Sound("InGameMusic", 120);
             c.deathMusic = Sound("DeathMusic", 20);
+            c.levelsUnlockedDebug = LevelsUnlocked;
         });
         Add<Events>(Obj("Events"));
         Add<AudioController>(Obj("AudioController"), a => {
