@@ -100,6 +100,15 @@ static class Build {
         return rb;
     }
 
+    /// <summary>Art named after the object, layer and tag, a body (kinematic unless said) and a box.</summary>
+    public static GameObject Solid(GameObject g, string layer, string tag, float w, float h, bool trigger = false, bool kinematic = true, float gravity = 1) {
+        Layer(g, layer, tag);
+        Looks(g, g.name, w, h);
+        Body(g, kinematic, gravity);
+        Box(g, w, h, trigger);
+        return g;
+    }
+
     public static void Layer(GameObject go, string layer, string tag = null) {
         go.layer = LayerMask.NameToLayer(layer);
         if (tag != null) go.tag = tag;

@@ -48,24 +48,7 @@ static class Prefabs {
         });
     }
 
-    /// <summary>Art, layer and tag, a body (kinematic unless said) and a box.</summary>
-    static GameObject Solid(GameObject g, string layer, string tag, float w, float h, bool trigger = false, bool kinematic = true, float gravity = 1) {
-        Layer(g, layer, tag);
-        Looks(g, g.name, w, h);
-        Body(g, kinematic, gravity);
-        Box(g, w, h, trigger);
-        return g;
-    }
-
-    public static GameObject ScoreText {
-        get {
-            return Once("ScoreText", g => {
-                g.AddComponent<RectTransform>();
-                g.AddComponent<Text>();
-                g.AddComponent<ScorePopup>();
-            });
-        }
-    }
+    public static GameObject ScoreText => Once("ScoreText", g => { g.AddComponent<RectTransform>(); g.AddComponent<Text>(); g.AddComponent<ScorePopup>(); });
 
     static GameObject Flipbook(string name, GameObject rubble) {
         return Once(name, g => {
@@ -77,31 +60,23 @@ static class Prefabs {
 
     static GameObject Particles(string name) { return Once(name, g => Looks(g, name).gameObject.AddComponent<ParticleSystem>()); }
 
-    public static GameObject Explosion { get { return Flipbook("Explosion", Particles("Rubble")); } }
-    public static GameObject SmallExplosion { get { return Flipbook("SmallExplosion", null); } }
-    public static GameObject Smoke { get { return Particles("Smoke"); } }
+    public static GameObject Explosion => Flipbook("Explosion", Particles("Rubble"));
+    public static GameObject SmallExplosion => Flipbook("SmallExplosion", null);
+    public static GameObject Smoke => Particles("Smoke");
 
-    public static GameObject Trail {
-        get {
-            return Once("BombTrail", g => {
-                g.AddComponent<LineRenderer>();
-                Add<BombTrail>(g, t => { t.fadeTime = 1f; t.minVertexDistance = 0.5f; });
-            });
-        }
-    }
+    public static GameObject Trail => Once("BombTrail", g => {
+        g.AddComponent<LineRenderer>();
+        Add<BombTrail>(g, t => { t.fadeTime = 1f; t.minVertexDistance = 0.5f; });
+    });
 
-    public static GameObject Decal {
-        get {
-            return Once("TerrainDecal", g => {
-                g.AddComponent<MeshFilter>();
-                g.AddComponent<MeshRenderer>();
-                Add<TerrainDecal>(g, d => {
-                    d.decalTexture = new Texture2D(128, 64);
-                    d.decalMaterial = new Material(Shader.Find("Sprites/Default"));
-                });
-            });
-        }
-    }
+    public static GameObject Decal => Once("TerrainDecal", g => {
+        g.AddComponent<MeshFilter>();
+        g.AddComponent<MeshRenderer>();
+        Add<TerrainDecal>(g, d => {
+            d.decalTexture = new Texture2D(128, 64);
+            d.decalMaterial = new Material(Shader.Find("Sprites/Default"));
+        });
+    });
 
     static void BombParts(GameObject g, Bomb b, int damage) {
         Solid(g, "Default", "bomb", 0.5f, 0.5f, true, false, 1.5f);
@@ -115,51 +90,34 @@ static class Prefabs {
         b.terrainHitSound = Sound("TerrainHit");
     }
 
-    public static GameObject NormalBomb { get { return Once("Bomb", g => BombParts(g, g.AddComponent<Bomb>(), 1)); } }
+    public static GameObject NormalBomb => Once("Bomb", g => BombParts(g, g.AddComponent<Bomb>(), 1));
 
-    public static GameObject BouncyBomb {
-        get {
-            return Once("BouncyBomb", g => {
-                var b = g.AddComponent<BouncyBomb>();
-                BombParts(g, b, 1);
-                b.bounceEffect = SmallExplosion;
-            });
-        }
-    }
+    public static GameObject BouncyBomb => Once("BouncyBomb", g => { var b = g.AddComponent<BouncyBomb>(); BombParts(g, b, 1); b.bounceEffect = SmallExplosion; });
 
-    public static GameObject MegaBomb {
-        get {
-            return Once("MegaBomb", g => {
-                var b = g.AddComponent<MegaBomb>();
-                BombParts(g, b, 3);
-                b.explosionRadius = 5f;
-                b.propagationSpeed = 10f;
-            });
-        }
-    }
+    public static GameObject MegaBomb => Once("MegaBomb", g => {
+        var b = g.AddComponent<MegaBomb>();
+        BombParts(g, b, 3);
+        b.explosionRadius = 5f;
+        b.propagationSpeed = 10f;
+    });
 
-    public static GameObject ShrapnelPiece { get { return Once("Shrapnel", g => BombParts(g, g.AddComponent<Shrapnel>(), 1)); } }
+    public static GameObject ShrapnelPiece => Once("Shrapnel", g => BombParts(g, g.AddComponent<Shrapnel>(), 1));
 
-    public static GameObject ShrapnelBomb {
-        get {
-            return Once("ShrapnelBomb", g => {
-                var b = g.AddComponent<ShrapnelBomb>();
-                BombParts(g, b, 1);
-                b.maxShrapnels = 5;
-                b.shrapnelType = ShrapnelPiece;
-                b.shrapnelSprites = new Sprite[b.maxShrapnels];
-                for (int i = 0; i < b.maxShrapnels; i++) b.shrapnelSprites[i] = Art("ShrapnelPiece" + i);
-                b.minr = b.minu = 2f;
-                b.maxr = b.maxu = 6f;
-            });
-        }
-    }
+    public static GameObject ShrapnelBomb => Once("ShrapnelBomb", g => {
+        var b = g.AddComponent<ShrapnelBomb>();
+        BombParts(g, b, 1);
+        b.maxShrapnels = 5;
+        b.shrapnelType = ShrapnelPiece;
+        b.shrapnelSprites = new Sprite[b.maxShrapnels];
+        for (int i = 0; i < b.maxShrapnels; i++) b.shrapnelSprites[i] = Art("ShrapnelPiece" + i);
+        b.minr = b.minu = 2f;
+        b.maxr = b.maxu = 6f;
+    });
 
     /// <summary>A zeppelin of a skin: the player's ship, tagged Player.</summary>
     public static GameObject Zeppelin(string skin) {
         return Once("Zeppelin." + skin, g => {
             Solid(g, "Default", "Player", 3, 1.5f, false, false, 0);
-            g.GetComponent<SpriteRenderer>().sprite = Art("Skin." + skin, 3, 1.5f);
             Add<SoundSource>(g, s => { s.audioClip = Sound("Propeller", 2f); s.loop = true; });
             Add<ParticleSystem>(Obj("SmokeTrail", g.transform, -1.5f, 0f));
             Looks(Obj("ZeppelinWheel", g.transform, -1f, -0.9f), "Wheel", 0.3f, 0.3f);
@@ -199,20 +157,16 @@ static class Prefabs {
     }
 
     /// <summary>A building: a target that collapses when its hit points are gone.</summary>
-    public static GameObject House { get { return Once("House", g => TargetParts<Target>(g, "target", 4, 4, 10, 1)); } }
+    public static GameObject House => Once("House", g => TargetParts<Target>(g, "target", 4, 4, 10, 1));
 
     /// <summary>A building that shatters into pieces (BuildingDestroyer and the BuildingPiece prefab).</summary>
-    public static GameObject Building {
-        get {
-            return Once("Building", g => Add<BuildingDestroyer>(TargetParts<Target>(g, "target", 4, 6, 15, 1).gameObject, d => {
-                d.explosionPrefab = Explosion;
-                d.numberOfPieces = 8;
-            }));
-        }
-    }
+    public static GameObject Building => Once("Building", g => Add<BuildingDestroyer>(TargetParts<Target>(g, "target", 4, 6, 15, 1).gameObject, d => {
+        d.explosionPrefab = Explosion;
+        d.numberOfPieces = 8;
+    }));
 
     /// <summary>A tree: bombing it costs points and combo.</summary>
-    public static GameObject Tree { get { return Once("Tree", g => TargetParts<Target>(g, "tree", 1.5f, 4, -3, 3)); } }
+    public static GameObject Tree => Once("Tree", g => TargetParts<Target>(g, "tree", 1.5f, 4, -3, 3));
 
     /// <summary>A cage with an animal (CagedAnimal, or HappyBounce if bouncy) and, 6 units right, the
     /// lever (CageTriggerTarget) that opens it when destroyed, with a cable between them if asked.</summary>
@@ -261,40 +215,27 @@ static class Prefabs {
     static GameObject Cargo(GameObject root, string name, string layer, string tag, bool trigger) {
         Rigidbody2D balloon = BalloonParts(root);
         GameObject c = Solid(Obj(name, root.transform, 0, -2.6f), layer, tag, 1.2f, 1.2f, trigger, false);
-        Add<HingeJoint2D>(c, j => {
-            j.connectedBody = balloon;
-            j.anchor = new Vector2(0, 1.6f);
-            j.connectedAnchor = new Vector2(0, -1);
-        });
+        Add<HingeJoint2D>(c, j => { j.connectedBody = balloon; j.anchor = new Vector2(0, 1.6f); j.connectedAnchor = new Vector2(0, -1); });
         return c;
     }
 
-    public static GameObject Balloon { get { return Once("Balloons", g => BalloonParts(g)); } }
+    public static GameObject Balloon => Once("Balloons", g => BalloonParts(g));
 
-    public static GameObject MineBalloon {
-        get {
-            return Once("MineBalloon", g => Clips(Add<Mine>(Cargo(g, "Mine", "Mine", null, true), m => {
-                m.hitPoints = 1;
-                m.basePointValue = 20;
-                m.strength = 3;
-                m.mineExplosion = Explosion;
-                m.terrainDecal = Decal;
-                m.scoreTextPrefab = ScoreText;
-            })));
-        }
-    }
+    public static GameObject MineBalloon => Once("MineBalloon", g => Clips(Add<Mine>(Cargo(g, "Mine", "Mine", null, true), m => {
+        m.hitPoints = 1;
+        m.basePointValue = 20;
+        m.strength = 3;
+        m.mineExplosion = Explosion;
+        m.terrainDecal = Decal;
+        m.scoreTextPrefab = ScoreText;
+    })));
 
     /// <summary>A power-up of PowerupData hanging from its balloon, handed to Resources as "Powerup.NAME".</summary>
     static void Powerup<T>(string name, string id, System.Action<T> set = null) where T : Powerup {
         Engine.AddResource("Powerup." + name, Once("Powerup." + name, g => {
             GameObject p = Cargo(g, "Powerup", "Default", "powerup", false);
             Looks(Obj("Glow", p.transform, 0, -2.6f), "Glow", 1.5f, 1.5f);
-            Clips(Add<T>(p, u => {
-                u.powerupId = id;
-                u.duration = 10f;
-                u.explosion = SmallExplosion;
-                if (set != null) set(u);
-            }));
+            Clips(Add<T>(p, u => { u.powerupId = id; u.duration = 10f; u.explosion = SmallExplosion; if (set != null) set(u); }));
         }));
     }
 
@@ -304,7 +245,7 @@ static class Prefabs {
         g.AddComponent<Lightning>();
     }
 
-    public static GameObject Lightning { get { return Once("Lightning", LightningParts); } }
+    public static GameObject Lightning => Once("Lightning", LightningParts);
 
     // ------------------------------------------------------------ vehicles, birds and clouds
 
@@ -323,74 +264,55 @@ static class Prefabs {
 
     static void Wheels(GroundCrawler t) {
         t.isManaged = true;
-        foreach (var w in new[] { "BackWheel1", "BackWheel2", "FrontWheel" }) Looks(Obj(w, t.transform, w[0] == 'F' ? 1.4f : w[9] == '1' ? -1.4f : -0.6f, -1), "Wheel", 0.8f, 0.8f);
+        string[] wheels = { "BackWheel1", "BackWheel2", "FrontWheel" };
+        for (int i = 0; i < 3; i++) Looks(Obj(wheels[i], t.transform, new[] { -1.4f, -0.6f, 1.4f }[i], -1), "Wheel", 0.8f, 0.8f);
     }
 
     /// <summary>A truck that VehicleManager starts when the zeppelin passes its trigger.</summary>
-    public static GameObject Truck { get { return Vehicle<Truck>("Truck", false, Wheels); } }
+    public static GameObject Truck => Vehicle<Truck>("Truck", false, Wheels);
 
-    public static GameObject ArmedTruck {
-        get {
-            return Vehicle<ArmedTruck>("ArmedTruck", false, t => {
-                Wheels(t);
-                Looks(Obj("Cannon", t.transform, 0.5f, 1.2f), "Cannon", 1.5f, 0.3f);
-                t.hitPoints = 3;
-                t.shotPrefab = Shot;
-                t.smokePrefab = Particles("GunSmoke");
-                t.shootingMode = ShootingMode.Aim;
-                t.timeBetweenShots = 2f;
-            });
-        }
-    }
+    public static GameObject ArmedTruck => Vehicle<ArmedTruck>("ArmedTruck", false, t => {
+        Wheels(t);
+        Looks(Obj("Cannon", t.transform, 0.5f, 1.2f), "Cannon", 1.5f, 0.3f);
+        t.hitPoints = 3;
+        t.shotPrefab = Shot;
+        t.smokePrefab = Particles("GunSmoke");
+        t.shootingMode = ShootingMode.Aim;
+        t.timeBetweenShots = 2f;
+    });
 
-    public static GameObject Shot {
-        get {
-            return Once("Shot", g => {
-                Solid(g, "Default", "shot", 0.4f, 0.4f, false, false);
-                Looks(Obj("Marker", g.transform), "ShotMarker", 0.5f, 0.5f).enabled = false;
-                Add<ShotBehaviour>(g, s => s.smallExplosion = SmallExplosion);
-            });
-        }
-    }
+    public static GameObject Shot => Once("Shot", g => {
+        Solid(g, "Default", "shot", 0.4f, 0.4f, false, false);
+        Looks(Obj("Marker", g.transform), "ShotMarker", 0.5f, 0.5f).enabled = false;
+        Add<ShotBehaviour>(g, s => s.smallExplosion = SmallExplosion);
+    });
 
     /// <summary>A woodcutter that drives off when the zeppelin passes its trigger and cuts the trees it meets.</summary>
-    public static GameObject Woodcutter {
-        get {
-            return Vehicle<Woodcutter>("Woodcutter", true, w => {
-                w.waitsForZeppelin = true;
-                w.speed = 2;
-                w.stopAtX = 150;
-                w.cutterOffset = new Vector2(2, 0);
-                w.cuttingEffectPrefab = Particles("Sawdust").GetComponent<ParticleSystem>();
-            });
-        }
-    }
+    public static GameObject Woodcutter => Vehicle<Woodcutter>("Woodcutter", true, w => {
+        w.waitsForZeppelin = true;
+        w.speed = 2;
+        w.stopAtX = 150;
+        w.cutterOffset = new Vector2(2, 0);
+        w.cuttingEffectPrefab = Particles("Sawdust").GetComponent<ParticleSystem>();
+    });
 
-    public static GameObject Bird {
-        get {
-            return Once("Bird", g => {
-                Solid(g, "Enemy", "enemy", 1, 0.6f, true).AddComponent<Animator>();
-                Clips(Add<Bird>(g, b => { b.hitPoints = 1; b.basePointValue = 10; b.scoreTextPrefab = ScoreText; }));
-            });
-        }
-    }
+    public static GameObject Bird => Once("Bird", g => {
+        Solid(g, "Enemy", "enemy", 1, 0.6f, true).AddComponent<Animator>();
+        Clips(Add<Bird>(g, b => { b.hitPoints = 1; b.basePointValue = 10; b.scoreTextPrefab = ScoreText; }));
+    });
 
     /// <summary>A storm cloud with its bolt (a child named "Lightning").</summary>
-    public static GameObject StormCloud {
-        get {
-            return Once("StormCloud", g => {
-                LightningParts(Obj("Lightning", Solid(g, "Enemy", null, 6, 3, true).transform, 0, -8));
-                Clips(Add<StormCloud>(g, s => {
-                    s.hitPoints = 1;
-                    s.hoverTimer = s.lightningInterval = 4;
-                    s.flyVector = new Vector2(-1.5f, 0);
-                    s.randomizeInterval = false;
-                    s.discharges = 3;
-                    s.style = LightningDischargeStyle.Predictable;
-                    s.warningIcon = Art("Warning");
-                    s.scoreTextPrefab = ScoreText;
-                }));
-            });
-        }
-    }
+    public static GameObject StormCloud => Once("StormCloud", g => {
+        LightningParts(Obj("Lightning", Solid(g, "Enemy", null, 6, 3, true).transform, 0, -8));
+        Clips(Add<StormCloud>(g, s => {
+            s.hitPoints = 1;
+            s.hoverTimer = s.lightningInterval = 4;
+            s.flyVector = new Vector2(-1.5f, 0);
+            s.randomizeInterval = false;
+            s.discharges = 3;
+            s.style = LightningDischargeStyle.Predictable;
+            s.warningIcon = Art("Warning");
+            s.scoreTextPrefab = ScoreText;
+        }));
+    });
 }

@@ -107,10 +107,7 @@ static partial class Scenes {
         Add<PolygonCollider2D>(ground, c => c.points = new[] {
             new Vector2(-50, -10), new Vector2(-50, 0), new Vector2(length - 50, 0), new Vector2(length - 50, -10)
         });
-        Add<GroundSensor>(Obj("GroundSensor"), s => {
-            s.fromX = -50;
-            s.toX = length - 50;
-        });
+        Add<GroundSensor>(Obj("GroundSensor"), s => { s.fromX = -50; s.toX = length - 50; });
     }
 
     static ParallaxLayer Background() {
@@ -123,10 +120,7 @@ static partial class Scenes {
         Transform near = Obj("NearLayer", parallax.transform).transform;
         Looks(far.gameObject, "Mountains", 80, 20);
         Looks(near.gameObject, "Hills", 80, 10);
-        var layer = Add<ParallaxLayer>(parallax, p => {
-            p.layers = new[] { far, near };
-            p.followFactors = new[] { 0.9f, 0.6f };
-        });
+        var layer = Add<ParallaxLayer>(parallax, p => { p.layers = new[] { far, near }; p.followFactors = new[] { 0.9f, 0.6f }; });
 
         var clouds = Obj("Cloud Controller");
         Add<CloudController>(clouds, c => c.cloudPrefabs = new[] { Engine.Prefab("Cloud", g => Looks(g, "Cloud", 6, 3)) });
@@ -160,12 +154,7 @@ static partial class Scenes {
     }
 
     static T Objective<T>(string name, int id, string description, System.Action<T> set) where T : LevelObjective {
-        return Add<T>(Obj(name, GameObject.Find("Controllers").transform), o => {
-            o.id = id;
-            o.description = description;
-            o.awardsBanana = true;
-            set(o);
-        });
+        return Add<T>(Obj(name, GameObject.Find("Controllers").transform), o => { o.id = id; o.description = description; o.awardsBanana = true; set(o); });
     }
 
     /// <summary>A level of LevelData: buildings, trees, vehicles, balloons with power-ups, caged animals
@@ -175,31 +164,27 @@ static partial class Scenes {
         LevelDescription description = ((LevelData)Resources.Load("LevelData")).levels[index];
         float end = 160 + 20 * index;
         Stage(end + 110);
-        Transform controllers = GameObject.Find("Controllers").transform;
-
+        GameObject controllers = GameObject.Find("Controllers");
         var buildings = new GameObject[6];
+        var vehicles = new GroundCrawler[2];
+        var animals = new GameObject[2];
         for (int i = 0; i < 6; i++) buildings[i] = Put(Prefabs.Building, 25 + 24 * i, 3);
         for (int i = 0; i < 3; i++) Put(Prefabs.Tree, 37 + 48 * i, 2);
-        if (index % 3 == 0) Put(Prefabs.Woodcutter, 20, 1).GetComponent<Woodcutter>().zeppelinTriggerX = 10;
-
-        var vehicles = new GroundCrawler[2];
+        for (int i = 0; i < 3; i++) Put(Prefabs.Balloon, 45 + 35 * i, 12 + i % 2);
         for (int i = 0; i < 2; i++) {
             vehicles[i] = Put(i == 1 && index >= 3 ? Prefabs.ArmedTruck : Prefabs.Truck, 50 + 40 * i, 1).GetComponent<GroundCrawler>();
             vehicles[i].zeppelinTriggerX = 20 + 40 * i;
             vehicles[i].stopAtX = 90 + 40 * i;
+            animals[i] = Put(Prefabs.CageSet(i == 1, index % 4 == 0), 75 + 45 * i, 0).transform.Find("Cage/Animal").gameObject;
+            if (index % 2 == 0) Put(Prefabs.MineBalloon, 70 + 50 * i, 12.5f);
+            if (index >= 7) Put(Prefabs.StormCloud, 110 + 50 * i, 17, "StormCloud");
         }
-        Add<VehicleManager>(controllers.gameObject, m => m.managedVehicles = vehicles);
-
-        for (int i = 0; i < 3; i++) Put(Prefabs.Balloon, 45 + 35 * i, 12 + i % 2);
-        if (index % 2 == 0) for (int i = 0; i < 2; i++) Put(Prefabs.MineBalloon, 70 + 50 * i, 12.5f);
-        Add<PowerupGenerator>(controllers.gameObject, g => g.areas = new List<PowerupArea> {
+        Add<VehicleManager>(controllers, m => m.managedVehicles = vehicles);
+        Add<PowerupGenerator>(controllers, g => g.areas = new List<PowerupArea> {
             new PowerupArea { rect = new Rect(60, 13, 20, 1), chanceOfPowerup = 1 },
             new PowerupArea { rect = new Rect(130, 13, 20, 1), chanceOfPowerup = 0.5f }
         });
-
-        var animals = new GameObject[2];
-        for (int i = 0; i < 2; i++) animals[i] = Put(Prefabs.CageSet(i == 1, index % 4 == 0), 75 + 45 * i, 0).transform.Find("Cage/Animal").gameObject;
-
+        if (index % 3 == 0) Put(Prefabs.Woodcutter, 20, 1).GetComponent<Woodcutter>().zeppelinTriggerX = 10;
         if (index >= 2) Add<FlockController>(Obj("Flock", null, 100, 10), f => {
             f.birdPrefab = Prefabs.Bird;
             f.numOfBirds = 4;
@@ -211,7 +196,6 @@ static partial class Scenes {
             f.waitForZeppelin = true;
             f.zeppelinTriggerX = 70;
         });
-        if (index >= 7) for (int i = 0; i < 2; i++) Put(Prefabs.StormCloud, 110 + 50 * i, 17, "StormCloud");
         if (index == 10) Add<LevelLooper>(Obj("LevelLooper"), l => l.levelSegments = new[] {
             new LevelLooper.LevelSegment { loopStartObject = Obj("LoopStart", null, 10).transform, loopEndObject = Obj("LoopEnd", null, 160).transform, respawnTargets = true }
         });
@@ -221,45 +205,33 @@ static partial class Scenes {
                 l.explosion = Prefabs.Explosion;
                 l.explosionSound = Sound("LabExplosion", 3);
             });
-            GameObject boss = Obj("BossReveal", null, end - 30, 14);
-            Looks(boss, "Boss", 8, 3);
+            GameObject boss = Looks(Obj("BossReveal", null, end - 30, 14), "Boss", 8, 3).gameObject;
             Body(boss, true);
             Looks(Obj("ZeppelinWheel", boss.transform, end - 30, 12.2f), "Wheel", 0.5f, 0.5f);
             boss.AddComponent<BossReveal>();
         }
 
-        var welcome = Obj("Dialogue", null, 8);
-        Box(welcome, 1, 100, true);
-        Add<RandomDialogueTrigger>(welcome, d => {
+        Sprite mug = Art("Mug.Pilot");
+        Add<RandomDialogueTrigger>(Box(Obj("Dialogue", null, 8), 1, 100, true).gameObject, d => {
             d.dialogueTexts = new[] { "Bombs away!<br>Mind the trees.", "Level " + index + ": show them!" };
-            d.dialogueMugSprites = new[] { Art("Mug.Pilot"), Art("Mug.Pilot") };
+            d.dialogueMugSprites = new[] { mug, mug };
             d.useAudioClipLength = false;
         });
         Add<TargetDialogueTrigger>(Obj("WinDialogue"), d => {
             d.objectiveId = 0;
             d.triggerImmediately = d.randomizeDialogue = true;
             d.onWinTexts = new[] { "That's the buildings done!" };
-            d.onWinMugSprites = new[] { Art("Mug.Pilot") };
             d.onFailTexts = new[] { "Oh no!" };
-            d.onFailMugSprites = new[] { Art("Mug.Pilot") };
+            d.onWinMugSprites = d.onFailMugSprites = new[] { mug };
             d.useAudioClipLength = false;
         });
 
-        Objective<DestroyObjective>("DestroyBuildings", 0, description.objectiveDescriptions[0], o => {
-            o.requiredPercentage = 50;
-            o.targets = buildings;
-        });
-        Objective<DestroyObjective>("DestroyVehicles", 1, description.objectiveDescriptions[1], o => {
-            o.requiredPercentage = 100;
-            o.targets = System.Array.ConvertAll(vehicles, v => v.gameObject);
-        });
-        Objective<PopBalloonsObjective>("PopBalloons", 2, description.objectiveDescriptions[2], o => o.numberOfBalloons = 2);
-        Objective<FreeAnimalsObjective>("FreeAnimals", 3, description.objectiveDescriptions[3], o => {
-            o.requiredPercentage = 50;
-            o.animals = animals;
-        });
+        string[] texts = description.objectiveDescriptions;
+        Objective<DestroyObjective>("DestroyBuildings", 0, texts[0], o => { o.requiredPercentage = 50; o.targets = buildings; });
+        Objective<DestroyObjective>("DestroyVehicles", 1, texts[1], o => { o.requiredPercentage = 100; o.targets = System.Array.ConvertAll(vehicles, v => v.gameObject); });
+        Objective<PopBalloonsObjective>("PopBalloons", 2, texts[2], o => o.numberOfBalloons = 2);
+        Objective<FreeAnimalsObjective>("FreeAnimals", 3, texts[3], o => { o.requiredPercentage = 50; o.animals = animals; });
         Objective<ScoreObjective>("Score", 4, "Level.ScoreObjective", o => o.targetScore = description.scoreObjectiveValue);
-
         Add<LevelEnd>(Obj("LevelEnd", null, end, 0), e => {
             e.waitBeforeDebriefing = 2f;
             e.successSound = Sound("Success", 2f);

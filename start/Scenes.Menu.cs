@@ -10,22 +10,18 @@ static partial class Scenes {
     }
 
     /// <summary>A row of the objective lists: thumbnail, description and banana.</summary>
-    public static GameObject ObjectiveRowPrefab {
-        get {
-            return Engine.Prefab("ObjectiveRow", g => {
-                g.AddComponent<RectTransform>();
-                Picture("Thumbnail", Picture("ThumbPanel", g.transform).transform);
-                Label("Description", Picture("DescriptionPanel", g.transform).transform);
-                Picture("Banana", Picture("BananaPanel", g.transform).transform);
-                Add<ObjectiveRow>(g, r => {
-                    r.setBananaIcon = Art("BananaSet");
-                    r.unsetBananaIcon = Art("BananaUnset");
-                    r.bananaSetColor = new Color(1f, 0.85f, 0.3f);
-                    r.bananaUnsetColor = Color.white;
-                });
-            });
-        }
-    }
+    public static GameObject ObjectiveRowPrefab => Engine.Prefab("ObjectiveRow", g => {
+        g.AddComponent<RectTransform>();
+        Picture("Thumbnail", Picture("ThumbPanel", g.transform).transform);
+        Label("Description", Picture("DescriptionPanel", g.transform).transform);
+        Picture("Banana", Picture("BananaPanel", g.transform).transform);
+        Add<ObjectiveRow>(g, r => {
+            r.setBananaIcon = Art("BananaSet");
+            r.unsetBananaIcon = Art("BananaUnset");
+            r.bananaSetColor = new Color(1f, 0.85f, 0.3f);
+            r.bananaUnsetColor = Color.white;
+        });
+    });
 
     public static ObjectiveLayout ObjectiveList(string name, Transform parent) {
         var rt = Ui(name, parent, 900, 500);

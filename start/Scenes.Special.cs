@@ -9,18 +9,12 @@ static partial class Scenes {
     /// until it is down, an armed truck, and BossLevelEnd for the ending.</summary>
     static void Boss() {
         UICanvas hud = Stage(1000, true);
-        var boss = Obj("Boss", null, 25, 12);
-        Layer(boss, "Enemy", "enemy");
-        Looks(boss, "Boss", 8, 3);
-        Body(boss, false, 0);
-        Box(boss, 8, 3);
+        GameObject boss = Solid(Obj("Boss", null, 25, 12), "Enemy", "enemy", 8, 3, false, false, 0);
         Add<ParticleSystem>(Obj("DamageSmoke1", boss.transform, 24, 13));
         Add<ParticleSystem>(Obj("DamageSmoke2", boss.transform, 26, 13));
         Looks(Obj("ZeppelinWheel", boss.transform, 25, 10.2f), "Wheel", 0.5f, 0.5f);
         Looks(Obj("AimingBeam", boss.transform, 15, 12), "AimingBeam", 20, 0.1f);
-        var laser = Obj("FrickinLasers", boss.transform, 15, 12);
-        Looks(laser, "Laser", 1, 0.6f);
-        Box(laser, 1, 0.6f, true);
+        GameObject laser = Box(Looks(Obj("FrickinLasers", boss.transform, 15, 12), "Laser", 1, 0.6f).gameObject, 1, 0.6f, true).gameObject;
         Add<LaserBeam>(laser, l => { l.pulseSpeed = 10; l.pulseIntensity = 0.1f; });
         Add<SoundSource>(boss, s => { s.audioClip = Sound("BossEngine", 2); s.loop = true; });
         RectTransform health = Ui("BossHealthPanel", hud.transform, 800, 60);
@@ -47,13 +41,8 @@ static partial class Scenes {
         truck.zeppelinTriggerX = 30;
         truck.stopAtX = 120;
         Add<VehicleManager>(GameObject.Find("Controllers"), m => m.managedVehicles = new[] { truck });
-        Objective<DestroyObjective>("DefeatBoss", 0, "Objective.DefeatBoss", o => {
-            o.requiredPercentage = 100;
-            o.targets = new[] { boss };
-        });
-        Add<LevelLooper>(Obj("LevelLooper"), l => l.levelSegments = new[] {
-            new LevelLooper.LevelSegment { loopStartObject = Obj("LoopStart", null, 0).transform, loopEndObject = Obj("LoopEnd", null, 200).transform }
-        });
+        Objective<DestroyObjective>("DefeatBoss", 0, "Objective.DefeatBoss", o => { o.requiredPercentage = 100; o.targets = new[] { boss }; });
+        Add<LevelLooper>(Obj("LevelLooper"), l => l.levelSegments = new[] { new LevelLooper.LevelSegment { loopStartObject = Obj("LoopStart").transform, loopEndObject = Obj("LoopEnd", null, 200).transform } });
         var end = Add<BossLevelEnd>(Obj("BossLevelEnd"), e => {
             e.boss = bz;
             e.zeppelin = GameObject.Find("Zeppelin").GetComponent<Zeppelin>();
@@ -87,10 +76,7 @@ static partial class Scenes {
         Label("Number", hud.Find("BombTutorialPanel"), "0/5");
         Text steer = Label("SteerHint", hud, "Hold the stick to steer.");
         Text bomb = Label("BombHint", hud, "Tap the bomb button to drop a bomb.");
-        Add<TutorialTrigger>(Obj("TutorialTrigger", null, 5), t => t.graphics = new[] {
-            new TutorialTrigger.TutorialGraphic { graphic = steer },
-            new TutorialTrigger.TutorialGraphic { graphic = bomb, delay = 5 }
-        });
+        Add<TutorialTrigger>(Obj("TutorialTrigger", null, 5), t => t.graphics = new[] { new TutorialTrigger.TutorialGraphic { graphic = steer }, new TutorialTrigger.TutorialGraphic { graphic = bomb, delay = 5 } });
 
         var speedDialogue = Add<RandomDialogueTrigger>(Obj("SpeedDialogue"), d => {
             d.dialogueTexts = new[] { "Now let's try the throttle." };
