@@ -5,9 +5,10 @@
 //
 // input: "bomb@T" presses the bomb button at T seconds (released a frame later), "stick@T=X,Y" holds
 // the stick at (X, Y) from T seconds, "press@T=NAME" clicks the button NAME (a name or path) as soon
-// as it shows from T seconds on, "escape@T" presses Escape, "pause@T" and "resume@T" suspend and resume the application.
-// --play starts a level (L1 by default) from the level list once the menu is up, or the tutorial
-// with Play's first press; --unlocked opens every level and power-up (the game's debug switches).
+// as it shows from T seconds on, "escape@T" presses Escape, "pause@T" and "resume@T" suspend and
+// resume the application. --play starts a level (L1 by default) from the level list once the menu is
+// up, or the tutorial with Play's first press; --unlocked opens every level and power-up (the game's
+// debug switches).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -23,6 +24,7 @@ static class Program {
         float seconds = 60;
         playScene = null;
         waiting.Clear();
+        Scenes.LevelsUnlocked = SettingsHandler.powerupsUnlockedDebug = false;
         var input = new List<KeyValuePair<float, Action>>();
         for (int i = 0; i < args.Length; i++) {
             string a = args[i];
