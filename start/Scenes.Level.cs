@@ -86,8 +86,8 @@ static partial class Scenes {
         RectTransform tabs = Ui("TabButtons", root);
         ButtonNamed("ObjectivesTabButton", tabs, panel.OnObjectiveTab);
         ButtonNamed("OptionsTabButton", tabs, panel.OnOptionsTab);
-        ButtonNamed("MenuButton", root, panel.OnMenuButton);
-        ButtonNamed("ResetButton", root, panel.OnResetButton);
+        ButtonNamed("MenuButton", root);
+        ButtonNamed("ResetButton", root);
         return panel;
     }
 

@@ -71,10 +71,7 @@ static partial class Scenes {
     }
 
     static GameObject GameOverScreen() {
-        return Engine.Prefab("GameOverScreen", g => {
-            g.AddComponent<RectTransform>();
-            Label("Text", g.transform, "Game over");
-        });
+        return Engine.Prefab("GameOverScreen", g => { g.AddComponent<RectTransform>(); Label("Text", g.transform, "Game over"); });
     }
 
     /// <summary>The main camera, tagged MainCamera, with the background camera as a child.</summary>
