@@ -134,6 +134,7 @@ static partial class Scenes {
     /// make the persistent objects last, so that the scene's event bus goes after its listeners
     /// when the scene is unloaded.</summary>
     static UICanvas Stage(float length, bool bossFight = false) {
+        Persistent();
         MainCamera(true);
         UICanvas hud = Hud();
         TouchControls();
@@ -239,7 +240,6 @@ static partial class Scenes {
             e.levelEndScreen = LevelEndScreen();
             e.leaderboardPrefab = Leaderboard();
         });
-        Persistent();
     }
 
     static GameObject LevelEndScreen() {

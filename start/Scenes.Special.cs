@@ -49,7 +49,6 @@ static partial class Scenes {
             e.fallingSound = Sound("Falling", 8);
         });
         bz.bossExploded.AddListener(end.BossExploded);
-        Persistent();
     }
 
     /// <summary>"Tutorial": the flying lessons from x 10, a teleport to the bombing lesson at x 200 with
@@ -116,6 +115,5 @@ static partial class Scenes {
             });
         });
         Obj("TutorialEnd", null, 440).AddComponent<TutorialEnd>();
-        Persistent();
     }
 }
