@@ -2,7 +2,8 @@
 // moves the bodies, holds the joints, pushes dynamic bodies out of static and kinematic colliders
 // (no friction, bounce or stacking: the velocity into the surface is lost), and sends
 // OnTriggerEnter2D / OnCollisionEnter2D when two colliders start to touch. Queries see every active,
-// enabled collider on the mask's layers, triggers included.
+// enabled collider on the mask's layers, triggers included. Pairs of layers set apart with
+// IgnoreLayerCollision (the project's layer matrix, kept across tests) never touch.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,6 +17,13 @@ namespace UnityEngine {
         public static Vector2 gravity = new Vector2(0f, -9.81f);
 
         static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
+        static readonly bool[,] ignoredLayers = new bool[32, 32];
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) {
+            ignoredLayers[layer1, layer2] = ignoredLayers[layer2, layer1] = ignore;
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return ignoredLayers[layer1, layer2]; }
 
         static Physics2D() {
             Engine.FixedStepped += Step;
@@ -105,6 +113,7 @@ namespace UnityEngine {
                     if (!shapes[i].BoxOverlaps(shapes[j].min, shapes[j].max)) continue;
                     if (owner[i] == owner[j]) continue;   // neither has a body, or both move as one
                     Collider2D a = colliders[i], b = colliders[j];
+                    if (ignoredLayers[a.gameObject.layer, b.gameObject.layer]) continue;
                     bool trigger = a.isTrigger || b.isTrigger;
                     // As in Unity 5, a kinematic body collides only with dynamic ones; triggers with any body.
                     if (!trigger && !dynamic[i] && !dynamic[j]) continue;

@@ -132,7 +132,7 @@ namespace UnityEngine {
                 float t = Cross(w, e) / den, u = Cross(w, dir) / den;
                 if (t >= 0f && t <= maxDistance && u >= 0f && u <= 1f && t < distance) distance = t;
             }
-            return distance <= maxDistance;
+            return !float.IsPositiveInfinity(distance) && distance <= maxDistance;   // no crossing is no hit, even for an endless ray
         }
 
         /// <summary>How far a must move to stop overlapping b, roughly the shortest way out: the deepest
