@@ -69,9 +69,7 @@ static class Prefabs {
     public static GameObject Decal {
         get {
             return Once("TerrainDecal", g => {
-                g.AddComponent<MeshFilter>();
-                g.AddComponent<MeshRenderer>();
-                Add<TerrainDecal>(g, d => {
+                Add<TerrainDecal>(g, d => {   // it adds its own mesh filter and renderer
                     d.decalTexture = new Texture2D(128, 64);
                     d.decalMaterial = new Material(Shader.Find("Sprites/Default"));
                 });
@@ -80,7 +78,8 @@ static class Prefabs {
     }
 
     static void BombParts(GameObject g, Bomb b, int damage) {
-        Layer(g, "Default", "bomb");
+        Layer(g, "Bomb", "bomb");
+        Physics2D.IgnoreLayerCollision(g.layer, g.layer);   // bombs and their shrapnel pass through each other
         Looks(g, g.name, 0.5f, 0.5f);
         Body(g, false, 1.5f);
         Box(g, 0.5f, 0.5f, true);
@@ -126,7 +125,8 @@ static class Prefabs {
                 BombParts(g, b, 1);
                 b.maxShrapnels = 5;
                 b.shrapnelType = ShrapnelPiece;
-                b.shrapnelSprites = new[] { Art("ShrapnelPiece") };
+                b.shrapnelSprites = new Sprite[b.maxShrapnels];
+                for (int i = 0; i < b.maxShrapnels; i++) b.shrapnelSprites[i] = Art("ShrapnelPiece" + i);
                 b.minr = 2f;
                 b.maxr = 6f;
                 b.minu = 2f;
