@@ -21,7 +21,7 @@ public class AreaEffect : MonoBehaviour
 	{
 		defaultExplosionSound = explosion;
 		explosionRadius = radius;
-		damage = originalDamage;
+		damage = originalDamage.Clone();
 		damage.type = DamageType.Explosion;
 		propagationSpeed = speed;
 

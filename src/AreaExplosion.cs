@@ -38,7 +38,7 @@ public class AreaExplosion : MonoBehaviour
 		areaEffect.transform.position = this.transform.position;
 		AreaEffect effect = areaEffect.AddComponent<AreaEffect>();
 
-		Damage damage = e.damage;
+		Damage damage = e.damage.Clone();
 		damage.strength = this.damage;
 
 		effect.Explode(explosionRadius, damage, propagationSpeed, e.target.ExplosionSound);

@@ -162,7 +162,12 @@ public class BuildingDestroyer : MonoBehaviour
         pieces = new List<BuildingPiece>(regions.Count);
         CreateRegions(regions, manager);
 
-        Events.instance.AddListener <GameStateChangedEvent>(OnStateChanged);
+        // Only a destroyer made while the level warms up waits for the first Playing; one made
+        // during play (a cage door, a respawned target) hides its pieces at once.
+        if (GameController.instance.gameState == GameState.Prewarming)
+            Events.instance.AddListener <GameStateChangedEvent>(OnStateChanged);
+        else
+            manager.gameObject.SetActive(false);
     }
 
     // game state changes

@@ -67,9 +67,8 @@ public class BuildingPieceManager : MonoBehaviour
         {
             yield break;
         }
-        // Highest first; centres are truncated to ints, so pieces within the same unit of height
-        // compare as equal.
-        standingPieces.Sort(delegate(BuildingPiece r1, BuildingPiece r2) { return (int)r2.center.y - (int)r1.center.y; });
+        // Highest first, so the sweep below frees each piece as it passes it.
+        standingPieces.Sort(delegate(BuildingPiece r1, BuildingPiece r2) { return r2.center.y.CompareTo(r1.center.y); });
 
         BuildingPiece topPiece = standingPieces[0];
         float topPoint = topPiece.center.y;

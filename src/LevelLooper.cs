@@ -163,9 +163,8 @@ public class LevelLooper : MonoBehaviour {
 		Vector3 distanceLeftOfEndMarker = zeppelin.position - segment.loopEndObject.position;
 		zeppelin.position = segment.loopStartObject.position + distanceLeftOfEndMarker;
 
-		// With start at x 0, end at x 100 and the zeppelin at 102, this gives x -102.
+		// The zeppelin's own shift: with start at x 0, end at x 100 and the zeppelin at 102, x -100.
 		var distance = segment.loopStartObject.position - segment.loopEndObject.position;
-		distance.x -= distanceLeftOfEndMarker.x;
 
 		var clouds = cloudController.GetClouds();
 		for (int i = 0; i < clouds.Count; ++i) {

@@ -40,6 +40,8 @@ public class ScorePopup : MonoBehaviour, IPoolable
 		// The world position is captured before reparenting to the canvas, so the popup keeps
 		// tracking that world point.
 		worldPos = transform.position;
+		// The last use's fade left the canvas renderer transparent; a reused popup starts visible.
+		text.canvasRenderer.SetColor(Color.white);
 		
 		transform.SetParent(popupCanvas, false);
 		// First sibling draws the popup behind other canvas children.

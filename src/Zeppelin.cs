@@ -241,7 +241,7 @@ public class Zeppelin : MonoBehaviour {
 		lastBombLaunchTime = Time.time;
 		Vector3 launchPosition = new Vector3 (transform.position.x + bombLaunchOffset.x, transform.position.y + bombLaunchOffset.y, transform.position.z);
 		GameObject bomb = null;
-		switch (ActiveBombType) {
+		switch (type) {
 		case BombType.Normal:
 			bomb = ObjectPool.GetObject (bombType1Prefab, launchPosition, Quaternion.identity);
 			break;
@@ -259,7 +259,7 @@ public class Zeppelin : MonoBehaviour {
 			shrapnelBomb.shrapnelPower = charge;
 			break;
 		default:
-			throw new UnityException("BombType can not be \"" + ActiveBombType + "\"");
+			throw new UnityException("BombType can not be \"" + type + "\"");
 		}
 		ObjectPool.FreeObject (bomb, 15);
 
