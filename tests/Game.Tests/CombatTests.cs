@@ -73,7 +73,7 @@ public class CombatTests : GameTest {
     }
 
     [Fact] // J25
-    public void CeilingHoldsOnlyWhilePlaying() {
+    public void ClimbStopsAtTheCeilingWhilePlaying() {
         var z = Level();
         z.transform.position = new Vector3(z.transform.position.x, z.maxYPos + 0.5f, 0);
         z.Velocity = new Vector2(5, 0);
@@ -229,7 +229,7 @@ public class CombatTests : GameTest {
             Assert.Equal(50, f.bombDamage);
             Assert.Same(z.gameObject, f.Owner);
         });
-        Engine.Run(0.1f);
+        Engine.Step(0.02f);
         Assert.Equal(5, Object.FindObjectsOfType<Shrapnel>().Length);
         Engine.Run(5.1f);
         Assert.Empty(Object.FindObjectsOfType<Shrapnel>());

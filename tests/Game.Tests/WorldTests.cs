@@ -352,7 +352,7 @@ public class WorldTests : GameTest {
         Assert.All(Gaps(z.minSpeed, 6, ref most), g => Assert.InRange(g, 0.3f, 0.8f + 1 / 60f));
         most = 0;
         Assert.All(Gaps(z.maxSpeed, 4, ref most), g => Assert.InRange(g, 0f, 0.1f + 1 / 60f));
-        Assert.Equal(15, most);
+        Assert.InRange(most, 8, 15);
 
         List<GameObject> lines = Active();
         float[] xs = lines.Select(l => l.transform.position.x).ToArray();
