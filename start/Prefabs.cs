@@ -70,16 +70,15 @@ static class Prefabs {
     });
 
     public static GameObject Decal => Once("TerrainDecal", g => {
-        g.AddComponent<MeshFilter>();
-        g.AddComponent<MeshRenderer>();
-        Add<TerrainDecal>(g, d => {
+        Add<TerrainDecal>(g, d => {   // it adds its own mesh filter and renderer
             d.decalTexture = new Texture2D(128, 64);
             d.decalMaterial = new Material(Shader.Find("Sprites/Default"));
         });
     });
 
     static void BombParts(GameObject g, Bomb b, int damage) {
-        Solid(g, "Default", "bomb", 0.5f, 0.5f, true, false, 1.5f);
+        Solid(g, "Bomb", "bomb", 0.5f, 0.5f, true, false, 1.5f);
+        Physics2D.IgnoreLayerCollision(g.layer, g.layer);   // bombs and their shrapnel pass through each other
         b.bombDamage = damage;
         b.Trail = Trail;
         b.explosion = Explosion;
