@@ -25,15 +25,16 @@ public class Bird : AerialHazard {
 	
 	public override void Start() 
 	{
+		// Birds flying to the right are flipped by negating the x scale, before base.Start places
+		// the start trigger under the flipped transform.
+		if (flyVector.x > 0f) {
+			MirrorAnimation();
+		}
 		base.Start();
 		mAni = GetComponent<Animator>();
 		// Each bird gets a random speed factor from 0.75 to 1.25 so flocks do not flap in step.
 		mAni.speed *= UnityEngine.Random.Range(0.75f, 1.25f);
 		mRigidbody = GetComponent<Rigidbody2D>();
-		// Birds flying to the right are flipped by negating the x scale.
-		if (flyVector.x > 0f) {
-			MirrorAnimation();
-		}
 		multiplierFactor = 0;
 		mChangeAnimT = 1f;
 		mHash = Animator.StringToHash("flapState");

@@ -300,6 +300,11 @@ public class StormCloud : AerialHazard
 
     public override void OnCollision(Collider2D other)
     {
+        // Only the airship counts; bombs, shots and birds pass through.
+        if (!other.gameObject.CompareTag("Player"))
+        {
+            return;
+        }
         Events.instance.Raise(new CloudCollisionEvent { cloud = this });
         StartCoroutine(MessUpZeppy());
     }

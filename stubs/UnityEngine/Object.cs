@@ -49,7 +49,13 @@ namespace UnityEngine {
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
         public static Object FindObjectOfType(Type type) { return Engine.FindObjects(type).FirstOrDefault(); }
         public static T[] FindObjectsOfType<T>() where T : Object { return Engine.FindObjects(typeof(T)).Cast<T>().ToArray(); }
-        public static Object[] FindObjectsOfType(Type type) { return Engine.FindObjects(type).ToArray(); }
+        // The array is of the type asked for, so callers may cast it (SpriteRenderer[]).
+        public static Object[] FindObjectsOfType(Type type) {
+            Object[] found = Engine.FindObjects(type).ToArray();
+            var typed = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
+        }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null, null); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
