@@ -99,7 +99,7 @@ public class ArmedTruck : GroundCrawler
 		}
 	}
 	//---------------------------------------------------
-	protected void FindChildren()
+	protected virtual void FindChildren()
 	{
 		this.mChildren = new GameObject[this._transform.childCount];
 
@@ -166,13 +166,14 @@ public class ArmedTruck : GroundCrawler
 			riggy.AddTorque(UnityEngine.Random.Range(-10f, 10f), ForceMode2D.Impulse);
 		}
 
-		yield return null;
-
-		// Each detached child is destroyed 4 s later, one frame after launch.
+		// Each detached child is destroyed 4 s later, scheduled now: the truck is destroyed this
+		// frame, so this coroutine never resumes.
 		for (int i = 0; i < size; i++)
 		{
 			GameObject.Destroy(mChildren[i], 4);
 		}
+
+		yield return null;
 	}
 	//---------------------------------------------------
 	protected void FlakJacket()
@@ -331,7 +332,7 @@ public class ArmedTruck : GroundCrawler
 			this.ShootingUpdate();
 	}
 	//---------------------------------------------------
-	public void MovingUpdate()
+	public virtual void MovingUpdate()
 	{
 		// Wheels spin 1.5° per frame per unit of speed, and only when all three were found.
 		if (this.mBW1 != null && this.mBW2 != null && this.mFW1 != null)

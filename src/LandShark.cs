@@ -34,7 +34,7 @@ public class LandShark : ArmedTruck
         base.Awake();    // Assign most children
     }
 
-    public void FindChildren()
+    protected override void FindChildren()
     {
         base.FindChildren();
 
@@ -51,7 +51,7 @@ public class LandShark : ArmedTruck
         }
     }
 
-    public void MovingUpdate()
+    public override void MovingUpdate()
     {
         base.MovingUpdate();
         mMW1.Rotate(0f, 0f, -speed * 1.5f);

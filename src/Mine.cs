@@ -61,13 +61,10 @@ public class Mine : Thing
 	
 	public void OnTrigger(Collider2D other)
     {
-        // Explodes first, before the checks below.
-        Explode();
-	    
 	    if (other.gameObject.CompareTag("bomb"))
 	    {
 		    var bomb = other.GetComponent<Bomb>();
-		    // DoApplyDamage explodes the mine a second time.
+		    // DoApplyDamage explodes the mine.
 		    DoApplyDamage(bomb.MakeDamage());
 	        AudioSource explosion = AudioController.instance.Play(explosionSound, transform.position, false, 1f);
 	        if (explosion != null) {
@@ -78,6 +75,9 @@ public class Mine : Thing
 		    ObjectPool.FreeObject(other.gameObject);
 	        return;
 		}
+
+		// Anything else explodes it here, before the checks below.
+		Explode();
 		
 		// Touching the zeppelin kills it.
 		if (other.gameObject == zeppelin.gameObject)

@@ -73,11 +73,12 @@ public class Truck : GroundCrawler {
 			riggy.AddTorque(Random.Range(-10f, 10f), ForceMode2D.Impulse);
 		}
 
-		yield return null;
-
+		// Scheduled now: the truck is destroyed this frame, so this coroutine never resumes.
 		for (int i = 0; i < size; i++) {
 			Destroy(mChildren[i], 4.0f);
 		}
+
+		yield return null;
 	}
 
 	public void MovingUpdate () {

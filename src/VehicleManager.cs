@@ -43,8 +43,8 @@ public class VehicleManager : MonoBehaviour {
 	}
 
 	private IEnumerator UpdateVehicles () {
-		// The loop ends as soon as the game leaves Playing and is not restarted.
-		while (GameController.instance.gameState == GameState.Playing) {
+		// The loop runs until the level ends, so vehicles still wake after a pause.
+		while (GameController.instance.gameState != GameState.Ended) {
 			for (int i = 0; i < vehicles.Length; i++) {
 				if (!vehicles [i].isEnabled) {
 					// A vehicle wakes once, the first frame the zeppelin's x passes its trigger x.

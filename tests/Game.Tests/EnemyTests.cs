@@ -261,5 +261,257 @@ public class EnemyTests : GameTest {
         Engine.Run(0.5f);
         Assert.Empty(touched);
     }
-}
+    // ------------------------------------------------------------ mines and shots
 
+    static GameObject MineExplosion { get { return Engine.Prefab("MineExplosion", g => Looks(g, "MineExplosion")); } }
+
+    static Mine Mine(float x, float y, GameObject explosion) {
+        GameObject root = Obj("FloatingMine", null, x, y);
+        GameObject b = Obj("Balloon", root.transform);
+        b.transform.localPosition = new Vector3(0, 3, 0);
+        Looks(b, "Balloon");
+        Body(b, true);
+        Box(b, 1, 1.5f, true);
+        Add<Balloon>(b, l => { l.scoreTextPrefab = Prefabs.ScoreText; l.balloonExplosion = Prefabs.SmallExplosion; });
+        GameObject m = Obj("Mine", root.transform);
+        m.transform.localPosition = Vector3.zero;
+        Looks(m, "Mine");
+        Body(m, true);
+        Box(m, 1, 1, true);
+        return Add<Mine>(m, n => {
+            n.mineExplosion = explosion;
+            n.scoreTextPrefab = Prefabs.ScoreText;
+            n.basePointValue = 20;
+            n.explosionSound = Sound("MineBoom");
+        });
+    }
+
+    static int Active(string name) {
+        return Object.FindObjectsOfType<GameObject>().Count(g => g.name == name);
+    }
+
+    [Fact] // J62
+    public void MineTouchedByTheZeppelinExplodesAndKillsIt() {
+        Mine mine = null;
+        Level(() => mine = Mine(12, 8, MineExplosion));
+        Assert.True(Engine.RunUntil(() => mine == null, 3));
+        Assert.True(Zeppelin.isDead);
+        Assert.Equal(GameState.Ended, Game.gameState);
+        Assert.Equal(1, Active("MineExplosion"));
+        Assert.NotNull(GameObject.Find("FloatingMine/Balloon"));
+    }
+
+    [Fact] // J62
+    public void BombedMineExplodesOnceAndScores() {
+        Mine mine = null;
+        Level(() => mine = Mine(10, 3, MineExplosion));
+        Bomb(10, 3.5f);
+        Assert.True(mine == null);
+        Assert.Equal(1, Active("MineExplosion"));
+        Assert.Equal(200, Game.score);
+        Assert.Contains(mine.explosionSound, AudioSource.Played);
+    }
+
+    static GameObject ShotPrefab {
+        get {
+            return Engine.Prefab("Shot", g => {
+                Layer(g, "Default", "shot");
+                Looks(g, "Shot", 0.3f, 0.3f);
+                Body(g, false, 0);
+                Box(g, 0.3f, 0.3f);
+                Looks(Obj("Circle", g.transform), "Circle");
+                Add<ShotBehaviour>(g, b => b.smallExplosion = Prefabs.SmallExplosion);
+            });
+        }
+    }
+
+    [Fact] // J63
+    public void ShotOffScreenShowsAMarkerAndExplodesOnTheZeppelin() {
+        Level();
+        Camera cam = Camera.main;
+        GameObject shot = ObjectPool.GetObject(ShotPrefab, cam.ViewportToWorldPoint(new Vector3(1.2f, 0.5f, 10)));
+        shot.GetComponent<Rigidbody2D>().velocity = new Vector2(-1, 0);
+        Engine.Step();
+        Transform circle = shot.transform.GetChild(0);
+        Assert.True(circle.GetComponent<SpriteRenderer>().enabled);
+        Assert.Equal(cam.ViewportToWorldPoint(new Vector3(0.98f, 0.5f, 0)).x, circle.position.x, 2);
+        Assert.Equal(shot.transform.position.y, circle.position.y, 3);
+        Assert.Equal(90, circle.eulerAngles.z, 1);
+        shot.transform.position = Zep.transform.position + new Vector3(2, 0, 0);
+        shot.GetComponent<Rigidbody2D>().velocity = new Vector2(-20, 0);
+        Assert.True(Engine.RunUntil(() => !shot.activeSelf, 0.3f));
+        Assert.True(Zeppelin.isDead);
+    }
+
+    // ------------------------------------------------------------ ground vehicles
+
+    const int Active_ = 3, Stopping = 4, Stopped = 5;   // GroundCrawler's states, in the order it adds them
+
+    /// <summary>A vehicle on the ground of level 1, its parts laid out left to right under it.</summary>
+    static T Vehicle<T>(float x, Action<T> set = null, params string[] parts) where T : GroundCrawler {
+        GameObject g = Obj(typeof(T).Name, null, x, 1);
+        Layer(g, "Enemy", "enemy");
+        Looks(g, typeof(T).Name, 4, 2);
+        Body(g, true);
+        Box(g, 4, 2);
+        for (int i = 0; i < parts.Length; i++) {
+            GameObject p = Obj(parts[i], g.transform);
+            p.transform.localPosition = new Vector3(i - 1.5f, -0.5f, 0);
+            Looks(p, parts[i], 0.5f, 0.5f);
+        }
+        return Add<T>(g, v => {
+            v.frontWheelOffset = new Vector2(1.5f, -1);
+            v.backWheelOffset = new Vector2(-1.5f, -1);
+            v.stopAtX = 1000;
+            v.hitPoints = 3;
+            v.scoreTextPrefab = Prefabs.ScoreText;
+            if (set != null) set(v);
+        });
+    }
+
+    static readonly string[] Wheels = { "BackWheel1", "BackWheel2", "FrontWheel" };
+
+    [Fact] // J64
+    public void CrawlerDrivesOnTheGroundAndBrakesPastItsStop() {
+        GroundCrawler car = null;
+        Level(() => car = Vehicle<GroundCrawler>(10, c => { c.speed = 4; c.stopAtX = 20; c.brakeDuration = 2; }), false);
+        Engine.Step(0.02f);
+        float x = car.transform.position.x;
+        Engine.Step(0.02f);
+        Assert.Equal(4 * 0.02f, car.transform.position.x - x, 3);
+        Assert.Equal(1, car.transform.position.y, 3);
+        Assert.True(Engine.RunUntil(() => car.currentState == Stopping, 3, 0.02f));
+        Assert.InRange(car.transform.position.x, 20, 20.2f);
+        Assert.True(Engine.RunUntil(() => car.currentState == Stopped, 2.1f, 0.02f));
+        Assert.InRange(car.transform.position.x, 23.8f, 24.2f);
+        Engine.Run(1, 0.02f);
+        Assert.InRange(car.transform.position.x, 23.8f, 24.2f);
+    }
+
+    [Fact] // J65
+    public void ManagedVehicleWakesWhenTheZeppelinPassesEvenAfterAPause() {
+        GroundCrawler car = null;
+        Level(() => {
+            car = Vehicle<GroundCrawler>(60, c => { c.isManaged = true; c.zeppelinTriggerX = 6; c.speed = 2; });
+            Add<VehicleManager>(Obj("VehicleManager"), m => m.managedVehicles = new[] { car });
+        });
+        Assert.False(car.gameObject.activeSelf);
+        Game.TogglePause();
+        Engine.Run(0.6f);
+        Game.TogglePause();
+        Assert.True(Engine.RunUntil(() => Game.gameState == GameState.Playing && Time.timeScale == 1, 2));
+        Assert.False(car.gameObject.activeSelf);
+        Assert.True(Engine.RunUntil(() => car.gameObject.activeSelf, 2));
+        Assert.InRange(Zep.transform.position.x, 6, 6.2f);
+        Assert.Equal(Active_, car.currentState);
+    }
+
+    [Fact] // J66
+    public void ThirdBombDestroysATruckAndItsWheelsFlyOffFor4Seconds() {
+        Truck truck = null;
+        Level(() => truck = Vehicle<Truck>(20, null, Wheels));
+        Transform wheel = truck.transform.Find("FrontWheel");
+        var dead = Heard<ThingDeadEvent>();
+        Bomb(20, 2);
+        Bomb(20, 2);
+        Assert.Empty(dead);
+        Assert.Equal(1, truck.hitPoints);
+        Bomb(20, 2);
+        Assert.Same(truck, dead.Single().thing);
+        Assert.Equal(new[] { 2000, 2 }, new[] { Game.score, Game.multiplier });
+        Assert.True(truck == null);
+        Assert.Null(wheel.parent);
+        Assert.NotNull(wheel.GetComponent<Rigidbody2D>());
+        float t = Time.time;
+        Assert.True(Engine.RunUntil(() => wheel == null, 4.2f));
+        Assert.InRange(Time.time - t, 3.7f, 4.1f);
+    }
+
+    static ArmedTruck Gunner(float x, Action<ArmedTruck> set = null) {
+        return Vehicle<ArmedTruck>(x, t => {
+            t.shotPrefab = ShotPrefab;
+            t.smokePrefab = Prefabs.Smoke;
+            t.shotSound = Sound("Shot", 0.2f);
+            if (set != null) set(t);
+        }, "BackWheel1", "BackWheel2", "FrontWheel", "Cannon");
+    }
+
+    [Fact] // J67
+    public void ArmedTruckFiresAlongItsCannonUntilTheZeppelinIsFarAhead() {
+        ArmedTruck truck = null;
+        Level(() => truck = Gunner(40));
+        var times = new List<float>();
+        int shots = Active("Shot");
+        for (int i = 0; i < 150; i++) {
+            Engine.Step(0.02f);
+            if (Active("Shot") > shots) times.Add(Time.time);
+            shots = Active("Shot");
+        }
+        Assert.InRange(times.Count, 5, 10);
+        for (int i = 1; i < times.Count; i++) Assert.InRange(times[i] - times[i - 1], 0.28f, 0.52f);
+        Rigidbody2D shot = Object.FindObjectsOfType<ShotBehaviour>().Last().GetComponent<Rigidbody2D>();
+        Zep.transform.position = new Vector3(81.5f, 8, 0);
+        Engine.Step(0.02f);
+        Assert.Equal(truck.StateDefault, truck.currentState);
+        Engine.Run(1, 0.02f);
+        Assert.Equal(shots, Active("Shot"));
+    }
+
+    [Fact] // J66
+    public void DestroyedArmedTruckShedsItsCannonFor4Seconds() {
+        ArmedTruck truck = null;
+        Level(() => truck = Gunner(30, t => t.hitPoints = 1));
+        Transform cannon = truck.transform.Find("Cannon");
+        Bomb(30, 2);
+        Assert.True(truck == null);
+        Assert.Null(cannon.parent);
+        float t = Time.time;
+        Assert.True(Engine.RunUntil(() => cannon == null, 4.2f));
+        Assert.InRange(Time.time - t, 3.7f, 4.1f);
+    }
+
+    [Fact] // J67
+    public void KillGunsSilencesArmedTrucks() {
+        Level(() => {
+            Obj("KillGuns");
+            Gunner(40);
+        });
+        Engine.Run(2);
+        Assert.Equal(0, Active("Shot"));
+    }
+
+    static LandShark Shark(Action<LandShark> set) {
+        return Vehicle<LandShark>(30, s => {
+            s.shotPrefab = ShotPrefab;
+            s.smokePrefab = Prefabs.Smoke;
+            set(s);
+        }, "BackWheel1", "BackWheel2", "FrontWheel", "Cannon", "MiddleWheel1", "MiddleWheel2");
+    }
+
+    [Fact] // J68
+    public void LandSharkTakesLessPowerupDamageAndShowsItsHealth() {
+        LandShark shark = null;
+        Image bar = null;
+        Level(() => {
+            bar = Picture("HealthBar", Scenes.Canvas("BossCanvas"));
+            shark = Shark(s => { s.hitPoints = 100; s.healthBar = bar; });
+        });
+        shark.ApplyDamage(new Damage { type = DamageType.Explosion, strength = 20, isPowerup = true, owner = Zep.gameObject });
+        Assert.Equal(85, shark.hitPoints);
+        Assert.Equal(0.85f, bar.fillAmount, 3);
+        shark.ApplyDamage(new Damage { type = DamageType.Bomb, strength = 100, owner = Zep.gameObject, position = shark.transform.position });
+        Assert.Equal(0, bar.fillAmount);
+        Assert.True(shark.IsDead);
+    }
+
+    [Fact] // J68
+    public void LandSharkTurnsItsMiddleWheelsAndChangesSpeedEvery3Seconds() {
+        LandShark shark = null;
+        Level(() => shark = Shark(s => { s.speed = 2; s.crazyThrottle = true; }));
+        Engine.Run(0.5f);
+        Assert.NotEqual(0, shark.transform.Find("MiddleWheel1").localEulerAngles.z);
+        Assert.NotEqual(0, shark.transform.Find("MiddleWheel2").localEulerAngles.z);
+        Assert.True(Engine.RunUntil(() => shark.speed != 2, 3));
+        Assert.InRange(shark.speed, 6, 12);
+    }
+}
