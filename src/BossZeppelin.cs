@@ -321,8 +321,9 @@ public class BossZeppelin : Thing
         }
 
         // Returning here restarts FireRandomBullets through the state's coroutine, which draws a
-        // fresh check time.
-        SetState( StateRandomBullets );
+        // fresh check time; a boss that was shot down meanwhile stays down.
+        if( currentState == StateTripleBullets )
+            SetState( StateRandomBullets );
     }
 
     IEnumerator FireLaser()
@@ -377,7 +378,8 @@ public class BossZeppelin : Thing
 
         AudioController.instance.StopLoop(laserSource);
 
-        SetState(StateRandomBullets);
+        if( currentState == StateLaser )
+            SetState(StateRandomBullets);
     }
 
     private void AdjustLaser( int mask )

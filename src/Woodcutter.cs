@@ -25,7 +25,7 @@ public class Woodcutter : GroundCrawler {
 		// removed before base handling.
 		if (hitPoints <= damage.strength && cuttingEffect != null) {
 			cuttingEffect.Stop();
-			Destroy (cuttingEffect, 0.75f);
+			Destroy (cuttingEffect.gameObject, 0.75f);
 		}
 
 		base.DoApplyDamage (damage);
@@ -67,7 +67,7 @@ public class Woodcutter : GroundCrawler {
 		}
 
 		cuttingEffect.Stop ();
-		Destroy (cuttingEffect, 0.75f);
+		Destroy (cuttingEffect.gameObject, 0.75f);
 		SetState (StateActive);
 	}
 }

@@ -514,4 +514,261 @@ public class EnemyTests : GameTest {
         Assert.True(Engine.RunUntil(() => shark.speed != 2, 3));
         Assert.InRange(shark.speed, 6, 12);
     }
+    // ------------------------------------------------------------ tree cutters
+
+    internal static Target Tree(float x, int hp, float w = 1, float h = 4) {
+        GameObject g = Obj("Tree", null, x, h / 2);
+        Layer(g, "Target", "tree");
+        Looks(g, "Tree", w, h);
+        Body(g, true);
+        Box(g, w, h);
+        return Add<Target>(g, t => {
+            t.hitPoints = hp;
+            t.basePointValue = -3;
+            t.scoreTextPrefab = Prefabs.ScoreText;
+            t.smallExplosion = Prefabs.SmallExplosion;
+            t.collapseTimerMax = 1;
+        });
+    }
+
+    static GameObject EffectPrefab(string name) {
+        return Engine.Prefab(name, g => {
+            Looks(g, name);
+            g.AddComponent<ParticleSystem>();
+        });
+    }
+
+    const int Cutting = 6;   // the cutters' own state, added after GroundCrawler's
+
+    [Fact] // J69
+    public void WoodcutterCutsATreeEachFrameAndLosesPoints() {
+        Woodcutter cutter = null;
+        Target tree = null, oak = null;
+        Level(() => {
+            cutter = Vehicle<Woodcutter>(8, w => {
+                w.speed = 3;
+                w.cuttingEffectPrefab = EffectPrefab("CuttingEffect").GetComponent<ParticleSystem>();
+            });
+            cutter.GetComponent<Collider2D>().isTrigger = true;
+            tree = Tree(12, 3);
+            oak = Tree(20, 1000);
+        });
+        var dead = Heard<TargetDeadEvent>();
+        Assert.True(Engine.RunUntil(() => cutter.currentState == Cutting, 2));
+        GameObject effect = GameObject.Find("CuttingEffect(Clone)");
+        Engine.Run(3 / 60f);
+        Assert.Same(tree, dead.Single().target);
+        Assert.Equal(DamageType.Woodcutter, dead[0].damage.type);
+        Assert.Equal(new[] { -30, 1 }, new[] { Game.score, Game.multiplier });
+        Engine.Run(0.8f);
+        Assert.True(effect == null);
+        Assert.True(Engine.RunUntil(() => cutter.currentState == Cutting, 3));
+        effect = GameObject.Find("CuttingEffect(Clone)");
+        cutter.ApplyDamage(new Damage { strength = 3, position = cutter.transform.position });
+        Engine.Run(0.8f);
+        Assert.True(effect == null);
+    }
+
+    static SpiderCutter Spider(float x) {
+        return Vehicle<SpiderCutter>(x, c => {
+            c.speed = 2;
+            c.hitPoints = 1;
+            c.basePointValue = 150;
+            c.cutterOffset = new Vector2(2, 0.5f);
+            c.cuttingSound = Sound("Laser");
+            GameObject g = c.gameObject;
+            g.AddComponent<Animator>();
+            Obj("FrickinLasers", g.transform).SetActive(false);
+            GameObject fx = Obj("CuttingEffect", g.transform);
+            Looks(fx, "Sparks").gameObject.AddComponent<ParticleSystem>().playOnAwake = false;
+            Looks(Obj("Spark", fx.transform), "Spark");
+            Transform spine = Obj("Spine", g.transform, x, 1.5f).transform;
+            Obj("LowerArm", Obj("UpperArm", spine, x + 1, 2).transform, x + 2, 2);
+            foreach (string leg in new[] { "RR_UpperLeg", "RL_UpperLeg", "FR_UpperLeg", "FL_UpperLeg" }) Obj(leg, g.transform, x, 0.5f);
+        });
+    }
+
+    [Fact] // J70
+    public void SpiderCutterLasersATreeAheadThenExplodesWhenBombed() {
+        SpiderCutter spider = null;
+        Target tree = null;
+        Level(() => {
+            spider = Spider(6);
+            tree = Tree(10.5f, 5);
+        });
+        Assert.True(Engine.RunUntil(() => spider.currentState == Cutting, 2));
+        Assert.InRange(tree.transform.position.x - 0.5f - spider.transform.position.x, 1.9f, 2);
+        GameObject lasers = spider.transform.Find("FrickinLasers").gameObject;
+        Assert.True(Engine.RunUntil(() => lasers.activeSelf, 0.52f));
+        Assert.True(spider.transform.Find("CuttingEffect").GetComponent<ParticleSystem>().isPlaying);
+        Engine.Run(3 / 60f);
+        Assert.False(tree.IsDead);
+        Engine.Step();
+        Assert.True(tree.IsDead);
+        Engine.Step();
+        Assert.Equal(Active_, spider.currentState);
+        Assert.False(lasers.activeSelf);
+        var dead = Heard<ThingDeadEvent>();
+        Bomb(spider.transform.position.x + 0.2f, 2);
+        Assert.Same(spider, dead.Single().thing);
+        Assert.NotNull(spider.transform.Find("Spine/UpperArm").GetComponent<Rigidbody2D>());
+        Assert.Equal(-30 + 1500, Game.score);
+        Assert.True(Engine.RunUntil(() => spider == null, 3.1f));
+        Assert.True(Time.time > 3);
+    }
+
+    // ------------------------------------------------------------ rubber band
+
+    [Fact] // J71
+    public void RubberBandSpeedFollowsTheGapToTheZeppelin() {
+        Level();
+        Transform self = Obj("Chaser", null, 100, 0).transform;
+        var band = new RubberBand(self) { rubberBand = RubberBandType.Type1 };
+        Zep.transform.position = new Vector3(75, 8, 0);
+        Assert.Equal(6.5f, band.CalcSpeed(), 3);
+        Assert.Equal(1, band.animatorSpeed, 3);
+        Zep.transform.position = new Vector3(85, 8, 0);
+        Assert.Equal(12, band.CalcSpeed());
+        Assert.Equal(2, band.animatorSpeed);
+        band.rubberBand = RubberBandType.Type2;
+        self.position = Zep.transform.position;
+        Assert.Equal(12, band.CalcSpeed());
+        self.position += new Vector3(40, 0, 0);
+        Assert.Equal(1, band.CalcSpeed());
+        Assert.Equal(0.65f, band.animatorSpeed);
+        band.rubberBand = RubberBandType.None;
+        Assert.Equal(6.5f, band.CalcSpeed());
+        Assert.Equal(1, band.animatorSpeed);
+    }
+
+    // ------------------------------------------------------------ the boss
+
+    const int TripleBullets = 4, Laser = 5, Falling = 6;   // BossZeppelin's states, in the order it adds them
+
+    static BossZeppelin Boss(float x, float y, Action<BossZeppelin> set = null) {
+        GameObject panel = Picture("BossHealthPanel", Scenes.Canvas("BossCanvas")).gameObject;
+        GameObject g = Obj("BossZeppelin", null, x, y);
+        Layer(g, "Enemy", "enemy");
+        Looks(g, "Boss", 6, 2);
+        Body(g, false, 0);
+        Box(g, 6, 2);
+        Add<ParticleSystem>(Obj("DamageSmoke1", g.transform));
+        Add<ParticleSystem>(Obj("DamageSmoke2", g.transform));
+        Obj("ZeppelinWheel", g.transform);
+        Looks(Obj("AimingBeam", g.transform), "Beam");
+        Obj("FrickinLasers", g.transform);
+        Add<SoundSource>(g, s => s.audioClip = Sound("BossEngine", 2));
+        return Add<BossZeppelin>(g, b => {
+            b.hitPoints = 100;
+            b.healthBar = panel.GetComponent<Image>();
+            b.groundMin = 5;
+            b.groundMax = 9;
+            b.maxHorizontalAcceleration = b.maxVerticalAcceleration = 5;
+            b.maxHorizontalSpeed = 8;
+            b.maxVerticalSpeed = 2;
+            b.playerDistanceTarget = 20;
+            b.stateCheckInterval = 100;
+            b.shotPrefab = ShotPrefab;
+            b.fallingExplosionsPrefab = b.hugeExplosionPrefab = b.hugeExplosion2Prefab = Prefabs.SmallExplosion;
+            b.smallDebrisPrefab = b.smokeCloudPrefab = Prefabs.Smoke;
+            b.firePrefab = Engine.Prefab("BossFire", f => Looks(f, "Fire"));
+            b.shotSound = b.laserSound = b.hugeExplosionSound = b.hugeExplosion2Sound = Sound("BossSound");
+            if (set != null) set(b);
+        });
+    }
+
+    static Damage Hit(int strength) {
+        return new Damage { type = DamageType.Bomb, owner = Zep.gameObject, strength = strength };
+    }
+
+    static void NoHouses() {
+        foreach (Target t in Object.FindObjectsOfType<Target>()) Object.Destroy(t.gameObject);
+    }
+
+    [Fact] // J72
+    public void BossSmokesWithDamageThenFallsAndExplodesOnTheGround() {
+        BossZeppelin boss = null;
+        Level(() => boss = Boss(20, 7));
+        NoHouses();
+        int exploded = 0;
+        boss.bossExploded.AddListener(() => exploded++);
+        var dead = Heard<ThingDeadEvent>();
+        ParticleSystem smoke1 = boss.transform.Find("DamageSmoke1").GetComponent<ParticleSystem>(), smoke2 = boss.transform.Find("DamageSmoke2").GetComponent<ParticleSystem>();
+        boss.ApplyDamage(Hit(30));
+        Assert.Equal(0.7f, boss.healthBar.fillAmount, 3);
+        Assert.True(smoke1.isPlaying && !smoke2.isPlaying);
+        boss.ApplyDamage(Hit(30));
+        Assert.Equal(0.4f, boss.healthBar.fillAmount, 3);
+        Assert.True(smoke2.isPlaying);
+        GameObject panel = GameObject.Find("BossHealthPanel");
+        boss.ApplyDamage(Hit(50));
+        Assert.False(panel.activeSelf);
+        Assert.Equal(Falling, boss.currentState);
+        Assert.Same(boss, dead.Single().thing);
+        Assert.True(Engine.RunUntil(() => boss.IsDead, 5));
+        float t = Time.time;
+        Assert.True(Engine.RunUntil(() => exploded > 0, 5));
+        Assert.InRange(Time.time - t, 4.3f, 4.7f);
+    }
+
+    [Fact] // J72
+    public void BossKilledDuringAnAttackStaysDown() {
+        BossZeppelin[] bosses = null;
+        Level(() => bosses = new[] { Boss(20, 7), Boss(40, 7) });
+        NoHouses();
+        bosses[0].SetState(TripleBullets);
+        bosses[1].SetState(Laser);
+        Engine.Run(0.9f);
+        bosses[0].ApplyDamage(Hit(100));
+        Assert.True(Engine.RunUntil(() => bosses[1].transform.Find("FrickinLasers").gameObject.activeSelf, 1.6f));
+        bosses[1].ApplyDamage(Hit(100));
+        Engine.Run(2);
+        Assert.All(bosses, b => Assert.True(b.currentState == Falling || b.IsDead));
+    }
+
+    // ------------------------------------------------------------ J82 objective set pieces
+
+    [Fact] // J82
+    public void BossRevealFliesOffWhenItsObjectiveIsDone() {
+        Rigidbody2D boss = null;
+        Level(() => {
+            GameObject g = Obj("BossReveal", null, 60, 10);
+            boss = Body(g, true);
+            Obj("ZeppelinWheel", g.transform);
+            Add<BossReveal>(g, r => r.objectiveId = 4);
+        });
+        Game.score = 5000;
+        Engine.Run(2.9f);
+        Assert.Equal(Vector2.zero, boss.velocity);
+        Assert.True(Engine.RunUntil(() => boss.velocity.x > 0, 0.2f));
+        Assert.Equal(2, boss.velocity.x, 1);
+        Engine.Run(1);
+        Assert.Equal(3.5f, boss.velocity.x, 1);
+        Assert.True(boss.velocity.y > 0);
+    }
+
+    [Fact] // J82
+    public void LabExplodesWhenItsObjectiveIsDone() {
+        Level(() => Add<LabDestroyer>(Obj("LabDestroyer"), l => {
+            l.labBase = Tree(40, 100, 8, 6);
+            l.labObjective = 4;
+            l.explosion = Engine.Prefab("LabExplosion", g => Looks(g, "LabExplosion"));
+            l.explosionSound = Sound("LabBoom");
+        }));
+        Transform cam = Camera.main.transform;
+        Engine.Run(1);
+        Game.score = 5000;
+        Assert.Equal(1, Active("LabExplosion(Clone)"));
+        Assert.Equal(40, GameObject.Find("LabExplosion(Clone)").transform.position.x);
+        float jump = 0, y = cam.position.y;
+        for (int i = 0; i < 30; i++) {
+            Engine.Step();
+            jump = Mathf.Max(jump, Mathf.Abs(cam.position.y - y));
+            y = cam.position.y;
+        }
+        Assert.True(jump > 0.3f);
+        Game.score = 9000;
+        Engine.Run(2.6f);
+        Assert.Equal(0, Active("LabExplosion(Clone)"));
+    }
 }
