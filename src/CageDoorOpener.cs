@@ -81,10 +81,11 @@ public class CageDoorOpener : MonoBehaviour
         // Only this cage's own death matters; the cast assumes the event target is a Component.
         if (((Component)e.target).gameObject == gameObject)
         {
-            // The rope anchor is removed only once; cages without a rope stay subscribed.
+            // The cage's own death ends the listening, with or without a rope; the rope anchor is
+            // removed once.
+            Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
             if (cableStart != null)
             {
-                Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
                 Destroy(cableStart);
                 cableStart = null;
 

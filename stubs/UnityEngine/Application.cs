@@ -179,4 +179,8 @@ namespace UnityEngine {
         public UnityException() { }
         public UnityException(string message) : base(message) { }
     }
+
+    public class MissingReferenceException : System.Exception {
+        public MissingReferenceException(string message) : base(message) { }
+    }
 }

@@ -8,7 +8,13 @@ namespace UnityEngine {
     public class Component : Object {
         internal GameObject attachedTo;
 
-        public GameObject gameObject { get { return attachedTo; } }
+        /// <summary>Throws once the component is destroyed, as Unity does.</summary>
+        public GameObject gameObject {
+            get {
+                if (destroyed) throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
+                return attachedTo;
+            }
+        }
         public Transform transform { get { return attachedTo.transform; } }
         public override string name { get { return attachedTo.name; } set { attachedTo.name = value; } }
         public string tag { get { return attachedTo.tag; } set { attachedTo.tag = value; } }

@@ -12,17 +12,22 @@ public class EnemyTests : GameTest {
     internal static GameController Game { get { return GameController.instance; } }
     internal static Zeppelin Zep { get { return GameController.instance.zeppelin; } }
 
-    /// <summary>Level 1 with extra scene objects; runs until the game is Playing.</summary>
+    /// <summary>Level 1, its houses taken away, with other scene objects; runs until the game is Playing.</summary>
     internal static void Level(Action build = null, bool play = true) {
         Scenes.Register();
         Engine.LoadScene("L1");
         Game.selectedLevel = 1;
+        foreach (Target t in Object.FindObjectsOfType<Target>()) Object.Destroy(t.gameObject);
         Engine.Build(() => {
             Obj("Controllers");
             if (build != null) build();
         });
-        if (play) Assert.True(Engine.RunUntil(() => Game.gameState == GameState.Playing, 3));
+        if (play) Until(() => Game.gameState == GameState.Playing, 3);
         else Engine.Step();
+    }
+
+    internal static void Until(Func<bool> condition, float seconds, float dt = 1 / 60f) {
+        Assert.True(Engine.RunUntil(condition, seconds, dt));
     }
 
     internal static List<T> Heard<T>() where T : GameEvent {
@@ -37,10 +42,9 @@ public class EnemyTests : GameTest {
 
     /// <summary>The zeppelin drops a bomb straight down onto a point just below its launch.</summary>
     internal static void Bomb(float x, float y) {
-        Engine.Run(0.3f);
         Zep.transform.position = new Vector3(x, y + 1.4f, 0);
         Assert.NotNull(Zep.LaunchBomb(0, Vector2.zero));
-        Engine.Run(0.2f);
+        Engine.Run(0.32f);
     }
 
     // ------------------------------------------------------------ J55 Thing states
@@ -75,16 +79,20 @@ public class EnemyTests : GameTest {
 
     const int Hovering = 3, Flying = 4, Plummeting = 5;   // AerialHazard's states, in the order it adds them
 
+    /// <summary>An enemy's parts: the Enemy layer and tag, art, a kinematic body and a box.</summary>
+    internal static GameObject Enemy(GameObject g, float w, float h, bool trigger = false) {
+        Layer(g, "Enemy", "enemy");
+        Looks(g, g.name, w, h);
+        Body(g, true);
+        Box(g, w, h, trigger);
+        return g;
+    }
+
     static GameObject BirdPrefab(Action<Bird> set = null) {
         return Engine.Prefab("Bird", g => {
-            Layer(g, "Enemy", "enemy");
-            Looks(g, "Bird");
-            Body(g, true);
-            Box(g, 1, 1, true);
-            g.AddComponent<Animator>();
+            Enemy(g, 1, 1, true).AddComponent<Animator>();
             Add<Bird>(g, b => {
-                b.splatSound = Sound("Splat", 0.5f);
-                b.deathSound = Sound("Squeal", 0.5f);
+                b.splatSound = b.deathSound = Sound("Splat", 0.5f);
                 b.scoreTextPrefab = Prefabs.ScoreText;
                 b.flyVector = new Vector2(-4, 0);
                 if (set != null) set(b);
@@ -121,7 +129,7 @@ public class EnemyTests : GameTest {
         float x = bird.transform.position.x, h = bird.hoverTimer;
         Engine.Step(0.02f);
         Assert.Equal(-4 * 0.02f / (h + 1), bird.transform.position.x - x, 4);
-        Assert.True(Engine.RunUntil(() => bird.currentState == Flying, 1.1f, 0.02f));
+        Until(() => bird.currentState == Flying, 1.1f, 0.02f);
         Engine.Step(0.02f);
         x = bird.transform.position.x;
         Engine.Step(0.02f);
@@ -137,7 +145,7 @@ public class EnemyTests : GameTest {
         Zep.transform.position = new Vector3(70, 8, 0);
         Engine.Run(1.5f);
         Assert.Equal(bird.StateDefault, bird.currentState);
-        Assert.True(Engine.RunUntil(() => bird.currentState != bird.StateDefault, 1.2f));
+        Until(() => bird.currentState != bird.StateDefault, 1.2f);
         Assert.InRange(Zep.transform.position.x, 78, 80);
     }
     [Fact] // J58
@@ -146,13 +154,13 @@ public class EnemyTests : GameTest {
         Level(() => bird = Bird(12, 8, b => b.hoverTimer = 100));
         var dead = Heard<ThingDeadEvent>();
         Game.multiplier = 2;
-        Assert.True(Engine.RunUntil(() => dead.Count > 0, 3));
+        Until(() => dead.Count > 0, 3);
         Assert.Same(bird, dead[0].thing);
         Assert.True(bird.IsDead);
         Assert.Equal(new[] { 200, 2 }, new[] { Game.score, Game.multiplier });
         Assert.Contains("+200", Popups());
         Assert.Contains(bird.splatSound, AudioSource.Played);
-        Assert.True(Engine.RunUntil(() => bird == null, 5.1f));
+        Until(() => bird == null, 5.1f);
     }
 
     [Fact] // J58
@@ -161,20 +169,16 @@ public class EnemyTests : GameTest {
         Level(() => bird = Bird(40, 3, b => b.hoverTimer = 100));
         bird.ApplyDamage(new Damage { type = DamageType.Bomb, owner = Zep.gameObject, position = new Vector3(40, 3), startPosition = new Vector3(40, 16), strength = 1 });
         Assert.Equal(new[] { 150, 1 }, new[] { Game.score, Game.multiplier });
-        bird.ApplyDamage(new Damage { type = DamageType.Bomb, owner = Zep.gameObject, strength = 1 });
+        bird.ApplyDamage(Hit(1));
         Engine.Step();
-        bird.ApplyDamage(new Damage { type = DamageType.Bomb, owner = Zep.gameObject, strength = 1 });
+        bird.ApplyDamage(Hit(1));
         Assert.Equal(150, Game.score);
     }
 
     // ------------------------------------------------------------ storm clouds
 
     static StormCloud Cloud(float x, float y, Action<StormCloud> set = null) {
-        GameObject g = Obj("StormCloud", null, x, y);
-        Looks(g, "StormCloud", 6, 3);
-        Body(g, true);
-        Box(g, 6, 3, true);
-        return Add<StormCloud>(g, c => {
+        return Add<StormCloud>(Enemy(Obj("StormCloud", null, x, y), 6, 3, true), c => {
             c.warningIcon = Art("Warning");
             c.discharges = 0;
             c.randomizeInterval = false;
@@ -227,15 +231,15 @@ public class EnemyTests : GameTest {
             Bolt(cloud);
         }, false);
         Collider2D bolt = cloud.transform.Find("Lightning").GetComponent<Collider2D>();
-        Assert.True(Engine.RunUntil(() => cloud.GetComponent<SpriteRenderer>().color == cloud.blinkColour1, 2.1f));
+        Until(() => cloud.GetComponent<SpriteRenderer>().color == cloud.blinkColour1, 2.1f);
         Assert.InRange(Time.time, 1.95f, 2.1f);
-        Assert.True(Engine.RunUntil(() => light.intensity > 1, 1.3f));
+        Until(() => light.intensity > 1, 1.3f);
         Assert.InRange(Time.time, 3f, 3.3f);
         Assert.Equal(1.5f, light.intensity, 3);
         Assert.True(bolt.enabled);
-        Assert.True(Engine.RunUntil(() => Zeppelin.isDead, 0.1f));
+        Until(() => Zeppelin.isDead, 0.1f);
         Assert.Equal(GameState.Ended, Game.gameState);
-        Assert.True(Engine.RunUntil(() => light.intensity == 0.5f && !bolt.enabled, 0.3f));
+        Until(() => light.intensity == 0.5f && !bolt.enabled, 0.3f);
         Assert.Contains(cloud.lightningSounds[0], AudioSource.Played);
     }
 
@@ -244,7 +248,7 @@ public class EnemyTests : GameTest {
         Level(() => Cloud(20, 14, c => c.zeppelinSpeedChange = 0.5f));
         Zep.transform.position = new Vector3(8, 14, 0);
         var touched = Heard<CloudCollisionEvent>();
-        Assert.True(Engine.RunUntil(() => touched.Count > 0, 4));
+        Until(() => touched.Count > 0, 4);
         float y = Zep.transform.position.y;
         Engine.Run(0.5f);
         Assert.True(Zep.transform.position.y < y - 1);
@@ -266,18 +270,11 @@ public class EnemyTests : GameTest {
     static GameObject MineExplosion { get { return Engine.Prefab("MineExplosion", g => Looks(g, "MineExplosion")); } }
 
     static Mine Mine(float x, float y, GameObject explosion) {
-        GameObject root = Obj("FloatingMine", null, x, y);
-        GameObject b = Obj("Balloon", root.transform);
-        b.transform.localPosition = new Vector3(0, 3, 0);
-        Looks(b, "Balloon");
-        Body(b, true);
-        Box(b, 1, 1.5f, true);
+        Transform root = Obj("FloatingMine", null, x, y).transform;
+        GameObject b = Enemy(Obj("Balloon", root, x, y + 3), 1, 1.5f, true);
         Add<Balloon>(b, l => { l.scoreTextPrefab = Prefabs.ScoreText; l.balloonExplosion = Prefabs.SmallExplosion; });
-        GameObject m = Obj("Mine", root.transform);
-        m.transform.localPosition = Vector3.zero;
-        Looks(m, "Mine");
-        Body(m, true);
-        Box(m, 1, 1, true);
+        GameObject m = Enemy(Obj("Mine", root, x, y), 1, 1, true);
+        m.tag = "Untagged";
         return Add<Mine>(m, n => {
             n.mineExplosion = explosion;
             n.scoreTextPrefab = Prefabs.ScoreText;
@@ -286,7 +283,7 @@ public class EnemyTests : GameTest {
         });
     }
 
-    static int Active(string name) {
+    internal static int Active(string name) {
         return Object.FindObjectsOfType<GameObject>().Count(g => g.name == name);
     }
 
@@ -294,7 +291,7 @@ public class EnemyTests : GameTest {
     public void MineTouchedByTheZeppelinExplodesAndKillsIt() {
         Mine mine = null;
         Level(() => mine = Mine(12, 8, MineExplosion));
-        Assert.True(Engine.RunUntil(() => mine == null, 3));
+        Until(() => mine == null, 3);
         Assert.True(Zeppelin.isDead);
         Assert.Equal(GameState.Ended, Game.gameState);
         Assert.Equal(1, Active("MineExplosion"));
@@ -339,7 +336,7 @@ public class EnemyTests : GameTest {
         Assert.Equal(90, circle.eulerAngles.z, 1);
         shot.transform.position = Zep.transform.position + new Vector3(2, 0, 0);
         shot.GetComponent<Rigidbody2D>().velocity = new Vector2(-20, 0);
-        Assert.True(Engine.RunUntil(() => !shot.activeSelf, 0.3f));
+        Until(() => !shot.activeSelf, 0.3f);
         Assert.True(Zeppelin.isDead);
     }
 
@@ -348,15 +345,11 @@ public class EnemyTests : GameTest {
     const int Active_ = 3, Stopping = 4, Stopped = 5;   // GroundCrawler's states, in the order it adds them
 
     /// <summary>A vehicle on the ground of level 1, its parts laid out left to right under it.</summary>
-    static T Vehicle<T>(float x, Action<T> set = null, params string[] parts) where T : GroundCrawler {
-        GameObject g = Obj(typeof(T).Name, null, x, 1);
-        Layer(g, "Enemy", "enemy");
-        Looks(g, typeof(T).Name, 4, 2);
-        Body(g, true);
-        Box(g, 4, 2);
+    internal static T Vehicle<T>(float x, Action<T> set = null, params string[] parts) where T : GroundCrawler {
+        GameObject g = Enemy(Obj(typeof(T).Name, null, x, 1), 4, 2);
         for (int i = 0; i < parts.Length; i++) {
             GameObject p = Obj(parts[i], g.transform);
-            p.transform.localPosition = new Vector3(i - 1.5f, -0.5f, 0);
+            p.transform.localPosition = new Vector3(i - 1.5f, parts[i] == "Cannon" ? 1.5f : -0.5f, 0);
             Looks(p, parts[i], 0.5f, 0.5f);
         }
         return Add<T>(g, v => {
@@ -380,9 +373,9 @@ public class EnemyTests : GameTest {
         Engine.Step(0.02f);
         Assert.Equal(4 * 0.02f, car.transform.position.x - x, 3);
         Assert.Equal(1, car.transform.position.y, 3);
-        Assert.True(Engine.RunUntil(() => car.currentState == Stopping, 3, 0.02f));
+        Until(() => car.currentState == Stopping, 3, 0.02f);
         Assert.InRange(car.transform.position.x, 20, 20.2f);
-        Assert.True(Engine.RunUntil(() => car.currentState == Stopped, 2.1f, 0.02f));
+        Until(() => car.currentState == Stopped, 2.1f, 0.02f);
         Assert.InRange(car.transform.position.x, 23.8f, 24.2f);
         Engine.Run(1, 0.02f);
         Assert.InRange(car.transform.position.x, 23.8f, 24.2f);
@@ -399,9 +392,9 @@ public class EnemyTests : GameTest {
         Game.TogglePause();
         Engine.Run(0.6f);
         Game.TogglePause();
-        Assert.True(Engine.RunUntil(() => Game.gameState == GameState.Playing && Time.timeScale == 1, 2));
+        Until(() => Game.gameState == GameState.Playing && Time.timeScale == 1, 2);
         Assert.False(car.gameObject.activeSelf);
-        Assert.True(Engine.RunUntil(() => car.gameObject.activeSelf, 2));
+        Until(() => car.gameObject.activeSelf, 2);
         Assert.InRange(Zep.transform.position.x, 6, 6.2f);
         Assert.Equal(Active_, car.currentState);
     }
@@ -423,7 +416,7 @@ public class EnemyTests : GameTest {
         Assert.Null(wheel.parent);
         Assert.NotNull(wheel.GetComponent<Rigidbody2D>());
         float t = Time.time;
-        Assert.True(Engine.RunUntil(() => wheel == null, 4.2f));
+        Until(() => wheel == null, 4.2f);
         Assert.InRange(Time.time - t, 3.7f, 4.1f);
     }
 
@@ -449,7 +442,9 @@ public class EnemyTests : GameTest {
         }
         Assert.InRange(times.Count, 5, 10);
         for (int i = 1; i < times.Count; i++) Assert.InRange(times[i] - times[i - 1], 0.28f, 0.52f);
-        Rigidbody2D shot = Object.FindObjectsOfType<ShotBehaviour>().Last().GetComponent<Rigidbody2D>();
+        Vector2 v = Object.FindObjectsOfType<ShotBehaviour>().Last().GetComponent<Rigidbody2D>().velocity;
+        Assert.Equal(-400 * 0.02f, v.x, 3);
+        Assert.InRange(v.y, -0.2f * 400 * 0.02f, 0.2f * 400 * 0.02f);
         Zep.transform.position = new Vector3(81.5f, 8, 0);
         Engine.Step(0.02f);
         Assert.Equal(truck.StateDefault, truck.currentState);
@@ -466,7 +461,7 @@ public class EnemyTests : GameTest {
         Assert.True(truck == null);
         Assert.Null(cannon.parent);
         float t = Time.time;
-        Assert.True(Engine.RunUntil(() => cannon == null, 4.2f));
+        Until(() => cannon == null, 4.2f);
         Assert.InRange(Time.time - t, 3.7f, 4.1f);
     }
 
@@ -489,54 +484,41 @@ public class EnemyTests : GameTest {
     }
 
     [Fact] // J68
-    public void LandSharkTakesLessPowerupDamageAndShowsItsHealth() {
+    public void LandSharkTurnsAllItsWheelsTakesLessPowerupDamageAndShowsItsHealth() {
         LandShark shark = null;
         Image bar = null;
         Level(() => {
             bar = Picture("HealthBar", Scenes.Canvas("BossCanvas"));
-            shark = Shark(s => { s.hitPoints = 100; s.healthBar = bar; });
+            shark = Shark(s => { s.hitPoints = 100; s.healthBar = bar; s.speed = 2; s.crazyThrottle = true; });
         });
+        Assert.NotEqual(0, shark.transform.Find("MiddleWheel1").localEulerAngles.z);
+        Assert.NotEqual(0, shark.transform.Find("MiddleWheel2").localEulerAngles.z);
+        Until(() => shark.speed != 2, 3);
+        Assert.InRange(shark.speed, 6, 12);
         shark.ApplyDamage(new Damage { type = DamageType.Explosion, strength = 20, isPowerup = true, owner = Zep.gameObject });
         Assert.Equal(85, shark.hitPoints);
         Assert.Equal(0.85f, bar.fillAmount, 3);
-        shark.ApplyDamage(new Damage { type = DamageType.Bomb, strength = 100, owner = Zep.gameObject, position = shark.transform.position });
+        shark.ApplyDamage(Hit(100));
         Assert.Equal(0, bar.fillAmount);
         Assert.True(shark.IsDead);
     }
 
-    [Fact] // J68
-    public void LandSharkTurnsItsMiddleWheelsAndChangesSpeedEvery3Seconds() {
-        LandShark shark = null;
-        Level(() => shark = Shark(s => { s.speed = 2; s.crazyThrottle = true; }));
-        Engine.Run(0.5f);
-        Assert.NotEqual(0, shark.transform.Find("MiddleWheel1").localEulerAngles.z);
-        Assert.NotEqual(0, shark.transform.Find("MiddleWheel2").localEulerAngles.z);
-        Assert.True(Engine.RunUntil(() => shark.speed != 2, 3));
-        Assert.InRange(shark.speed, 6, 12);
-    }
     // ------------------------------------------------------------ tree cutters
 
-    internal static Target Tree(float x, int hp, float w = 1, float h = 4) {
-        GameObject g = Obj("Tree", null, x, h / 2);
-        Layer(g, "Target", "tree");
-        Looks(g, "Tree", w, h);
-        Body(g, true);
-        Box(g, w, h);
-        return Add<Target>(g, t => {
+    /// <summary>A target standing on the ground at x.</summary>
+    internal static T Block<T>(string name, string tag, float x, float w, float h, int hp = 1, int value = 10) where T : Target {
+        GameObject g = Enemy(Obj(name, null, x, h / 2), w, h);
+        Layer(g, "Target", tag);
+        return Add<T>(g, t => {
             t.hitPoints = hp;
-            t.basePointValue = -3;
+            t.basePointValue = value;
             t.scoreTextPrefab = Prefabs.ScoreText;
             t.smallExplosion = Prefabs.SmallExplosion;
             t.collapseTimerMax = 1;
         });
     }
 
-    static GameObject EffectPrefab(string name) {
-        return Engine.Prefab(name, g => {
-            Looks(g, name);
-            g.AddComponent<ParticleSystem>();
-        });
-    }
+    internal static Target Tree(float x, int hp, float w = 1, float h = 4) { return Block<Target>("Tree", "tree", x, w, h, hp, -3); }
 
     const int Cutting = 6;   // the cutters' own state, added after GroundCrawler's
 
@@ -547,14 +529,14 @@ public class EnemyTests : GameTest {
         Level(() => {
             cutter = Vehicle<Woodcutter>(8, w => {
                 w.speed = 3;
-                w.cuttingEffectPrefab = EffectPrefab("CuttingEffect").GetComponent<ParticleSystem>();
+                w.cuttingEffectPrefab = Engine.Prefab("CuttingEffect", g => Looks(g, "Sparks")).AddComponent<ParticleSystem>();
             });
             cutter.GetComponent<Collider2D>().isTrigger = true;
             tree = Tree(12, 3);
             oak = Tree(20, 1000);
         });
         var dead = Heard<TargetDeadEvent>();
-        Assert.True(Engine.RunUntil(() => cutter.currentState == Cutting, 2));
+        Until(() => cutter.currentState == Cutting, 2);
         GameObject effect = GameObject.Find("CuttingEffect(Clone)");
         Engine.Run(3 / 60f);
         Assert.Same(tree, dead.Single().target);
@@ -562,7 +544,7 @@ public class EnemyTests : GameTest {
         Assert.Equal(new[] { -30, 1 }, new[] { Game.score, Game.multiplier });
         Engine.Run(0.8f);
         Assert.True(effect == null);
-        Assert.True(Engine.RunUntil(() => cutter.currentState == Cutting, 3));
+        Until(() => cutter.currentState == Cutting, 3);
         effect = GameObject.Find("CuttingEffect(Clone)");
         cutter.ApplyDamage(new Damage { strength = 3, position = cutter.transform.position });
         Engine.Run(0.8f);
@@ -596,10 +578,10 @@ public class EnemyTests : GameTest {
             spider = Spider(6);
             tree = Tree(10.5f, 5);
         });
-        Assert.True(Engine.RunUntil(() => spider.currentState == Cutting, 2));
+        Until(() => spider.currentState == Cutting, 2);
         Assert.InRange(tree.transform.position.x - 0.5f - spider.transform.position.x, 1.9f, 2);
         GameObject lasers = spider.transform.Find("FrickinLasers").gameObject;
-        Assert.True(Engine.RunUntil(() => lasers.activeSelf, 0.52f));
+        Until(() => lasers.activeSelf, 0.52f);
         Assert.True(spider.transform.Find("CuttingEffect").GetComponent<ParticleSystem>().isPlaying);
         Engine.Run(3 / 60f);
         Assert.False(tree.IsDead);
@@ -613,7 +595,7 @@ public class EnemyTests : GameTest {
         Assert.Same(spider, dead.Single().thing);
         Assert.NotNull(spider.transform.Find("Spine/UpperArm").GetComponent<Rigidbody2D>());
         Assert.Equal(-30 + 1500, Game.score);
-        Assert.True(Engine.RunUntil(() => spider == null, 3.1f));
+        Until(() => spider == null, 3.1f);
         Assert.True(Time.time > 3);
     }
 
@@ -645,13 +627,11 @@ public class EnemyTests : GameTest {
 
     const int TripleBullets = 4, Laser = 5, Falling = 6;   // BossZeppelin's states, in the order it adds them
 
-    static BossZeppelin Boss(float x, float y, Action<BossZeppelin> set = null) {
+    static BossZeppelin Boss(float x, float y) {
         GameObject panel = Picture("BossHealthPanel", Scenes.Canvas("BossCanvas")).gameObject;
-        GameObject g = Obj("BossZeppelin", null, x, y);
-        Layer(g, "Enemy", "enemy");
-        Looks(g, "Boss", 6, 2);
-        Body(g, false, 0);
-        Box(g, 6, 2);
+        GameObject g = Enemy(Obj("BossZeppelin", null, x, y), 6, 2);
+        g.GetComponent<Rigidbody2D>().isKinematic = false;
+        g.GetComponent<Rigidbody2D>().gravityScale = 0;
         Add<ParticleSystem>(Obj("DamageSmoke1", g.transform));
         Add<ParticleSystem>(Obj("DamageSmoke2", g.transform));
         Obj("ZeppelinWheel", g.transform);
@@ -661,9 +641,8 @@ public class EnemyTests : GameTest {
         return Add<BossZeppelin>(g, b => {
             b.hitPoints = 100;
             b.healthBar = panel.GetComponent<Image>();
-            b.groundMin = 5;
+            b.groundMin = b.maxHorizontalAcceleration = b.maxVerticalAcceleration = 5;
             b.groundMax = 9;
-            b.maxHorizontalAcceleration = b.maxVerticalAcceleration = 5;
             b.maxHorizontalSpeed = 8;
             b.maxVerticalSpeed = 2;
             b.playerDistanceTarget = 20;
@@ -673,23 +652,17 @@ public class EnemyTests : GameTest {
             b.smallDebrisPrefab = b.smokeCloudPrefab = Prefabs.Smoke;
             b.firePrefab = Engine.Prefab("BossFire", f => Looks(f, "Fire"));
             b.shotSound = b.laserSound = b.hugeExplosionSound = b.hugeExplosion2Sound = Sound("BossSound");
-            if (set != null) set(b);
         });
     }
 
     static Damage Hit(int strength) {
-        return new Damage { type = DamageType.Bomb, owner = Zep.gameObject, strength = strength };
-    }
-
-    static void NoHouses() {
-        foreach (Target t in Object.FindObjectsOfType<Target>()) Object.Destroy(t.gameObject);
+        return new Damage { type = DamageType.Bomb, owner = Zep.gameObject, strength = strength, position = Zep.transform.position };
     }
 
     [Fact] // J72
     public void BossSmokesWithDamageThenFallsAndExplodesOnTheGround() {
         BossZeppelin boss = null;
         Level(() => boss = Boss(20, 7));
-        NoHouses();
         int exploded = 0;
         boss.bossExploded.AddListener(() => exploded++);
         var dead = Heard<ThingDeadEvent>();
@@ -705,9 +678,9 @@ public class EnemyTests : GameTest {
         Assert.False(panel.activeSelf);
         Assert.Equal(Falling, boss.currentState);
         Assert.Same(boss, dead.Single().thing);
-        Assert.True(Engine.RunUntil(() => boss.IsDead, 5));
+        Until(() => boss.IsDead, 5);
         float t = Time.time;
-        Assert.True(Engine.RunUntil(() => exploded > 0, 5));
+        Until(() => exploded > 0, 5);
         Assert.InRange(Time.time - t, 4.3f, 4.7f);
     }
 
@@ -715,12 +688,11 @@ public class EnemyTests : GameTest {
     public void BossKilledDuringAnAttackStaysDown() {
         BossZeppelin[] bosses = null;
         Level(() => bosses = new[] { Boss(20, 7), Boss(40, 7) });
-        NoHouses();
         bosses[0].SetState(TripleBullets);
         bosses[1].SetState(Laser);
         Engine.Run(0.9f);
         bosses[0].ApplyDamage(Hit(100));
-        Assert.True(Engine.RunUntil(() => bosses[1].transform.Find("FrickinLasers").gameObject.activeSelf, 1.6f));
+        Until(() => bosses[1].transform.Find("FrickinLasers").gameObject.activeSelf, 1.6f);
         bosses[1].ApplyDamage(Hit(100));
         Engine.Run(2);
         Assert.All(bosses, b => Assert.True(b.currentState == Falling || b.IsDead));
@@ -740,7 +712,7 @@ public class EnemyTests : GameTest {
         Game.score = 5000;
         Engine.Run(2.9f);
         Assert.Equal(Vector2.zero, boss.velocity);
-        Assert.True(Engine.RunUntil(() => boss.velocity.x > 0, 0.2f));
+        Until(() => boss.velocity.x > 0, 0.2f);
         Assert.Equal(2, boss.velocity.x, 1);
         Engine.Run(1);
         Assert.Equal(3.5f, boss.velocity.x, 1);
@@ -767,7 +739,6 @@ public class EnemyTests : GameTest {
             y = cam.position.y;
         }
         Assert.True(jump > 0.3f);
-        Game.score = 9000;
         Engine.Run(2.6f);
         Assert.Equal(0, Active("LabExplosion(Clone)"));
     }
