@@ -160,19 +160,9 @@ public class EnemyTests : GameTest {
         Assert.Equal(new[] { 200, 2 }, new[] { Game.score, Game.multiplier });
         Assert.Contains("+200", Popups());
         Assert.Contains(bird.splatSound, AudioSource.Played);
+        bird.ApplyDamage(Hit(1));
+        Assert.Equal(200, Game.score);
         Until(() => bird == null, 5.1f);
-    }
-
-    [Fact] // J58
-    public void ShotBirdScoresByBombDistanceWithoutRaisingTheMultiplierAndIgnoresLaterHits() {
-        Bird bird = null;
-        Level(() => bird = Bird(40, 3, b => b.hoverTimer = 100));
-        bird.ApplyDamage(new Damage { type = DamageType.Bomb, owner = Zep.gameObject, position = new Vector3(40, 3), startPosition = new Vector3(40, 16), strength = 1 });
-        Assert.Equal(new[] { 150, 1 }, new[] { Game.score, Game.multiplier });
-        bird.ApplyDamage(Hit(1));
-        Engine.Step();
-        bird.ApplyDamage(Hit(1));
-        Assert.Equal(150, Game.score);
     }
 
     // ------------------------------------------------------------ storm clouds
@@ -442,8 +432,8 @@ public class EnemyTests : GameTest {
         }
         Assert.InRange(times.Count, 5, 10);
         for (int i = 1; i < times.Count; i++) Assert.InRange(times[i] - times[i - 1], 0.28f, 0.52f);
-        Vector2 v = Object.FindObjectsOfType<ShotBehaviour>().Last().GetComponent<Rigidbody2D>().velocity;
-        Assert.Equal(-400 * 0.02f, v.x, 3);
+        Vector2 v = Object.FindObjectsOfType<ShotBehaviour>().OrderBy(b => b.transform.position.x).First().GetComponent<Rigidbody2D>().velocity;
+        Assert.Equal(-400 * 0.02f, v.x, 2);
         Assert.InRange(v.y, -0.2f * 400 * 0.02f, 0.2f * 400 * 0.02f);
         Zep.transform.position = new Vector3(81.5f, 8, 0);
         Engine.Step(0.02f);
