@@ -79,6 +79,7 @@ static class Prefabs {
     static void BombParts(GameObject g, Bomb b, int damage) {
         Solid(g, "Bomb", "bomb", 0.5f, 0.5f, true, false, 1.5f);
         Physics2D.IgnoreLayerCollision(g.layer, g.layer);   // bombs and their shrapnel pass through each other
+        Physics2D.IgnoreLayerCollision(g.layer, LayerMask.NameToLayer("Level"));   // and the lines only the zeppelin meets
         b.bombDamage = damage;
         b.Trail = Trail;
         b.explosion = Explosion;
@@ -117,6 +118,7 @@ static class Prefabs {
     public static GameObject Zeppelin(string skin) {
         return Once("Zeppelin." + skin, g => {
             Solid(g, "Default", "Player", 3, 1.5f, false, false, 0);
+            g.GetComponent<SpriteRenderer>().sprite = Art("Skin." + skin, 3, 1.5f);   // the skin's art, as the skin list names it
             Add<SoundSource>(g, s => { s.audioClip = Sound("Propeller", 2f); s.loop = true; });
             Add<ParticleSystem>(Obj("SmokeTrail", g.transform, -1.5f, 0f));
             Looks(Obj("ZeppelinWheel", g.transform, -1f, -0.9f), "Wheel", 0.3f, 0.3f);

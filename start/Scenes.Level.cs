@@ -213,7 +213,9 @@ static partial class Scenes {
         }
 
         Sprite mug = Art("Mug.Pilot");
-        Add<RandomDialogueTrigger>(Box(Obj("Dialogue", null, 8), 1, 100, true).gameObject, d => {
+        GameObject dialogue = Obj("Dialogue", null, 8);
+        Layer(dialogue, "Level");   // a line only the zeppelin meets
+        Add<RandomDialogueTrigger>(Box(dialogue, 1, 100, true).gameObject, d => {
             d.dialogueTexts = new[] { "Bombs away!<br>Mind the trees.", "Level " + index + ": show them!" };
             d.dialogueMugSprites = new[] { mug, mug };
             d.useAudioClipLength = false;

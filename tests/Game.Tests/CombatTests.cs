@@ -6,37 +6,6 @@ using UnityEngine.UI;
 using Xunit;
 
 public class CombatTests : GameTest {
-    internal static Zeppelin Level(System.Action warmingUp = null) {
-        Scenes.Register();
-        Engine.LoadScene("L1");
-        GameController.instance.selectedLevel = 1;
-        if (warmingUp != null) warmingUp();
-        Assert.True(Engine.RunUntil(() => GameController.instance.gameState == GameState.Playing, 5));
-        return GameController.instance.zeppelin;
-    }
-
-    internal static Target House(Vector3 at, int hp = 1, int points = 10, float scale = 1) {
-        var g = (GameObject)Object.Instantiate(Prefabs.House, at, Quaternion.identity);
-        g.transform.localScale = Vector3.one * scale;
-        var t = g.GetComponent<Target>();
-        t.hitPoints = hp;
-        t.basePointValue = points;
-        return t;
-    }
-
-    /// <summary>Puts a bomb launched without force at a point; the next physics step meets what is there.</summary>
-    internal static void Hit(GameObject bomb, Vector3 at) {
-        bomb.transform.position = at;
-        bomb.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
-        Engine.Step(0.02f);
-    }
-
-    internal static GameObject Drop(Zeppelin z, BombType type = BombType.Normal, float charge = 0) {
-        Engine.Run(0.35f);
-        z.SelectBomb(type);
-        return z.LaunchBomb(charge, Vector2.zero);
-    }
-
     static List<Text> Popups() {
         return Object.FindObjectsOfType<ScorePopup>().Select(p => p.GetComponent<Text>()).ToList();
     }
@@ -47,14 +16,12 @@ public class CombatTests : GameTest {
         return kills;
     }
 
-    static GameController Game { get { return GameController.instance; } }
-
     [Fact] // J25
     public void StickSteersTheZeppelinWithinItsLimits() {
-        var z = Level();
+        var z = PlayLevel();
         InputManager.ActiveDevice.LeftStick.SetValue(new Vector2(0.3f, -1f));
         Engine.Step();
-        Assert.Equal(new Vector2(0.3f, -1f), Object.FindObjectOfType<InputController>().touchInput);
+        Assert.Equal(new Vector2(0.3f, -1f), Find<InputController>().touchInput);
         InputManager.ActiveDevice.LeftStick.SetValue(Vector2.zero);
         Engine.Step();
         z.minSpeed = 0.8f;
@@ -64,7 +31,7 @@ public class CombatTests : GameTest {
         Assert.Equal(4.85f, z.Velocity.y, 3);
         Assert.Equal(1.15f, z.propellerPitch, 3);
 
-        Game.SetGameState(GameState.Ended);
+        Gc.SetGameState(GameState.Ended);
         z.transform.position = new Vector3(z.transform.position.x, z.maxYPos + 1, 0);
         z.Velocity = new Vector2(5, 0);
         Engine.Run(3);
@@ -74,7 +41,7 @@ public class CombatTests : GameTest {
 
     [Fact] // J25
     public void ClimbStopsAtTheCeilingWhilePlaying() {
-        var z = Level();
+        var z = PlayLevel();
         z.transform.position = new Vector3(z.transform.position.x, z.maxYPos + 0.5f, 0);
         z.Velocity = new Vector2(5, 0);
         InputManager.ActiveDevice.LeftStick.SetValue(new Vector2(0, 1));
@@ -85,7 +52,7 @@ public class CombatTests : GameTest {
 
     [Fact] // J26
     public void LaunchedBombTakesTheZeppelinsSpeedAndCoolsDown() {
-        var z = Level();
+        var z = PlayLevel();
         var body = z.GetComponent<Rigidbody2D>();
         Engine.Step(0.02f);
         z.Velocity = new Vector2(2, 0);
@@ -106,13 +73,13 @@ public class CombatTests : GameTest {
         z.SelectBomb(BombType.None);
         Assert.Null(z.LaunchBomb());
         z.SelectBomb(BombType.Normal);
-        Game.SetGameState(GameState.Ended);
+        Gc.SetGameState(GameState.Ended);
         Assert.Null(z.LaunchBomb());
     }
 
     [Fact] // J26
     public void LaunchHandlerPicksTheBombAndItsSpeed() {
-        var z = Level();
+        var z = PlayLevel();
         Engine.Run(0.35f);
         z.onBombLaunch = (ref BombType t, ref Vector2 v) => t = BombType.Mega;
         Assert.NotNull(z.LaunchBomb().GetComponent<MegaBomb>());
@@ -128,32 +95,32 @@ public class CombatTests : GameTest {
 
     [Fact] // J28
     public void BombHitScoresByDistanceAndAGroundHitCostsACombo() {
-        var z = Level();
-        GameObject bomb = Drop(z);
+        PlayLevel();
+        GameObject bomb = Drop();
         Vector3 from = bomb.transform.position;
         House(from + new Vector3(13, -2));
-        Hit(bomb, from + new Vector3(13, 0));
-        Assert.Equal(150, Game.score);
-        Assert.Equal(2, Game.multiplier);
+        LandBomb(bomb, from + new Vector3(13, 0));
+        Assert.Equal(150, Gc.score);
+        Assert.Equal(2, Gc.multiplier);
         Text popup = Popups().Single();
         Assert.Equal("+150", popup.text);
         Assert.Equal(Color.green, popup.color);
         Assert.False(bomb.activeSelf);
         Assert.Contains(Object.FindObjectsOfType<AnimatedExplosion>(), e => e.name == "Explosion");
 
-        Game.multiplier = 3;
-        bomb = Drop(z);
-        Hit(bomb, new Vector3(bomb.transform.position.x, 0.2f, 0));
-        Assert.Equal(2, Game.multiplier);
+        Gc.multiplier = 3;
+        bomb = Drop();
+        LandBomb(bomb, new Vector3(bomb.transform.position.x, 0.2f, 0));
+        Assert.Equal(2, Gc.multiplier);
         Assert.Contains(Popups(), t => t.text == "- 1X" && t.color.g < 0.5f);
-        Assert.NotNull(Object.FindObjectOfType<TerrainDecal>());
-        Assert.Equal(150, Game.score);
+        Assert.NotNull(Find<TerrainDecal>());
+        Assert.Equal(150, Gc.score);
     }
 
     [Fact] // J29
     public void BouncyBombBouncesAtAFixedSpeedAndDoublesLaterHits() {
-        var z = Level();
-        GameObject bomb = Drop(z, BombType.Bouncy, 0.5f);
+        PlayLevel();
+        GameObject bomb = Drop(BombType.Bouncy, 0.5f);
         var body = bomb.GetComponent<Rigidbody2D>();
         Vector3 from = bomb.transform.position;
         bomb.transform.position = new Vector3(from.x, 0.35f, 0);
@@ -165,25 +132,25 @@ public class CombatTests : GameTest {
 
         var kills = Kills();
         House(from + new Vector3(0, -2.2f));
-        Hit(bomb, from);
+        LandBomb(bomb, from);
         House(from + new Vector3(0, -2.2f));
-        Hit(bomb, from);
+        LandBomb(bomb, from);
         Assert.Equal(new[] { DamageType.BombBounce, DamageType.BombBounce }, kills.Select(k => k.type));
         Assert.Equal(2f, kills[1].scoreMultiplier);
-        Assert.Equal(100 + 100 * 2 * 2, Game.score);
+        Assert.Equal(100 + 100 * 2 * 2, Gc.score);
         Assert.False(bomb.activeSelf);
     }
 
     [Fact] // J30
     public void MegaBombRingReachesEachTargetOnce() {
-        var z = Level();
-        GameObject bomb = Drop(z, BombType.Mega);
+        PlayLevel();
+        GameObject bomb = Drop(BombType.Mega);
         var at = new Vector3(bomb.transform.position.x, 0.2f, 0);
         var kills = Kills();
         Target near = House(at + new Vector3(2, 0.5f), 5, 10, 0.25f);
         DamageType got = DamageType.None;
         near.OnDamageReceived = d => got = d.type;
-        Hit(bomb, at);
+        LandBomb(bomb, at);
         Engine.Step(0.1f);
         Engine.Step(0.1f);
         Assert.Equal(5, near.hitPoints);
@@ -197,8 +164,8 @@ public class CombatTests : GameTest {
 
     [Fact] // J30
     public void AreaExplosionLeavesTheKillingBombDamageAlone() {
-        var z = Level();
-        GameObject bomb = Drop(z);
+        PlayLevel();
+        GameObject bomb = Drop();
         Vector3 from = bomb.transform.position;
         Target t = House(from + new Vector3(13, -2));
         var blast = t.gameObject.AddComponent<AreaExplosion>();
@@ -208,7 +175,7 @@ public class CombatTests : GameTest {
         Target other = House(from + new Vector3(13, -6), 1, 10, 0.25f);
         Engine.Step(0.02f);
         var kills = Kills();
-        Hit(bomb, from + new Vector3(13, 0));
+        LandBomb(bomb, from + new Vector3(13, 0));
         Assert.Equal(DamageType.Bomb, kills[0].type);
         Assert.Equal(1, kills[0].strength);
         Engine.Run(0.5f);
@@ -219,10 +186,10 @@ public class CombatTests : GameTest {
 
     [Fact] // J31
     public void ShrapnelBombBurstsIntoFragmentsThatSpareTheCombo() {
-        var z = Level();
-        GameObject bomb = Drop(z, BombType.Shrapnel);
-        Game.multiplier = 3;
-        Hit(bomb, new Vector3(bomb.transform.position.x, 0.2f, 0));
+        var z = PlayLevel();
+        GameObject bomb = Drop(BombType.Shrapnel);
+        Gc.multiplier = 3;
+        LandBomb(bomb, new Vector3(bomb.transform.position.x, 0.2f, 0));
         Shrapnel[] fragments = Object.FindObjectsOfType<Shrapnel>();
         Assert.Equal(5, fragments.Length);
         Assert.All(fragments, f => {
@@ -233,12 +200,12 @@ public class CombatTests : GameTest {
         Assert.Equal(5, Object.FindObjectsOfType<Shrapnel>().Length);
         Engine.Run(5.1f);
         Assert.Empty(Object.FindObjectsOfType<Shrapnel>());
-        Assert.Equal(2, Game.multiplier);
+        Assert.Equal(2, Gc.multiplier);
     }
 
     [Fact] // J32
     public void TrailFollowsItsBombFadesAndWarps() {
-        var z = Level();
+        var z = PlayLevel();
         GameObject bomb = z.LaunchBomb(0, new Vector2(50, 0));
         LineRenderer line = bomb.GetComponentInChildren<LineRenderer>();
         for (int i = 0; i < 5; i++) Engine.Step(0.02f);
@@ -255,8 +222,8 @@ public class CombatTests : GameTest {
 
     [Fact] // J33
     public void AimIconAndTrajectoryShowWhereTheBombFalls() {
-        var z = Level();
-        Game.SetGameState(GameState.Paused);
+        var z = PlayLevel();
+        Gc.SetGameState(GameState.Paused);
         Camera cam = Camera.main;
         cam.orthographicSize = 12;
         cam.transform.position = new Vector3(0, 12 - 60 / 1080f * 24, -10);
@@ -281,7 +248,7 @@ public class CombatTests : GameTest {
 
     [Fact] // J34
     public void CrashEndsTheLevelOnceUnlessVetoed() {
-        var z = Level();
+        var z = PlayLevel();
         var reasons = new List<DeathReason>();
         z.onDeath = r => { reasons.Add(r); return false; };
         Vector3 p = z.transform.position;
@@ -289,7 +256,7 @@ public class CombatTests : GameTest {
         Engine.Step(0.02f);
         Assert.Equal(new[] { DeathReason.Crash }, reasons);
         Assert.False(Zeppelin.isDead);
-        Assert.Equal(GameState.Playing, Game.gameState);
+        Assert.Equal(GameState.Playing, Gc.gameState);
 
         z.onDeath = null;
         z.transform.position = new Vector3(p.x, 8, 0);
@@ -297,9 +264,9 @@ public class CombatTests : GameTest {
         House(z.transform.position + new Vector3(4, 0));
         Engine.Run(1);
         Assert.Single(kills);
-        Assert.Equal(100, Game.score);
+        Assert.Equal(100, Gc.score);
         Assert.True(Zeppelin.isDead);
-        Assert.Equal(GameState.Ended, Game.gameState);
+        Assert.Equal(GameState.Ended, Gc.gameState);
         Assert.Equal(0.2f, z.GetComponent<Rigidbody2D>().gravityScale);
         z.Die(DeathReason.Shot);
         Engine.Run(4);
@@ -309,27 +276,27 @@ public class CombatTests : GameTest {
 
     [Fact] // J35
     public void TargetFlashesThenDiesScoresAndTakesItsLinksAlong() {
-        var z = Level();
+        PlayLevel();
         var kills = Kills();
-        GameObject bomb = Drop(z);
+        GameObject bomb = Drop();
         Vector3 from = bomb.transform.position;
         Target a = House(from + new Vector3(13, -2), 2);
         Target b = House(from + new Vector3(40, -2), 5);
         a.linkedTargets.Add(b);
-        Hit(bomb, from + new Vector3(13, 0));
+        LandBomb(bomb, from + new Vector3(13, 0));
         var look = a.GetComponent<SpriteRenderer>();
         Assert.Equal(Color.red, look.material.color);
         Engine.Run(0.15f);
         Assert.Equal(Color.white, look.material.color);
         Assert.Empty(kills);
 
-        bomb = Drop(z);
+        bomb = Drop();
         from = bomb.GetComponent<Bomb>().launchPosition;
         a.transform.position = from + new Vector3(13, -2);
-        Hit(bomb, from + new Vector3(13, 0));
+        LandBomb(bomb, from + new Vector3(13, 0));
         Assert.Equal(new[] { DamageType.Explosion, DamageType.Bomb }, kills.Select(k => k.type));
-        Assert.Equal(150 + 300, Game.score);
-        Assert.Equal(3, Game.multiplier);
+        Assert.Equal(150 + 300, Gc.score);
+        Assert.Equal(3, Gc.multiplier);
         Engine.Run(2.8f);
         Assert.True(a != null && b != null);
         Engine.Run(0.3f);
@@ -338,7 +305,7 @@ public class CombatTests : GameTest {
 
     [Fact] // J38
     public void ScorePopupShowsRisesAndGoesBackToThePool() {
-        var z = Level();
+        var z = PlayLevel();
         ScorePopup Popup() { return ObjectPool.GetObject(Prefabs.ScoreText, z.transform.position).GetComponent<ScorePopup>(); }
         ScorePopup p = Popup();
         var text = p.GetComponent<Text>();
@@ -366,7 +333,7 @@ public class CombatTests : GameTest {
 
     [Fact] // J38
     public void ReusedPopupIsVisibleAgain() {
-        var z = Level();
+        var z = PlayLevel();
         var p = ObjectPool.GetObject(Prefabs.ScoreText, z.transform.position).GetComponent<ScorePopup>();
         p.ShowPopup(150, ScorePopupType.Score);
         Engine.Run(2.6f);
@@ -377,37 +344,21 @@ public class CombatTests : GameTest {
 
     [Fact] // J41
     public void BalloonsPopForTheZeppelinAndForBombs() {
-        var z = Level();
+        var z = PlayLevel();
         var pops = new List<BalloonPoppedEvent>();
         Events.instance.AddListener<BalloonPoppedEvent>(e => pops.Add(e));
-        Balloon Balloon(Vector3 at) {
-            var cargo = new GameObject("Cargo");
-            var g = new GameObject("Balloon");
-            g.transform.SetParent(cargo.transform, false);
-            g.transform.position = at;
-            Build.Layer(g, "Target", "target");
-            Build.Looks(g, "Balloon");
-            Build.Body(g, true);
-            Build.Box(g, 1, 1, true);
-            return Build.Add<Balloon>(g, b => {
-                b.basePointValue = 25;
-                b.scoreTextPrefab = Prefabs.ScoreText;
-                b.balloonExplosion = Prefabs.Smoke;
-                b.explosionSound = Build.Sound("Pop");
-            });
-        }
-        Balloon(z.transform.position + new Vector3(2.6f, 0));
+        Balloon touched = LooseBalloon(z.transform.position + new Vector3(2.6f, 0));
         Engine.Run(0.5f);
         Assert.True(pops.Single().poppedByZeppelin);
-        Assert.Equal(1000, Game.score);
-        Assert.Equal(2, Game.multiplier);
+        Assert.Equal(1000, Gc.score);
+        Assert.Equal(2, Gc.multiplier);
         Assert.False(Zeppelin.isDead);
 
-        GameObject bomb = Drop(z);
-        Balloon(bomb.transform.position);
+        GameObject bomb = Drop();
+        Balloon bombed = LooseBalloon(bomb.transform.position);
         Engine.Step(0.02f);
         Assert.False(pops[1].poppedByZeppelin);
-        Assert.Equal(1000 + 250 * 2, Game.score);
-        Assert.Empty(Object.FindObjectsOfType<Balloon>());
+        Assert.Equal(1000 + 250 * 2, Gc.score);
+        Assert.True(touched == null && bombed == null);
     }
 }

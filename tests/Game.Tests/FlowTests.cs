@@ -7,47 +7,11 @@ using UnityEngine.UI;
 using Xunit;
 
 public class FlowTests : GameTest {
-    static GameController Gc { get { return GameController.instance; } }
-
-    internal static void Level(string scene) {
-        Scenes.Register();
-        Engine.LoadScene(scene);
-        Assert.True(Engine.RunUntil(() => Gc.gameState == GameState.Playing && !Gc.loadingScreen.enabled, 3));
-    }
-
-    // A scene with only the objects every scene holds, registered after the game's scenes.
-    internal static void Quiet(string name = "Quiet") {
-        Engine.AddScene(name, Scenes.Persistent);
-        Engine.LoadScene(name);
-        Engine.Step();
-    }
-
-    // DestroyObjective.OnDestroy throws when the scene's Events object is torn down first (reported);
-    // tests that leave a level take its objectives out beforehand.
-    static void DropObjectives() { Object.DestroyImmediate(GameObject.Find("Objectives")); }
-
-    EncryptedSaveData SavedFile() {
-        bool imported = false;
-        return SettingsHandler.DeserializeSaveGame(File.ReadAllText(Path.Combine(dataPath, "savegame.dat")), ref imported).save;
-    }
-
-    void WriteSave(EncryptedSaveData save) {
-        Directory.CreateDirectory(dataPath);
-        save.timestamp = System.DateTime.Now;
-        var c = new SaveGameContainerV2 { version = 2, save = save };
-        File.WriteAllText(Path.Combine(dataPath, "savegame.dat"), SettingsHandler.SerializeSaveGame(c));
-    }
-
-    static SavedLevelData LevelSave(string scene, int score, params bool[] bananas) {
-        return new SavedLevelData { sceneName = scene, score = score, bananas = bananas };
-    }
-
     static int Count(GAProgressionStatus status) { return GameAnalytics.RecordedEvents.Count(e => e.Status == status); }
 
     static SplashScreen Splash() {
-        Scenes.Register();
-        Engine.LoadScene("SplashScreen");
-        var s = Object.FindObjectOfType<SplashScreen>();
+        Open("SplashScreen");
+        var s = Find<SplashScreen>();
         s.fadeTime = s.logoShowDuration = 0.1f;
         return s;
     }
@@ -77,7 +41,7 @@ public class FlowTests : GameTest {
     public void SkippingTheLogosOrSigningOutLeavesAtOnce() {
         Splash();
         Engine.Run(0.2f);
-        Object.FindObjectOfType<SplashScreen>().OnButton();
+        Find<SplashScreen>().OnButton();
         Assert.InRange(TimeToMenu(), 0.2f, 0.25f);
 
         Assert.Empty(Engine.Exceptions);
@@ -91,7 +55,7 @@ public class FlowTests : GameTest {
     [Fact] // J2
     public void OneControllerStartsALevelOpenedDirectly() {
         Application.targetFrameRate = -1;
-        Level("L1");
+        PlayLevel();
         Assert.Equal(60, Application.targetFrameRate);
         Assert.Equal(0.75f, AudioListener.volume);
         Assert.Equal(2, Gc.settings.SavedGame.version);
@@ -127,9 +91,8 @@ public class FlowTests : GameTest {
     [Fact] // J13
     public void PlayTimeCountsOnlyWhileTheGameIsInFront() {
         Quiet();
-        Engine.Run(0.1f);
         Gc.TimePlayedSinceLastCheck();
-        string file = Path.Combine(dataPath, "savegame.dat");
+        string file = SaveFile;
         Engine.Run(30, 0.5f);
         Engine.Pause(true);
         Assert.False(File.Exists(file));
@@ -150,8 +113,7 @@ public class FlowTests : GameTest {
 
     [Fact] // J15
     public void LoadingALevelFadesToWhiteAndTurnsTheGauge() {
-        Level("L1");
-        DropObjectives();
+        PlayLevel();
         var needle = Gc.transform.Find("LoadingGauge/Needle");
         var hint = Gc.transform.Find("LoadingHint").GetComponent<Text>();
         Gc.LoadLevel(3);
@@ -179,21 +141,17 @@ public class FlowTests : GameTest {
         Assert.Equal(0, Gc.settings.LastPlayedLevel);
 
         Engine.Run(1);
-        DropObjectives();
         Gc.LoadMainMenu(MainMenuLoadState.ShowBriefing, 4);
         Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MainMenu", 2));
-        var levels = Object.FindObjectOfType<LevelsPanel>();
+        var levels = Find<LevelsPanel>();
         Assert.True(Engine.RunUntil(() => levels.briefingPanel.activeSelf && !Gc.loadingScreen.enabled, 3));
         Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("Level.L4.Title"), levels.briefingTitle.text);
     }
 
     [Fact] // J16
     public void StartingALevelSwapsInTheSkinAndShowsTheSavedBananas() {
-        var save = new EncryptedSaveData();
-        save.levels.Add(LevelSave("L1", 0, true, true, false, false, false));
-        WriteSave(save);
-        Scenes.Register();
-        Engine.LoadScene("L1");
+        WriteSave(null, "TTFFF");
+        Open("L1");
         var placeholder = GameObject.Find("Zeppelin").GetComponent<Zeppelin>();
         placeholder.maxYPos = 12;
         placeholder.bossFightMode = true;
@@ -211,12 +169,12 @@ public class FlowTests : GameTest {
         Assert.Same(Prefabs.MegaBomb, z.bombType1Prefab);
         Assert.Equal(Color.red, z.GetComponent<SpriteRenderer>().color);
         Assert.Equal(new[] { GameState.Prewarming, GameState.Playing }, states);
-        Assert.Equal(2, UICanvas.Instance.bananaPanel.transform.Cast<Transform>().Count(t => t.name == "Banana"));
+        Assert.Equal(2, HudBananas());
     }
 
     [Fact] // J17
     public void PlayerHitsScoreByDistanceAndCombo() {
-        Level("L1");
+        PlayLevel();
         var hit = new Damage { type = DamageType.Bomb, owner = Gc.zeppelin.gameObject, startPosition = Vector3.zero, position = new Vector3(13, 0, 0) };
         Assert.Equal(150, Gc.CalculateScore(hit, 10));
         Assert.Equal("X 2", UICanvas.Instance.multiplierDisplay.text);
@@ -230,7 +188,7 @@ public class FlowTests : GameTest {
 
     [Fact] // J17
     public void ComboStaysWithinOneToFiveAndOthersScoreOnlyForWoodcutters() {
-        Level("L1");
+        PlayLevel();
         var hit = new Damage { type = DamageType.Bomb, owner = Gc.zeppelin.gameObject, startPosition = Vector3.zero, position = new Vector3(30, 0, 0) };
         for (int i = 0; i < 6; i++) Gc.CalculateScore(hit, 1);
         Assert.Equal(5, Gc.multiplier);
@@ -254,26 +212,10 @@ public class FlowTests : GameTest {
         Assert.Equal(before + 150, Gc.score);
     }
 
-    internal static void CrossTheLine() {
-        Gc.zeppelin.transform.position = new Vector3(Object.FindObjectOfType<LevelEnd>().transform.position.x - 1, 8, 0);
-        Assert.True(Engine.RunUntil(() => Gc.gameState == GameState.Ended, 2));
-    }
-
-    internal static Transform Debrief() {
-        Transform screen = UICanvas.Instance.transform.Find("LevelEndCanvas(Clone)");
-        Assert.False(screen.gameObject.activeSelf);
-        Assert.True(Engine.RunUntil(() => screen.gameObject.activeSelf, 3));
-        return screen;
-    }
-
-    static void Press(Transform screen, string button) { screen.Find(button).GetComponent<Button>().onClick.Invoke(); }
-
     [Fact] // J19
     public void CrossingTheLineEndsTheLevelAndDebriefs() {
-        var save = new EncryptedSaveData();
-        save.levels.Add(LevelSave("L1", 2000, false, false, true, false, false));
-        WriteSave(save);
-        Level("L1");
+        WriteSave(s => s.levels[0].score = 2000, "FFTFF");
+        PlayLevel();
         Gc.score = 1234;
         CrossTheLine();
         var complete = GameAnalytics.RecordedEvents.Single(e => e.Status == GAProgressionStatus.Complete);
@@ -281,60 +223,54 @@ public class FlowTests : GameTest {
         Assert.Equal(1234f, complete.Value);
 
         Transform screen = Debrief();
-        Assert.Equal("1234", screen.Find("Score").GetComponent<Text>().text);
-        Assert.Equal("2000", screen.Find("BestScore").GetComponent<Text>().text);
+        Assert.Equal("1234", TextAt(screen, "Score"));
+        Assert.Equal("2000", TextAt(screen, "BestScore"));
         EncryptedSaveData saved = SavedFile();
         Assert.Equal(2000, saved.levels.Single().score);
         Assert.Equal(new[] { false, false, true, false, false }, saved.levels.Single().bananas);
         Assert.True(Engine.RunUntil(() => screen.Find("PowerupUnlockDialog").gameObject.activeSelf, 2));
         Assert.Equal(new[] { "mega" }, SavedFile().unlockedPowerups);
 
-        DropObjectives();
-        Press(screen, "ContinueButton");
+        Click(screen, "ContinueButton");
         Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MainMenu", 2));
-        var levels = Object.FindObjectOfType<LevelsPanel>();
+        var levels = Find<LevelsPanel>();
         Assert.True(Engine.RunUntil(() => levels.briefingPanel.activeSelf && !Gc.loadingScreen.enabled, 3));
         Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("Level.L2.Title"), levels.briefingTitle.text);
     }
 
     [Fact] // J19
     public void ContinueSkipsDisabledLevelsAndWrapsBeforeTheTutorial() {
-        Level("LevelBoss");
-        Gc.LevelData[1].isEnabled = false;
-        try {
-            CrossTheLine();
-            Transform screen = Debrief();
-            DropObjectives();
-            Press(screen, "ContinueButton");
-            Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MainMenu", 2));
-            var levels = Object.FindObjectOfType<LevelsPanel>();
-            Assert.True(Engine.RunUntil(() => !Gc.loadingScreen.enabled, 3));
-            Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("Level.L2.Title"), levels.briefingTitle.text);
-        }
-        finally { Gc.LevelData[1].isEnabled = true; }
+        PlayLevel("L12");
+        Gc.LevelData[1].isEnabled = Gc.LevelData[Gc.LevelData.Count - 2].isEnabled = false;
+        CrossTheLine();
+        Click(Debrief(), "ContinueButton");
+        Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MainMenu", 2));
+        var levels = Find<LevelsPanel>();
+        Assert.True(Engine.RunUntil(() => !Gc.loadingScreen.enabled, 3));
+        Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("Level.L2.Title"), levels.briefingTitle.text);
     }
 
     [Fact] // J19
     public void DebriefSharesReportsAndShowsTheLeaderboard() {
-        Level("L1");
-        Engine.Build(() => Make<FacebookManager>().shareUrl = "https://example.com/game");
+        PlayLevel();
+        Built<FacebookManager>(f => f.shareUrl = "https://example.com/game");
         Gc.score = 1234;
         CrossTheLine();
         Transform screen = Debrief();
-        Press(screen, "ShareButton");
+        Click(screen, "ShareButton");
         Engine.Run(0.1f);
         Assert.Equal("I just got 1234 points on level 1!", Facebook.Unity.FB.LastFeedShare.LinkCaption);
 
-        Press(screen, "LeaderboardButton");
+        Click(screen, "LeaderboardButton");
         Engine.Run(0.1f);
-        var board = Object.FindObjectOfType<LeaderboardPanel>();
-        Assert.Equal("1234", board.content.GetChild(0).Find("Score").GetComponent<Text>().text);
+        var board = Find<LeaderboardPanel>();
+        Assert.Equal("1234", TextAt(board.content.GetChild(0), "Score"));
         Assert.Equal(board.playerColor, board.content.GetChild(0).Find("Name").GetComponent<Text>().color);
     }
 
     [Fact] // J20
     public void BeatingTheBossSavesFullMarksThenRollsTheEnding() {
-        Level("LevelBoss");
+        PlayLevel("LevelBoss");
         var bossObject = new GameObject("Boss");
         bossObject.SetActive(false);
         var boss = bossObject.AddComponent<BossZeppelin>();
@@ -353,7 +289,6 @@ public class FlowTests : GameTest {
         Assert.All(saved.bananas, Assert.True);
         Assert.Same(boss.transform, Camera.main.GetComponent<MainCamera>().target);
 
-        DropObjectives();
         end.BossExploded();
         Engine.Run(8.9f);
         Assert.Null(Handheld.LastMovie);
@@ -365,7 +300,7 @@ public class FlowTests : GameTest {
 
     [Fact] // J21
     public void DyingEndsTheLevelWithDeathMusicAndOneGameOverScreen() {
-        Level("L2");
+        PlayLevel("L2");
         Gc.zeppelin.transform.position = new Vector3(42, 8, 0);
         Gc.zeppelin.Die(DeathReason.Crash);
         Assert.Equal(GameState.Ended, Gc.gameState);
@@ -439,8 +374,7 @@ public class FlowTests : GameTest {
 
     [Fact] // J104
     public void AmbientSoundsStartOnceWhenTheLevelPlays() {
-        Scenes.Register();
-        Engine.LoadScene("L1");
+        Open("L1");
         AudioClip hum = Build.Sound("Hum", 2);
         FactorySound factory = null;
         Engine.Build(() => {
@@ -470,7 +404,7 @@ public class FlowTests : GameTest {
 
     [Fact] // J104
     public void AnEngineSoundGoesBackToThePoolWhenItsOwnerDies() {
-        Level("L1");
+        PlayLevel();
         GroundCrawler truck = null;
         EngineSound engine = null;
         Engine.Build(() => {

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,65 +7,35 @@ public class MenuTests : GameTest {
     MainMenu menu;
     LevelsPanel levels;
 
-    static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
     static Vector2 Pos(Component c) { return ((RectTransform)c.transform).anchoredPosition; }
-    static void Click(string path) { GameObject.Find(path.Split('/')[0]).transform.Find(path.Substring(path.IndexOf('/') + 1)).GetComponent<Button>().onClick.Invoke(); }
-    static string SavePath { get { return Path.Combine(Application.persistentDataPath, "savegame.dat"); } }
-    static bool[] B(string s) { return s.Select(c => c == 'T').ToArray(); }
     static string Bananas(ObjectiveLayout l) { return string.Concat(l.GetComponentsInChildren<ObjectiveRow>().Select(r => r.transform.Find("BananaPanel/Banana").GetComponent<Image>().sprite.name == "BananaSet" ? 'T' : 'F')); }
 
-    static EncryptedSaveData OnDisk() {
-        bool imported = false;
-        return SettingsHandler.DeserializeSaveGame(File.ReadAllText(SavePath), ref imported).save;
-    }
-
-    /// <summary>A save file with bananas per level, "TTFFF" for L1, and so on.</summary>
-    static void WriteSave(Action<EncryptedSaveData> edit, params string[] bananas) {
-        var c = new SaveGameContainerV2 { version = 2 };
-        c.save.timestamp = DateTime.Now;
-        for (int i = 0; i < bananas.Length; i++) c.save.levels.Add(new SavedLevelData { sceneName = "L" + (i + 1), score = 100, bananas = B(bananas[i]) });
-        if (edit != null) edit(c.save);
-        Directory.CreateDirectory(Application.persistentDataPath);
-        File.WriteAllText(SavePath, SettingsHandler.SerializeSaveGame(c));
-    }
-
-    void AdoptCloudSave(Action<EncryptedSaveData> edit) {
-        var cloud = new SaveGameContainerV2 { version = 2 };
-        cloud.save.timestamp = DateTime.Now.AddDays(1);
-        edit(cloud.save);
-        string file = System.IO.Path.Combine(dataPath, "GooglePlayGames", "SavedGames", "local-player", "savegame");
-        System.IO.File.WriteAllText(file, SettingsHandler.SerializeSaveGame(cloud));
+    /// <summary>A newer saved game in the cloud, chosen as the player chooses it.</summary>
+    void AdoptCloudSave(System.Action<EncryptedSaveData> edit) {
+        var cloud = new EncryptedSaveData();
+        edit(cloud);
+        WriteFile(CloudFile, SaveText(cloud, System.DateTime.Now.AddDays(1)));
         CloudSaveManager.Instance.ChooseGPSave();
         Engine.Run(0.2f);
     }
 
     void OpenMenu() {
-        Scenes.Register();
-        Engine.LoadScene("MainMenu");
+        Open("MainMenu");
         menu = Find<MainMenu>();
         levels = Find<LevelsPanel>();
         Engine.Run(1.3f);
-        Assert.False(GameController.instance.loadingScreen.enabled);
-    }
-
-    static void Level(int index) {
-        PausePanel.optionsTabActive = false;
-        Scenes.Register();
-        Engine.LoadScene("L" + index);
-        GameController.instance.selectedLevel = index;
-        Assert.True(Engine.RunUntil(() => GameController.instance.gameState == GameState.Playing, 3));
+        Assert.False(Gc.loadingScreen.enabled);
     }
 
     [Fact] // J3
     public void MenuSlidesInOnceThePanelsHaveWarmedUp() {
-        Scenes.Register();
-        Engine.LoadScene("MainMenu");
+        Open("MainMenu");
         menu = Find<MainMenu>();
         Engine.Run(0.55f);
         Assert.Equal(new Vector2(1920, 0), Pos(Find<LevelsPanel>()));
-        Assert.True(GameController.instance.loadingScreen.enabled);
+        Assert.True(Gc.loadingScreen.enabled);
         Engine.Run(0.2f);
-        Assert.False(GameController.instance.loadingScreen.enabled);
+        Assert.False(Gc.loadingScreen.enabled);
         Assert.True(Pos(menu).y > 100);
         Engine.Run(0.5f);
         Assert.Equal(Vector2.zero, Pos(menu));
@@ -78,7 +46,7 @@ public class MenuTests : GameTest {
     [Fact] // J3
     public void MenuReopensOnTheBriefingOfTheLevelAsked() {
         OpenMenu();
-        GameController.instance.LoadMainMenu(MainMenuLoadState.ShowBriefing, 4);
+        Gc.LoadMainMenu(MainMenuLoadState.ShowBriefing, 4);
         Engine.RunUntil(() => Find<MainMenu>() != menu, 3);
         Engine.Run(1.3f);
         menu = Find<MainMenu>();
@@ -98,18 +66,17 @@ public class MenuTests : GameTest {
         Engine.Step(0.001f);
         Assert.Equal("IntroMovie.mp4", Handheld.LastMovie);
         Assert.Equal(50f, GameAnalyticsSDK.GameAnalytics.RecordedEvents.Single(e => e.EventId == "IntroMovieWatched").Value.Value, 0);
-        int tutorial = GameController.instance.LevelData.Count - 1;
-        Assert.Equal(tutorial, GameController.instance.selectedLevel);
-        Assert.True(OnDisk().tutorialPlayed && OnDisk().introPlayed);
-        Assert.Equal(0, OnDisk().lastPlayedLevelIndex);
+        int tutorial = Gc.LevelData.Count - 1;
+        Assert.Equal(tutorial, Gc.selectedLevel);
+        Assert.True(SavedFile().tutorialPlayed && SavedFile().introPlayed);
+        Assert.Equal(0, SavedFile().lastPlayedLevelIndex);
         Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Tutorial", 3));
     }
 
     [Fact] // J4
     public void PlayOpensTheLevelListOnceTheTutorialIsDone() {
         WriteSave(s => s.introPlayed = s.tutorialPlayed = true);
-        Scenes.Register();
-        Engine.LoadScene("MainMenu");
+        Open("MainMenu");
         menu = Find<MainMenu>();
         Engine.Step();
         menu.OnPlayPressed();
@@ -165,7 +132,7 @@ public class MenuTests : GameTest {
         var info = extras.powerupInfoPanel;
         Assert.True(info.gameObject.activeSelf);
         Assert.Equal(1f, info.GetComponent<CanvasGroup>().alpha);
-        info.transform.Find("BackButton").GetComponent<Button>().onClick.Invoke();
+        Click(info, "BackButton");
         Engine.Run(0.4f);
         Assert.False(info.gameObject.activeSelf);
     }
@@ -191,21 +158,21 @@ public class MenuTests : GameTest {
         WriteSave(null, "TTFFF", "TTFFF");
         OpenMenu();
         var buttons = levels.buttonContent.GetComponentsInChildren<Button>();
-        Assert.Equal(GameController.instance.LevelData.Count - 2, buttons.Length);
+        Assert.Equal(Gc.LevelData.Count - 2, buttons.Length);
         Assert.True(buttons[3].interactable);
         Assert.False(buttons[4].interactable);
         Assert.True(buttons[4].transform.Find("Lock").gameObject.activeSelf);
         Assert.False(buttons[3].transform.Find("Lock").gameObject.activeSelf);
-        Assert.Equal("2/5", buttons[1].transform.Find("Bananas").GetComponent<Text>().text);
+        Assert.Equal("2/5", TextAt(buttons[1], "Bananas"));
         Assert.Equal("LevelButton.L2", buttons[1].GetComponent<Image>().sprite.name);
-        Assert.Equal("100", buttons[1].transform.Find("Score").GetComponent<Text>().text);
+        Assert.Equal("100", TextAt(buttons[1], "Score"));
         buttons[1].onClick.Invoke();
         Assert.Equal("Sunny Valley", levels.briefingTitle.text);
         Engine.Run(1f);
         Assert.Equal("TTFFF", Bananas(levels.objectiveLayout));
         Click("Briefing/PlayButton");
         Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "L2", 3));
-        Assert.Equal(2, OnDisk().lastPlayedLevelIndex);
+        Assert.Equal(2, SavedFile().lastPlayedLevelIndex);
     }
 
     [Fact] // J5
@@ -214,10 +181,10 @@ public class MenuTests : GameTest {
         OpenMenu();
         var buttons = levels.buttonContent.GetComponentsInChildren<Button>();
         Assert.False(buttons[3].interactable);
-        AdoptCloudSave(s => s.levels.Add(new SavedLevelData { sceneName = "L1", score = 700, bananas = B("TTTTF") }));
+        AdoptCloudSave(s => s.levels.Add(new SavedLevelData { sceneName = "L1", score = 700, bananas = Flags("TTTTF") }));
         Assert.True(buttons[3].interactable);
-        Assert.Equal("700", buttons[0].transform.Find("Score").GetComponent<Text>().text);
-        Assert.Equal("4/5", buttons[0].transform.Find("Bananas").GetComponent<Text>().text);
+        Assert.Equal("700", TextAt(buttons[0], "Score"));
+        Assert.Equal("4/5", TextAt(buttons[0], "Bananas"));
     }
 
     static string Skins() {
@@ -235,10 +202,10 @@ public class MenuTests : GameTest {
         skins.OnUseButton(1);
         Assert.Equal("UALLLL", Skins());
         Click("ZeppelinPanel/BackButton");
-        Assert.Equal("obj", OnDisk().zeppelinSkinId);
-        GameController.instance.LoadLevel(1);
-        Assert.True(Engine.RunUntil(() => GameController.instance.gameState == GameState.Playing && Application.loadedLevelName == "L1", 5));
-        Assert.Equal("Skin.obj", GameController.instance.zeppelin.GetComponent<SpriteRenderer>().sprite.name);
+        Assert.Equal("obj", SavedFile().zeppelinSkinId);
+        Gc.LoadLevel(1);
+        Assert.True(Engine.RunUntil(() => Gc.gameState == GameState.Playing && Application.loadedLevelName == "L1", 5));
+        Assert.Equal("Skin.obj", Gc.zeppelin.GetComponent<SpriteRenderer>().sprite.name);
     }
 
     [Fact] // J9
@@ -265,7 +232,7 @@ public class MenuTests : GameTest {
         Engine.Run(0.6f);
         Transform content = GameObject.Find("OptionsContent").transform;
         content.Find("ControlOpacity/Slider").GetComponent<Slider>().value = 0.3f;
-        Assert.Equal(0.7f, GameController.instance.settings.ControlOpacity, 3);
+        Assert.Equal(0.7f, Gc.settings.ControlOpacity, 3);
         int clicks = AudioSource.Played.Count(c => c.name == "Click");
         content.Find("PlaySoundsToggle").GetComponent<Toggle>().isOn = false;
         Assert.Equal("Muted", AudioController.instance.uiGroup.audioMixer.CurrentSnapshot.name);
@@ -281,7 +248,7 @@ public class MenuTests : GameTest {
 
     [Fact] // J9
     public void PauseTabOpacityReachesTheBombButtonAndIsSavedOnResume() {
-        Level(1);
+        PlayLevel();
         Click("UICanvas/PauseButton");
         Click("PausePanel/TabButtons/OptionsTabButton");
         Engine.Run(0.6f);
@@ -296,27 +263,24 @@ public class MenuTests : GameTest {
     [Fact] // J18
     public void PauseButtonStopsTimeShowsTheBananasAndResumes() {
         WriteSave(null, "FFFFF", "FFFFF", "FFFFF", "TFTFF");
-        Level(4);
+        PlayLevel("L4");
         Click("UICanvas/PauseButton");
         Assert.Equal(0f, Time.timeScale);
-        Assert.Equal(GameState.Paused, GameController.instance.gameState);
+        Assert.Equal(GameState.Paused, Gc.gameState);
         Engine.Run(0.6f);
         Assert.Equal("TFTFF", Bananas(GameObject.Find("ObjectiveLayout").GetComponent<ObjectiveLayout>()));
         Click("UICanvas/PauseButton");
         Engine.Run(0.6f);
         Assert.Equal(1f, Time.timeScale);
-        Assert.Equal(GameState.Playing, GameController.instance.gameState);
+        Assert.Equal(GameState.Playing, Gc.gameState);
         Assert.False(UICanvas.Instance.pausePanel.gameObject.activeSelf);
         Click("UICanvas/PauseButton");
-        UnityEngine.Object.Destroy(GameObject.Find("Objectives")); // DestroyObjective.OnDestroy throws once Events is gone
         Click("PausePanel/MenuButton");
         Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MainMenu", 3));
         Engine.Run(1.3f);
         Assert.Equal(Vector2.zero, Pos(Find<LevelsPanel>()));
         Assert.Equal(0.25f, Find<LevelsPanel>().scrollbar.value, 3);
     }
-
-    static string RowText(PowerupInfoRow r, string child) { return r.transform.Find(child).GetComponent<Text>().text; }
 
     [Fact] // J47
     public void PowerupListShowsLockedOnesWithTheirPriceAndFollowsTheSave() {
@@ -326,10 +290,10 @@ public class MenuTests : GameTest {
         var rows = Find<PowerupInfoPanel>().GetComponentsInChildren<PowerupInfoRow>();
         Assert.Equal(7, rows.Length);
         Assert.Equal(780f, ((RectTransform)rows[0].transform.parent).sizeDelta.y);
-        Assert.Equal("Mega Bomb", RowText(rows[0], "Title"));
-        Assert.Equal("???", RowText(rows[2], "Title"));
-        Assert.Equal("<color=#e19c14>Unlocked at 10 bananas</color>", RowText(rows[2], "Info/Description"));
+        Assert.Equal("Mega Bomb", TextAt(rows[0], "Title"));
+        Assert.Equal("???", TextAt(rows[2], "Title"));
+        Assert.Equal("<color=#e19c14>Unlocked at 10 bananas</color>", TextAt(rows[2], "Info/Description"));
         AdoptCloudSave(s => s.unlockedPowerups.AddRange(new[] { "mega", "shrapnel", "shield" }));
-        Assert.Equal("Lightning Shield", RowText(rows[2], "Title"));
+        Assert.Equal("Lightning Shield", TextAt(rows[2], "Title"));
     }
 }

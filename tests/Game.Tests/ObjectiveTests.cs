@@ -1,55 +1,35 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 public class ObjectiveTests : GameTest {
-    readonly List<LevelObjective> done = new List<LevelObjective>();
     GameObject[] houses;
 
-    GameController Level() {
-        Scenes.Register();
-        Engine.LoadScene("L1");
-        GameController.instance.selectedLevel = 1;   // as LoadLevel(1) sets it before the scene loads
-        Engine.RunUntil(() => GameController.instance.gameState == GameState.Playing, 5);
-        houses = Object.FindObjectOfType<DestroyObjective>().targets;
-        Events.instance.AddListener<LevelObjectiveEvent>(e => done.Add(e.objective));
-        return GameController.instance;
-    }
-
-    static Zeppelin Zep { get { return GameController.instance.zeppelin; } }
-
-    static void Bomb(GameObject target) {
-        Zep.transform.position = target.transform.position + new Vector3(0, 6, 0);
-        Zep.LaunchBomb(0, new Vector2(0, -10));
-        Engine.Run(0.5f);
+    /// <summary>Level 1; its buildings, the targets of its first objective, serve the objectives a test adds.</summary>
+    DestroyObjective Level() {
+        PlayLevel();
+        DestroyObjective buildings = Object.FindObjectsOfType<DestroyObjective>().Single(o => o.id == 0);
+        houses = buildings.targets;
+        return buildings;
     }
 
     static void Hit(GameObject target, DamageType type, int strength = 1) {
-        target.GetComponent<Target>().ApplyDamage(new Damage { type = type, strength = strength, owner = Zep.gameObject, position = target.transform.position, startPosition = target.transform.position });
+        target.GetComponent<Target>().ApplyDamage(new Damage { type = type, strength = strength, owner = Zeppelin.gameObject, position = target.transform.position, startPosition = target.transform.position });
         Engine.Step();
     }
 
     static T Add<T>(System.Action<T> set) where T : LevelObjective {
-        T o = null;
-        Engine.Build(() => {
-            o = new GameObject(typeof(T).Name).AddComponent<T>();
+        return Built<T>(o => {
             o.goalObject = new GameObject("Goal");
             set(o);
         });
-        Engine.Step();
-        return o;
     }
 
     /// <summary>Flies the zeppelin across the objective's goal line.</summary>
     static void Cross(LevelObjective o) {
-        Zep.transform.position = new Vector3(o.goalObject.transform.position.x - 2, 8, 0);
+        Zeppelin.transform.position = new Vector3(o.goalObject.transform.position.x - 2, 8, 0);
         Engine.Run(1f);
-    }
-
-    static int Bananas() {
-        return UICanvas.Instance.bananaPanel.transform.Cast<Transform>().Count(t => t.name == "Banana");
     }
 
     static string Caption() {
@@ -60,47 +40,45 @@ public class ObjectiveTests : GameTest {
 
     [Fact] // J83
     public void ObjectiveBananaShowsWithItsCaption() {
-        GameController gc = Level();
-        for (int i = 0; i < 3; i++) Bomb(houses[i]);
-        Assert.Equal(0, Bananas());
-        Bomb(houses[3]);
-        Assert.True(gc.Bananas[0]);
-        Assert.Equal(1, Bananas());
+        DestroyObjective buildings = Level();
+        int needed = (int)System.Math.Ceiling(houses.Length * buildings.requiredPercentage / 100);
+        foreach (GameObject b in houses.Take(needed - 1)) DropOn(b);
+        Assert.Equal(0, HudBananas());
+        DropOn(houses[needed - 1]);
+        Assert.True(Gc.Bananas[0]);
+        Assert.Equal(1, HudBananas());
         Assert.Equal("Destroy half of the buildings", Caption());
     }
 
     [Fact] // J83
     public void SavedBananaAndPausedGameGiveNoBanana() {
-        var saved = new SettingsHandler();
-        saved.Initialize();
-        saved.Load();
-        saved.SetLevelScore("L1", 100);
-        saved.SetLevelBananas("L1", new[] { true, false, false, false, false });
-        GameController gc = Level();
-        Assert.Equal(1, Bananas());
-        for (int i = 0; i < 4; i++) Bomb(houses[i]);
+        WriteSave(null, "TFFFF");
+        Level();
+        Assert.Equal(1, HudBananas());
+        for (int i = 0; i < 4; i++) DropOn(houses[i]);
         Assert.Single(done);
-        Assert.Equal(1, Bananas());
-        Assert.Equal(1, gc.NumberOfBananas());
+        Assert.Equal(1, HudBananas());
+        Assert.Equal(1, Gc.NumberOfBananas());
 
         var pop = Add<PopBalloonsObjective>(p => { p.id = 2; p.awardsBanana = true; });
-        gc.TogglePause();
+        Gc.TogglePause();
         Events.instance.Raise(new BalloonPoppedEvent { poppedByZeppelin = true });
         Assert.Equal(1, Done(pop));
-        Assert.False(gc.Bananas[2]);
+        Assert.False(Gc.Bananas[2]);
     }
 
     [Fact] // J84
     public void ScoreObjectiveDoneOnceAtItsTarget() {
-        GameController gc = Level();
-        var objective = Object.FindObjectOfType<ScoreObjective>();
-        foreach (GameObject h in houses.Take(7)) Bomb(h);
-        Assert.True(gc.score < 3000);
+        Level();
+        var objective = Find<ScoreObjective>();
+        DropOn(houses[0]);
+        Assert.InRange(Gc.score, 1, objective.targetScore - 1);
         Assert.Equal(0, Done(objective));
-        Bomb(houses[7]);
-        gc.score += 500;
+        Gc.score = objective.targetScore - 1;
+        DropOn(houses[1]);
+        Gc.score += 500;
         Assert.Equal(1, Done(objective));
-        Assert.True(gc.Bananas[4]);
+        Assert.True(Gc.Bananas[4]);
         Assert.Equal("Score 3000!", Caption());
     }
 
@@ -157,9 +135,9 @@ public class ObjectiveTests : GameTest {
     public void DestroyObjectiveDoneAtItsShareOfTargets() {
         Level();
         var o = Add<DestroyObjective>(d => { d.targets = houses.Take(4).ToArray(); d.requiredPercentage = 50; });
-        Bomb(houses[0]);
+        DropOn(houses[0]);
         Assert.Equal(0, Done(o));
-        Bomb(houses[1]);
+        DropOn(houses[1]);
         Assert.Equal(1, Done(o));
     }
 
@@ -168,16 +146,16 @@ public class ObjectiveTests : GameTest {
         Level();
         var o = Add<DestroyObjective>(d => { d.numberOfTargets = 2; d.requiredDamageType = DamageType.Bomb; });
         houses[0].tag = "tree";
-        Bomb(houses[0]);
+        DropOn(houses[0]);
         Hit(houses[1], DamageType.Explosion);
         Events.instance.Raise(new ThingDeadEvent { thing = Make<Balloon>(), damage = new Damage { type = DamageType.Bomb } });
         Assert.Equal(0, Done(o));
-        Bomb(houses[2]);
-        Bomb(houses[3]);
+        DropOn(houses[2]);
+        DropOn(houses[3]);
         Assert.Equal(1, Done(o));
     }
 
-    GameObject Animal(float x) {
+    static GameObject Animal(float x) {
         GameObject a = null;
         Engine.Build(() => { a = new GameObject("Animal"); a.transform.position = new Vector3(x, 1, 0); a.AddComponent<CagedAnimal>(); });
         return a;
@@ -218,8 +196,8 @@ public class ObjectiveTests : GameTest {
     public void KillRaceTalliesAndDeclaresAWin() {
         Level();
         var o = Race();
-        Bomb(houses[0]);
-        Bomb(houses[1]);
+        DropOn(houses[0]);
+        DropOn(houses[1]);
         Hit(houses[2], DamageType.Animal);
         Assert.Equal("You: 2\nApes: 1", o.scoreText.text);
         Cross(o);
@@ -232,8 +210,8 @@ public class ObjectiveTests : GameTest {
         Level();
         var o = Race();
         houses[0].tag = "tree";
-        Bomb(houses[0]);
-        Bomb(houses[1]);
+        DropOn(houses[0]);
+        DropOn(houses[1]);
         Events.instance.Raise(new ThingDeadEvent { thing = Make<Balloon>(), damage = new Damage { type = DamageType.Animal } });
         Hit(houses[2], DamageType.Explosion);
         Assert.Equal("You: 1\nApes: 1", o.scoreText.text);
@@ -255,10 +233,10 @@ public class ObjectiveTests : GameTest {
     public void LandsharkGoalCountsOnlyAfterAllTargets() {
         Level();
         var o = Landshark(l => l.targets = new[] { houses[0], houses[1] });
-        Bomb(houses[0]);
+        DropOn(houses[0]);
         Cross(o);
         Assert.Empty(done);
-        Bomb(houses[1]);
+        DropOn(houses[1]);
         Cross(o);
         Assert.Equal(1, Done(o));
     }
@@ -268,9 +246,9 @@ public class ObjectiveTests : GameTest {
         Level();
         var o = Landshark(l => l.targets = new[] { houses[1], houses[2] });
         houses[0].tag = "tree";
-        Bomb(houses[0]);
-        Bomb(houses[1]);
-        Bomb(houses[2]);
+        DropOn(houses[0]);
+        DropOn(houses[1]);
+        DropOn(houses[2]);
         Cross(o);
         Assert.Empty(done);
     }
@@ -288,35 +266,16 @@ public class ObjectiveTests : GameTest {
         Assert.Equal(1, Done(o));
     }
 
-    Balloon BalloonAt(float x, float y) {
-        Balloon b = null;
-        Engine.Build(() => {
-            var holder = new GameObject("BalloonCargo");
-            holder.transform.position = new Vector3(x, y, 0);
-            var g = new GameObject("Balloon");
-            g.transform.SetParent(holder.transform, false);
-            Build.Looks(g, "Balloon");
-            Build.Box(g, 1, 1, true);
-            b = g.AddComponent<Balloon>();
-            b.hitPoints = 1;
-            b.basePointValue = 10;
-            b.scoreTextPrefab = Prefabs.ScoreText;
-            b.balloonExplosion = Prefabs.SmallExplosion;
-            b.explosionSound = Build.Sound("Pop");
-        });
-        return b;
-    }
-
     [Fact] // J91
     public void BalloonsPoppedByTheZeppelinCount() {
         Level();
         var o = Add<PopBalloonsObjective>(p => p.numberOfBalloons = 3);
-        Balloon shot = BalloonAt(10, 20);
-        foreach (float x in new[] { 16f, 18f, 24f }) BalloonAt(x, 8);
-        Zep.transform.position = new Vector3(10, 8, 0);
-        shot.ApplyDamage(new Damage { type = DamageType.Bomb, strength = 1, owner = Zep.gameObject });
+        Balloon shot = LooseBalloon(new Vector3(10, 20));
+        foreach (float x in new[] { 16f, 18f, 24f }) LooseBalloon(new Vector3(x, 8));
+        Zeppelin.transform.position = new Vector3(10, 8, 0);
+        shot.ApplyDamage(new Damage { type = DamageType.Bomb, strength = 1, owner = Zeppelin.gameObject });
         Engine.Run(1.6f);
-        Assert.Empty(done);
+        Assert.Equal(0, Done(o));
         Engine.Run(1.2f);
         Assert.Equal(1, Done(o));
     }
@@ -338,7 +297,7 @@ public class ObjectiveTests : GameTest {
     public void ProtectedTargetsSurvivingReachTheGoal() {
         Level();
         var o = Add<DoNotDestroyObjective>(d => { d.goalObject.transform.position = new Vector3(20, 0, 0); d.targetTag = "civilian"; });
-        Bomb(houses[0]);
+        DropOn(houses[0]);
         Cross(o);
         Assert.Equal(1, Done(o));
     }
@@ -381,12 +340,12 @@ public class ObjectiveTests : GameTest {
 
     [Fact] // J93
     public void RatcherLostOffScreenEndsTheRun() {
-        GameController gc = Level();
+        Level();
         var ratcher = new GameObject("Ratcher").transform;
         ratcher.position = new Vector3(500, 0, 0);
         float start = Time.time;
         Chase(ratcher);
-        Assert.True(Engine.RunUntil(() => gc.gameState == GameState.Ended, 2));
+        Assert.True(Engine.RunUntil(() => Gc.gameState == GameState.Ended, 2));
         Assert.InRange(Time.time - start, 0.9f, 1.2f);
         Assert.NotNull(GameObject.Find("GameOverScreen(Clone)"));
         Assert.Equal("caught you not", DialogueText());
@@ -394,18 +353,18 @@ public class ObjectiveTests : GameTest {
 
     [Fact] // J93
     public void RatcherSeenAgainRefillsTheTimerAndTheGoalWins() {
-        GameController gc = Level();
+        Level();
         var ratcher = new GameObject("Ratcher").transform;
         var o = Chase(ratcher);
         for (int i = 0; i < 3; i++) {
             ratcher.position = Camera.main.transform.position + new Vector3(i % 2 == 0 ? 500 : 0, 0, 10);
             Engine.Run(0.7f);
         }
-        Assert.Equal(GameState.Playing, gc.gameState);
+        Assert.Equal(GameState.Playing, Gc.gameState);
         Cross(o);
         Assert.Equal(1, Done(o));
         ratcher.position = new Vector3(500, 0, 0);
         Engine.Run(1.5f);
-        Assert.Equal(GameState.Playing, gc.gameState);
+        Assert.Equal(GameState.Playing, Gc.gameState);
     }
 }

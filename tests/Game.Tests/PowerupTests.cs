@@ -1,24 +1,11 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using static Build;
 
 public class PowerupTests : GameTest {
-    static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
-    static Zeppelin Zeppelin { get { return GameController.instance.zeppelin; } }
-    static string SavePath { get { return Path.Combine(Application.persistentDataPath, "savegame.dat"); } }
-
-    static void WriteSave(Action<EncryptedSaveData> edit) {
-        var c = new SaveGameContainerV2 { version = 2 };
-        c.save.timestamp = DateTime.Now;
-        edit(c.save);
-        Directory.CreateDirectory(Application.persistentDataPath);
-        File.WriteAllText(SavePath, SettingsHandler.SerializeSaveGame(c));
-    }
-
     /// <summary>A power-up as a level holds it: under a holder, beside the balloon it hangs from.</summary>
     static GameObject Prefab<T>(string id, Action<T> set = null) where T : Powerup {
         return Engine.Prefab("Powerup." + id, g => {
@@ -51,26 +38,10 @@ public class PowerupTests : GameTest {
 
     /// <summary>A power-up already used once, so it starts without its help dialog.</summary>
     static T Activate<T>(string id, Action<T> set = null) where T : Powerup {
-        GameController.instance.settings.PowerupUsed(id);
+        Gc.settings.PowerupUsed(id);
         T p = Place<T>(Prefab(id, set), Zeppelin.transform.position + new Vector3(0, 20, 0));
         p.Activate();
         return p;
-    }
-
-    static Target House(float x, float y) {
-        GameObject h = null;
-        Engine.Build(() => h = (GameObject)UnityEngine.Object.Instantiate(Prefabs.House, new Vector3(x, y, 0), Quaternion.identity));
-        return h.GetComponent<Target>();
-    }
-
-    /// <summary>Level 1, its power-up prefabs handed to Resources as the data names them.</summary>
-    void Level(Action<EncryptedSaveData> save = null) {
-        WriteSave(s => { if (save != null) save(s); });
-        Scenes.Register();
-        Engine.AddResource("Powerup.Mega", MegaPrefab);
-        Engine.LoadScene("L1");
-        GameController.instance.selectedLevel = 1;
-        Assert.True(Engine.RunUntil(() => GameController.instance.gameState == GameState.Playing, 3));
     }
 
     static T Place<T>(GameObject prefab, Vector2 at) where T : Powerup {
@@ -82,20 +53,22 @@ public class PowerupTests : GameTest {
 
     [Fact] // J45
     public void PowerupSpawnsAndPickingItUpRunsItsTimer() {
-        Level(s => s.unlockedPowerups.Add("mega"));
+        WriteSave(s => s.unlockedPowerups.Add("mega"));
+        PlayLevel();
+        Gc.settings.UnlockedPowerups.Single().prefab = MegaPrefab;
+        MegaBombPowerup[] before = UnityEngine.Object.FindObjectsOfType<MegaBombPowerup>();
         float x = Zeppelin.transform.position.x + 8;
-        Engine.Build(() => Add<PowerupGenerator>(Obj("PowerupGenerator"), g => g.areas = new System.Collections.Generic.List<PowerupArea> {
+        Built<PowerupGenerator>(g => g.areas = new List<PowerupArea> {
             new PowerupArea { rect = new Rect(x, 8, 10, 0), chanceOfPowerup = 1 },
-            new PowerupArea { rect = new Rect(x, 8, 10, 0), chanceOfPowerup = 1, excludePowerups = new System.Collections.Generic.List<GameObject> { MegaPrefab } } }));
-        Engine.Step();
-        var p = UnityEngine.Object.FindObjectsOfType<MegaBombPowerup>().Single();
+            new PowerupArea { rect = new Rect(x, 8, 10, 0), chanceOfPowerup = 1, excludePowerups = new List<GameObject> { MegaPrefab } } });
+        var p = UnityEngine.Object.FindObjectsOfType<MegaBombPowerup>().Except(before).Single();
         Assert.InRange(p.transform.position.x, x, x + 10);
         Assert.True(Engine.RunUntil(() => Zeppelin.activePowerup == p, 5));
         Engine.Run(0.3f);
         Assert.Equal(0f, Time.timeScale);
         var help = Find<PowerupHelpDialog>();
-        Assert.Equal("You got <color=#e19c14>Mega Bomb</color>!", help.transform.Find("Panel/PickupText").GetComponent<Text>().text);
-        help.transform.Find("Panel/OkButton").GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("You got <color=#e19c14>Mega Bomb</color>!", TextAt(help, "Panel/PickupText"));
+        Click(help, "Panel/OkButton");
         Engine.Run(0.35f);
         Assert.Equal(1f, Time.timeScale);
         Assert.Null(Find<PowerupHelpDialog>());
@@ -109,7 +82,7 @@ public class PowerupTests : GameTest {
 
     [Fact] // J45
     public void BombKnocksThePowerupOffItsBalloonAndASecondPickupEndsTheFirst() {
-        Level();
+        PlayLevel();
         var p = Place<MegaBombPowerup>(MegaPrefab, Zeppelin.transform.position + new Vector3(10, 10, 0));
         Engine.Build(() => ObjectPool.GetObject(Prefabs.NormalBomb, p.transform.position));
         Engine.Run(0.05f);
@@ -127,7 +100,7 @@ public class PowerupTests : GameTest {
 
     [Fact] // J46
     public void BananasUnlockPowerupsOneAtATimeInDataOrder() {
-        WriteSave(s => s.levels.Add(new SavedLevelData { sceneName = "L1", score = 1, bananas = new[] { true, true, true, false, false } }));
+        WriteSave(null, "TTTFF");
         var settings = new SettingsHandler();
         settings.Load();
         Assert.Equal("mega", settings.UnlockPowerup(12).id);
@@ -151,7 +124,7 @@ public class PowerupTests : GameTest {
 
     [Fact] // J49
     public void MegaAndShrapnelSwapTheBombForTheirDuration() {
-        Level();
+        PlayLevel();
         Activate<MegaBombPowerup>("mega", m => m.explosionAnim = Prefabs.Explosion);
         Assert.Equal(BombType.Mega, Zeppelin.ActiveBombType);
         Engine.Run(2.1f);
@@ -163,6 +136,13 @@ public class PowerupTests : GameTest {
         Engine.Run(2.1f);
         Assert.Equal(BombType.Bouncy, Zeppelin.ActiveBombType);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<ShrapnelBomb>(), b => b.gameObject.activeSelf);
+    }
+
+    /// <summary>Level 1 with nothing on the layers the shield strikes near the zeppelin, as its range and a little more.</summary>
+    void LevelClearedAround() {
+        PlayLevel();
+        foreach (Collider2D c in Physics2D.OverlapCircleAll(Zeppelin.transform.position, 40, LayerMask.GetMask("Target", "Enemy", "Mine"))) UnityEngine.Object.Destroy(c.gameObject);
+        Engine.Step();
     }
 
     LightningShieldPowerup Shield(float chargeSpeed) {
@@ -186,15 +166,15 @@ public class PowerupTests : GameTest {
 
     [Fact] // J50
     public void LightningShieldStrikesATargetInViewAndShrugsOffLightningAndShots() {
-        Level();
+        LevelClearedAround();
         Vector3 z = Zeppelin.transform.position;
-        Target house = House(z.x + 6, 2);
+        Target house = House(new Vector3(z.x + 6, 2));
         Shield(2);
         for (int i = 0; i < 4; i++) Engine.Step(0.1f);
         Assert.False(house.IsDead);
         Engine.Step(0.1f);
         Assert.True(house.IsDead);
-        Assert.True(GameController.instance.score > 0);
+        Assert.True(Gc.score > 0);
         Zeppelin.Die(DeathReason.Lightning);
         var shot = Obj("Shot");
         shot.tag = "shot";
@@ -208,15 +188,15 @@ public class PowerupTests : GameTest {
 
     [Fact] // J50
     public void LightningBoltIsTurnedTowardATargetOnEitherSide() {
-        Level();
+        LevelClearedAround();
         Vector3 z = Zeppelin.transform.position;
-        Target left = House(z.x - 8, 2), right = null;
+        Target left = House(new Vector3(z.x - 8, 2)), right = null;
         var shield = Shield(20);
         Engine.Step(0.1f);
         Assert.True(left.IsDead);
         Transform bolt = Find<Lightning>().transform;
         Assert.InRange(Vector3.Angle(bolt.rotation * Vector3.down, left.transform.position - Zeppelin.transform.position), 0, 1);
-        right = House(Zeppelin.transform.position.x + 8, 2);
+        right = House(new Vector3(Zeppelin.transform.position.x + 8, 2));
         Engine.Step(0.1f);
         Assert.True(right.IsDead);
         Assert.InRange(Vector3.Angle(bolt.rotation * Vector3.down, right.transform.position - Zeppelin.transform.position), 0, 1);
@@ -224,7 +204,7 @@ public class PowerupTests : GameTest {
 
     [Fact] // J51
     public void RamHeadKeepsTheZeppelinGoingThroughCrashesAndMines() {
-        Level();
+        PlayLevel();
         Activate<RamHeadPowerup>("ramhead", r => {
             r.ramHeadAttachment = Engine.Prefab("RamHead", g => Looks(g, "RamHead"));
             r.pickupSound = Sound("Baa");
@@ -246,7 +226,7 @@ public class PowerupTests : GameTest {
 
     [Fact] // J52
     public void ShrinkerShrinksAndSpeedsUpTheZeppelinUntilItRunsOut() {
-        Level();
+        PlayLevel();
         Activate<ShrinkerPowerup>("shrinker", p => p.pickupSound = Sound("Shrink"));
         Assert.Equal(new[] { 7.5f, 12f, 7.5f }, new[] { Zeppelin.horizontalAcceleration, Zeppelin.upwardAcceleration, Zeppelin.downwardAcceleration });
         Engine.Run(1.1f);
@@ -263,9 +243,9 @@ public class PowerupTests : GameTest {
 
     [Fact] // J53
     public void GuidedMissileFliesTheDrawnPathIntoATarget() {
-        Level();
+        PlayLevel();
         float x = Zeppelin.transform.position.x;
-        Target house = House(x + 15, 2);
+        Target house = House(new Vector3(x + 15, 2));
         var missile = Engine.Prefab("Missile", g => {
             Looks(g, "Missile");
             Body(g, true);
@@ -296,7 +276,7 @@ public class PowerupTests : GameTest {
         Assert.Equal(11f, flying.transform.position.y, 1);
         Assert.Null(Find<LineRenderer>());
         Assert.True(Engine.RunUntil(() => house.IsDead, 5));
-        Assert.True(GameController.instance.score > 0);
+        Assert.True(Gc.score > 0);
         Assert.Null(Find<GuidedMissile>());
         Engine.Run(1f);
         Assert.Equal(1f, Time.timeScale);
@@ -306,7 +286,7 @@ public class PowerupTests : GameTest {
 
     [Fact] // J54
     public void MojoShroomThrowsABombAtEachTappedSpot() {
-        Level();
+        PlayLevel();
         Zeppelin.SelectBomb(BombType.Bouncy);
         Activate<MojoShroomPowerup>("mojo", p => {
             p.targetIndicatorPrefab = Engine.Prefab("Indicator", g => Looks(g, "Crosshair"));
@@ -328,7 +308,7 @@ public class PowerupTests : GameTest {
 
     [Fact] // J27
     public void BombButtonFiresOnPressOrChargesTheBouncyBomb() {
-        Level();
+        PlayLevel();
         var button = UICanvas.Instance.bombButton;
         Assert.Equal(new Vector2(1728, 162), ((RectTransform)button.transform).anchoredPosition);
         var a = InControl.InputManager.ActiveDevice.Action1;
@@ -350,17 +330,17 @@ public class PowerupTests : GameTest {
 
     [Fact] // J48
     public void DebriefingAnnouncesTheUnlockedPowerupUntilOk() {
-        Level();
-        Zeppelin.transform.position = new Vector3(238, 8, 0);
+        PlayLevel();
+        CrossTheLine();
         Assert.True(Engine.RunUntil(() => GameObject.Find("PowerupUnlockDialog") != null, 5));
         Transform panel = GameObject.Find("UnlockPanel").transform;
-        Assert.Equal("New power-up: <color=#e19c14>Mega Bomb</color>!", panel.Find("Description").GetComponent<Text>().text);
-        Assert.Equal("Next power-up at 5 bananas", panel.Find("NextUnlockText").GetComponent<Text>().text);
+        Assert.Equal("New power-up: <color=#e19c14>Mega Bomb</color>!", TextAt(panel, "Description"));
+        Assert.Equal("Next power-up at 5 bananas", TextAt(panel, "NextUnlockText"));
         Assert.Equal(1920f, ((RectTransform)panel).anchoredPosition.x, 0);
         Engine.Run(0.35f);
         Assert.Equal(0f, ((RectTransform)panel).anchoredPosition.x, 0);
-        Assert.Equal(new[] { "mega" }, GameController.instance.settings.SavedGame.save.unlockedPowerups);
-        panel.Find("OkButton").GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(new[] { "mega" }, Gc.settings.SavedGame.save.unlockedPowerups);
+        Click(panel, "OkButton");
         Engine.Run(0.35f);
         Assert.Null(GameObject.Find("PowerupUnlockDialog"));
     }

@@ -4,41 +4,14 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class SaveTests : GameTest {
-    static GameController Gc { get { return GameController.instance; } }
-
-    string SaveFile { get { return Path.Combine(dataPath, "savegame.dat"); } }
-    string CloudFile { get { return Path.Combine(dataPath, "GooglePlayGames", "SavedGames", "local-player", "savegame"); } }
-
-    static void Quiet() {
-        Engine.AddScene("Quiet", Scenes.Persistent);
-        Engine.LoadScene("Quiet");
-        Engine.Run(0.1f);
-    }
-
-    static EncryptedSaveData Read(string text) {
-        bool imported = false;
-        return SettingsHandler.DeserializeSaveGame(text, ref imported).save;
-    }
-
-    static string Container(EncryptedSaveData save, DateTime time) {
-        save.timestamp = time;
-        return SettingsHandler.SerializeSaveGame(new SaveGameContainerV2 { version = 2, save = save });
-    }
-
     static EncryptedSaveData Progress(int score, params string[] powerups) {
         var save = new EncryptedSaveData();
         save.levels.Add(new SavedLevelData { sceneName = "L1", score = score, bananas = new bool[5] });
         save.unlockedPowerups.AddRange(powerups);
         return save;
-    }
-
-    void Write(string file, string text) {
-        Directory.CreateDirectory(Path.GetDirectoryName(file));
-        File.WriteAllText(file, text);
     }
 
     [Fact] // J8
@@ -78,12 +51,12 @@ public class SaveTests : GameTest {
         string text = File.ReadAllText(SaveFile);
         Assert.Contains("<data>", text);
         Assert.DoesNotContain("L1", text);
-        Assert.Equal(900, Read(text).levels.Single().score);
+        Assert.Equal(900, ReadSave(text).levels.Single().score);
     }
 
     [Fact] // J10
     public void ProgressRulesOfTheSaveFile() {
-        Write(SaveFile, "not a save");
+        WriteFile(SaveFile, "not a save");
         Quiet();
         SettingsHandler s = Gc.settings;
         Assert.Equal(2, s.SavedGame.version);
@@ -96,7 +69,7 @@ public class SaveTests : GameTest {
         s.SetLevelBananas("L2", new[] { true, false, true, false, false });
         Assert.Equal(2, s.GetTotalBananas());
         Assert.True(s.CheckBanana("L2", 2));
-        Assert.Equal(2, Read(File.ReadAllText(SaveFile)).levels.Single().bananas.Count(b => b));
+        Assert.Equal(2, SavedFile().levels.Single().bananas.Count(b => b));
 
         Assert.Equal("mega", s.UnlockPowerup(2).id);
         Assert.Null(s.UnlockPowerup(2));
@@ -105,7 +78,7 @@ public class SaveTests : GameTest {
         Assert.Equal(new[] { "mega", "shrapnel" }, s.UnlockedPowerups.Select(p => p.id));
         Assert.False(s.PowerupUsed("mega"));
         Assert.True(s.PowerupUsed("mega"));
-        EncryptedSaveData saved = Read(File.ReadAllText(SaveFile));
+        EncryptedSaveData saved = SavedFile();
         Assert.Equal(new[] { "mega", "shrapnel" }, saved.unlockedPowerups);
         Assert.Equal(new[] { "mega" }, saved.usedPowerups);
     }
@@ -116,7 +89,7 @@ public class SaveTests : GameTest {
         v1.levels.Add(new SavedLevelData { sceneName = "L1", score = 50, bananas = new[] { true, false, false, false, false } });
         var xml = new StringBuilder();
         using (var w = new StringWriter(xml)) new XmlSerializer(typeof(SaveGameContainer)).Serialize(w, v1);
-        Write(SaveFile, xml.ToString());
+        WriteFile(SaveFile, xml.ToString());
         Quiet();
         EncryptedSaveData save = Gc.settings.SavedGame.save;
         Assert.Equal(2, Gc.settings.SavedGame.version);
@@ -125,21 +98,18 @@ public class SaveTests : GameTest {
         Assert.Equal(50, Gc.settings.GetLevelScore("L1"));
         string text = File.ReadAllText(SaveFile);
         Assert.Contains("<data>", text);
-        Assert.Equal(50, Read(text).levels.Single().score);
+        Assert.Equal(50, ReadSave(text).levels.Single().score);
     }
 
-    static Transform Options() { return GameObject.Find("OptionsPanel/OptionsBgPanel/ScrollView/OptionsContent").transform; }
-
     static void Answer(string button) {
-        Options().Find("ResetSaveButton").GetComponent<Button>().onClick.Invoke();
+        Click("OptionsPanel/OptionsBgPanel/ScrollView/OptionsContent/ResetSaveButton");
         Engine.Run(0.4f);
-        GameObject.Find("ResetConfirmDialog(Clone)/ResetDialog/" + button).GetComponent<Button>().onClick.Invoke();
+        Click("ResetConfirmDialog(Clone)/ResetDialog/" + button);
     }
 
     [Fact] // J12
     public void ResetEmptiesTheSaveAndTheCloudCopyCancelKeepsIt() {
-        Scenes.Register();
-        Engine.LoadScene("MainMenu");
+        Open("MainMenu");
         Engine.Run(1);
         Gc.settings.SetLevelScore("L1", 500);
         Gc.settings.TutorialPlayed = true;
@@ -157,21 +127,20 @@ public class SaveTests : GameTest {
         Assert.Null(GameObject.Find("ResetConfirmDialog(Clone)"));
         Assert.Equal(0, Gc.settings.GetLevelScore("L1"));
         Assert.False(Gc.settings.TutorialPlayed);
-        Assert.Empty(Read(File.ReadAllText(SaveFile)).levels);
-        Assert.Empty(Read(File.ReadAllText(CloudFile)).levels);
+        Assert.Empty(SavedFile().levels);
+        Assert.Empty(ReadSave(File.ReadAllText(CloudFile)).levels);
     }
 
     [Fact] // J106
     public void ANewerCloudSaveIsAdopted() {
         var cloud = Progress(700, "shrapnel");
         cloud.analyticsEnabled = false;
-        Write(CloudFile, Container(cloud, DateTime.Now.AddHours(1)));
-        Write(SaveFile, Container(Progress(100), DateTime.Now));
-        Scenes.Register();
-        Engine.LoadScene("SplashScreen");
+        WriteFile(CloudFile, SaveText(cloud, DateTime.Now.AddHours(1)));
+        WriteFile(SaveFile, SaveText(Progress(100), DateTime.Now));
+        Open("SplashScreen");
         int changes = 0;
         Gc.settings.onSaveGameChanged += () => changes++;
-        GameObject analytics = UnityEngine.Object.FindObjectOfType<SplashScreen>().analytics;
+        GameObject analytics = Find<SplashScreen>().analytics;
         Engine.Run(0.3f);
         Assert.Equal(700, Gc.settings.GetLevelScore("L1"));
         Assert.Equal(new[] { "shrapnel" }, Gc.settings.UnlockedPowerups.Select(p => p.id));
@@ -182,7 +151,7 @@ public class SaveTests : GameTest {
 
     [Fact] // J106
     public void AnOlderOrEmptyCloudSaveGetsTheLocalOne() {
-        Write(SaveFile, Container(Progress(100), DateTime.Now));
+        WriteFile(SaveFile, SaveText(Progress(100), DateTime.Now));
         Engine.AddScene("Quiet", Scenes.Persistent);
         Engine.LoadScene("Quiet");
         int changes = 0;
@@ -190,15 +159,15 @@ public class SaveTests : GameTest {
         Engine.Run(0.1f);
         Assert.Equal(0, changes);
         Assert.Equal(100, Gc.settings.GetLevelScore("L1"));
-        Assert.Equal(100, Read(File.ReadAllText(CloudFile)).levels.Single().score);
+        Assert.Equal(100, ReadSave(File.ReadAllText(CloudFile)).levels.Single().score);
 
         Gc.settings.SetLevelScore("L1", 200);
         Engine.Run(0.1f);
-        Write(CloudFile, Container(Progress(700), DateTime.Now.AddHours(-1)));
+        WriteFile(CloudFile, SaveText(Progress(700), DateTime.Now.AddHours(-1)));
         CloudSaveManager.Instance.ChooseGPSave();
         Engine.Run(0.1f);
         Assert.Equal(200, Gc.settings.GetLevelScore("L1"));
-        Assert.Equal(200, Read(File.ReadAllText(CloudFile)).levels.Single().score);
+        Assert.Equal(200, ReadSave(File.ReadAllText(CloudFile)).levels.Single().score);
         Assert.Equal(0, changes);
     }
 

@@ -9,8 +9,6 @@ using UnityEngine.UI;
 using Xunit;
 
 public class ServiceTests : GameTest {
-    static GameController Gc { get { return GameController.instance; } }
-
     [Fact] // J105
     public void BootFetchesAMissingExpansionFileThenOpensTheSplash() {
         Scenes.Register();
@@ -41,16 +39,14 @@ public class ServiceTests : GameTest {
     [Fact] // J107
     public void ARefusedSignInIsNotAskedAgainUntilThePlayerSignsIn() {
         PlayGamesPlatform.SignInRefused = true;
-        FlowTests.Quiet();
-        Engine.Run(0.1f);
+        Quiet();
         Assert.True(Gc.settings.SkipSignIn);
         Assert.Equal(1, PlayerPrefs.GetInt("SkipSignIn"));
         Assert.False(CloudSaveManager.Instance.IsInitialized);
         Assert.Empty(Engine.Exceptions);
 
         Engine.Reset();
-        FlowTests.Quiet();
-        Engine.Run(0.1f);
+        Quiet();
         Assert.False(Gc.Social.IsAuthenticated());
         bool? signedIn = null;
         Gc.Social.Authenticate(ok => signedIn = ok);
@@ -73,8 +69,7 @@ public class ServiceTests : GameTest {
     public void ScoresComeBackRankedWithNamesAndThePlayerMarked() {
         Board("LB1\tu1\tAnn\t900", "LB1\tlocal-player\tMe\t800");
         PlayGamesPlatform.LocalPlayerName = "Me";
-        FlowTests.Quiet();
-        Engine.Run(0.1f);
+        Quiet();
         SocialManager.Score[] top = null, friends = null, empty = new SocialManager.Score[0];
         Gc.Social.GetScores(1, SocialManager.LeaderboardScope.Top, (ok, s) => top = s);
         Gc.Social.GetScores(1, SocialManager.LeaderboardScope.Friends, (ok, s) => friends = s);
@@ -95,13 +90,13 @@ public class ServiceTests : GameTest {
     [Fact] // J108
     public void TheLeaderboardPanelShowsTheLastTabAskedFor() {
         Board("LB1\tu1\tAnn\t900", "LB1\tlocal-player\tMe\t800");
-        FlowTests.Level("L1");
-        var panel = ((GameObject)UnityEngine.Object.Instantiate(UnityEngine.Object.FindObjectOfType<LevelEnd>().leaderboardPrefab)).GetComponent<LeaderboardPanel>();
+        PlayLevel();
+        var panel = ((GameObject)UnityEngine.Object.Instantiate(Find<LevelEnd>().leaderboardPrefab)).GetComponent<LeaderboardPanel>();
         panel.Show(1);
         panel.OnFriendsTab();
         Engine.Run(0.1f);
         Transform row = panel.content.Cast<Transform>().Single();
-        Assert.Equal("800", row.Find("Score").GetComponent<Text>().text);
+        Assert.Equal("800", TextAt(row, "Score"));
         Assert.Equal(panel.playerColor, row.Find("Rank").GetComponent<Text>().color);
         Assert.False(panel.emptyText.gameObject.activeSelf);
 
@@ -113,12 +108,7 @@ public class ServiceTests : GameTest {
 
     [Fact] // J109
     public void ShareLogsInFirstThenPostsTheFeed() {
-        FacebookManager fb = null;
-        Engine.Build(() => {
-            fb = Make<FacebookManager>();
-            fb.shareUrl = "https://example.com/game";
-        });
-        Engine.Step();
+        FacebookManager fb = Built<FacebookManager>(f => f.shareUrl = "https://example.com/game");
         Assert.True(FB.IsInitialized);
         FB.LoginFails = true;
         fb.Share("T", "D");
@@ -143,10 +133,9 @@ public class ServiceTests : GameTest {
 
     [Fact] // J110
     public void AnalyticsEventsAreSentOnlyWhileEnabled() {
-        Scenes.Register();
-        Engine.LoadScene("SplashScreen");
+        Open("SplashScreen");
         Engine.Step();
-        GameObject ga = UnityEngine.Object.FindObjectOfType<SplashScreen>().analytics;
+        GameObject ga = Find<SplashScreen>().analytics;
         Assert.True(ga.activeSelf);
         Analytics.LevelComplete("L1", 300);
         Analytics.IntroWatched(50);
@@ -160,31 +149,29 @@ public class ServiceTests : GameTest {
         Assert.Equal(2, GameAnalytics.RecordedEvents.Count);
 
         Engine.Reset();
-        Scenes.Register();
-        Engine.LoadScene("SplashScreen");
+        Open("SplashScreen");
         Engine.Step();
-        Assert.False(UnityEngine.Object.FindObjectOfType<SplashScreen>().analytics.activeSelf);
+        Assert.False(Find<SplashScreen>().analytics.activeSelf);
     }
 
     [Fact] // J111
     public void RatingUsesTheStoreThatInstalledTheGame() {
         AndroidJavaObject.Answers["getInstallerPackageName"] = "com.amazon.venezia";
-        Scenes.Register();
-        Engine.LoadScene("SplashScreen");
-        var rate = UnityEngine.Object.FindObjectOfType<UniRate>();
-        UnityEngine.Object.FindObjectOfType<SplashScreen>().OnButton();
+        Open("SplashScreen");
+        var rate = Find<UniRate>();
+        Find<SplashScreen>().OnButton();
         Engine.Step();
         Assert.True(rate.enabled);
         Assert.Equal(UniRateMarketType.AmazonAppstore, rate.marketType);
     }
 
-    static int PromptsAtTheEndOf(string level, bool rated = false) {
+    int PromptsAtTheEndOf(string level, bool rated = false) {
         Assert.Empty(Engine.Exceptions);
         Engine.Reset();
-        FlowTests.Level(level);
+        PlayLevel(level);
         Engine.Build(() => Make<UniRate>().ratedAnyVersion = rated);
-        FlowTests.CrossTheLine();
-        FlowTests.Debrief();
+        CrossTheLine();
+        Debrief();
         Engine.Run(1);
         return UniRate.PromptCount;
     }
@@ -193,6 +180,6 @@ public class ServiceTests : GameTest {
     public void TheDebriefAsksForARatingFromLevelTwelveUntilRated() {
         Assert.Equal(1, PromptsAtTheEndOf("L12"));
         Assert.Equal(0, PromptsAtTheEndOf("L11"));
-        Assert.Equal(0, PromptsAtTheEndOf("LevelBoss", true));
+        Assert.Equal(0, PromptsAtTheEndOf("L12", true));
     }
 }

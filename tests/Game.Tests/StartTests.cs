@@ -17,10 +17,9 @@ public class StartTests : GameTest {
 
     [Fact] // J95 J72
     public void TutorialAndBossLevelStartAndRun() {
-        Scenes.Register();
-        Engine.LoadScene("MainMenu");
+        Open("MainMenu");
         Engine.Run(1);
-        GameController gc = GameController.instance;
+        GameController gc = Gc;
         foreach (string scene in new[] { "Tutorial", "LevelBoss" }) {
             gc.LoadLevel(gc.LevelData.FindIndex(l => l.sceneName == scene));
             Assert.True(Engine.RunUntil(() => Application.loadedLevelName == scene && gc.gameState == GameState.Playing, 5));

@@ -1,40 +1,30 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 public class TutorialTests : GameTest {
-    readonly List<LevelObjective> done = new List<LevelObjective>();
     Transform hud;
     DialoguePanel panel;
 
-    GameController Level() {
-        Scenes.Register();
-        Engine.LoadScene("L1");
-        GameController.instance.selectedLevel = 1;   // as LoadLevel(1) sets it before the scene loads
-        Engine.RunUntil(() => GameController.instance.gameState == GameState.Playing, 5);
-        Events.instance.AddListener<LevelObjectiveEvent>(e => done.Add(e.objective));
+    /// <summary>Level 1 without its own dialogue and targets, the panel hidden.</summary>
+    void Level() {
+        PlayLevel("L1", () => {
+            foreach (SimpleDialogueTrigger d in Object.FindObjectsOfType<SimpleDialogueTrigger>()) Object.Destroy(d.gameObject);
+            foreach (Target t in Object.FindObjectsOfType<Target>()) Object.Destroy(t.gameObject);
+        });
         hud = UICanvas.Instance.transform;
         panel = hud.GetComponentInChildren<DialoguePanel>();
         panel.DialogueMug = Build.Art("Mug");
         ((RectTransform)panel.transform).anchoredPosition = new Vector2(0, -1080);
-        return GameController.instance;
     }
-
-    static Zeppelin Zep { get { return GameController.instance.zeppelin; } }
 
     /// <summary>An object ahead of the zeppelin, built as a scene would be.</summary>
     static T Ahead<T>(float dx, System.Action<T> set = null) where T : Component {
-        T c = null;
-        Engine.Build(() => {
-            var go = new GameObject(typeof(T).Name);
-            go.transform.position = new Vector3(Zep.transform.position.x + dx, 0, 0);
-            c = go.AddComponent<T>();
+        return Built<T>(c => {
+            c.transform.position = new Vector3(Zeppelin.transform.position.x + dx, 0, 0);
             if (set != null) set(c);
         });
-        Engine.Step();
-        return c;
     }
 
     bool Shown { get { return ((RectTransform)panel.transform).anchoredPosition == Vector2.zero; } }
@@ -77,7 +67,7 @@ public class TutorialTests : GameTest {
     [Fact] // J100
     public void DeadZeppelinEntersWithoutDialogue() {
         Level();
-        Zep.Die();
+        Zeppelin.Die();
         SimpleDialogueTrigger a = Zone(0, 5);
         Engine.Run(0.5f);
         Assert.False(a.GetComponent<Collider2D>().enabled);
@@ -127,7 +117,7 @@ public class TutorialTests : GameTest {
         RandomDialogueTrigger r = Lines(new[] { "a" });
         TargetDialogueTrigger t = Outcome();
         panel.DialogueText = "before";
-        Zep.Die();
+        Zeppelin.Die();
         Engine.Step();
         r.TriggerDialogue();
         t.PlayDialogue(true);
@@ -203,13 +193,13 @@ public class TutorialTests : GameTest {
 
     [Fact] // J97
     public void TutorialEndHidesTheHudThenLeavesForTheMenu() {
-        GameController gc = Level();
+        Level();
         Ahead<TutorialEnd>(3);
-        Until(() => gc.gameState == GameState.Ended, 1);
+        Assert.True(Engine.RunUntil(() => Gc.gameState == GameState.Ended, 1, 0.005f));   // frames shorter than the HUD's delay
         Assert.True(UICanvas.Instance.scoreDisplay.gameObject.activeSelf);
         Engine.Run(0.05f);
         Assert.False(UICanvas.Instance.scoreDisplay.gameObject.activeSelf);
-        Assert.InRange(Until(() => gc.selectedLevel == 0, 4), 2.9f, 3.05f);
+        Assert.InRange(Until(() => Gc.selectedLevel == 0, 4), 2.9f, 3.05f);
     }
 
     // ------------------------------------------------------------ flying and bombing lessons
@@ -219,7 +209,7 @@ public class TutorialTests : GameTest {
         b.targetsToDestroy = 3;
         b.bombButtonArrow = Pic("BombButtonArrow", false).gameObject;
         b.teleportOnComplete = teleport;
-        b.parallaxLayer = Object.FindObjectOfType<ParallaxLayer>();
+        b.parallaxLayer = Find<ParallaxLayer>();
         b.aimAssistPrefab = Engine.Prefab("TrajectoryAssist", g => {
             g.AddComponent<LineRenderer>();
             g.AddComponent<BombTrajectoryAssist>().timeStep = 0.1f;
@@ -253,14 +243,14 @@ public class TutorialTests : GameTest {
             var go = new GameObject("Tutorial");
             f = go.AddComponent<FlyingTutorial>();
             f.id = 0;
-            f.tutorialStartObject = Spot(Zep.transform.position.x + 3, 0);
+            f.tutorialStartObject = Spot(Zeppelin.transform.position.x + 3, 0);
             f.highAltitude = 13;
             f.lowAltitude = 10;
             f.speedDialogue = speech;
             f.goldBanana = Build.Art("GoldBanana");
             f.teleportOnComplete = Spot(200, 8);
-            f.parallaxLayer = Object.FindObjectOfType<ParallaxLayer>();
-            f.leftStick = Object.FindObjectOfType<InControl.TouchStickControl>();
+            f.parallaxLayer = Find<ParallaxLayer>();
+            f.leftStick = Find<InControl.TouchStickControl>();
             f.touchCamera = Camera.main;
             f.whooshSound = Build.Add<AudioSource>(go, a => a.clip = Build.Sound("Whoosh"));
             Bombing(go, f.teleportOnComplete);
@@ -274,8 +264,8 @@ public class TutorialTests : GameTest {
         Input.SetAxis(axis, 0);
     }
 
-    static float Y { get { return Zep.transform.position.y; } }
-    static float Vx { get { return Zep.GetComponent<Rigidbody2D>().velocity.x; } }
+    static float Y { get { return Zeppelin.transform.position.y; } }
+    static float Vx { get { return Zeppelin.GetComponent<Rigidbody2D>().velocity.x; } }
     GameObject Hud(string name) { return hud.Find(name).gameObject; }
 
     [Fact] // J95
@@ -292,16 +282,16 @@ public class TutorialTests : GameTest {
         Assert.InRange(Until(() => done.Contains(f), 3), 2.45f, 2.6f);
         Assert.InRange(Until(() => Time.timeScale == 0, 2), 1.45f, 1.6f);
         Assert.True(Hud("ControlHintPanel").activeSelf);
-        hud.Find("ControlHintPanel/OkButton").GetComponent<Button>().onClick.Invoke();
+        Click(hud, "ControlHintPanel/OkButton");
         Engine.Step();
         Assert.Equal(1f, Time.timeScale);
-        Until(() => Zep.transform.position.x >= 200, 3);
+        Until(() => Zeppelin.transform.position.x >= 200, 3);
         Assert.InRange(Vx, 6.5f, 7.5f);
     }
 
     [Fact] // J95
     public void DoneLessonTurnsGoldAndThePauseProxyPauses() {
-        GameController gc = Level();
+        Level();
         Flying();
         Until(() => Hud("HighArrow").activeSelf, 1);
         Fly("Vertical", 1, () => Y > 13);
@@ -318,20 +308,14 @@ public class TutorialTests : GameTest {
         Until(() => Time.timeScale == 0, 5);
         Scrollbar scroll = hud.Find("PausePanel/Scrollbar").GetComponent<Scrollbar>();
         scroll.value = 1;
-        hud.Find("ControlHintPanel/PauseButtonProxy").GetComponent<Button>().onClick.Invoke();
+        Click(hud, "ControlHintPanel/PauseButtonProxy");
         Engine.Step();
-        Assert.Equal(GameState.Paused, gc.gameState);
+        Assert.Equal(GameState.Paused, Gc.gameState);
         Assert.False(Hud("ControlHintPanel").activeSelf);
         Assert.Equal(0f, scroll.value);
     }
 
-    static GameObject[] Houses { get { return Object.FindObjectOfType<DestroyObjective>().targets; } }
-
-    static void Bomb(GameObject target) {
-        Zep.transform.position = target.transform.position + new Vector3(0, 6, 0);
-        Zep.LaunchBomb(0, new Vector2(0, -10));
-        Engine.Run(0.5f);
-    }
+    static GameObject[] Houses(int n) { return Enumerable.Range(0, n).Select(i => House(new Vector3(Zeppelin.transform.position.x + 20 + 25 * i, 2)).gameObject).ToArray(); }
 
     BombingTutorial BombingLesson() {
         BombingTutorial b = null;
@@ -341,7 +325,7 @@ public class TutorialTests : GameTest {
         return b;
     }
 
-    string Count { get { return hud.Find("BombTutorialPanel/Number").GetComponent<Text>().text; } }
+    string Count { get { return TextAt(hud, "BombTutorialPanel/Number"); } }
 
     [Fact] // J96
     public void BombingLessonCountsKillsThenTeleports() {
@@ -349,24 +333,25 @@ public class TutorialTests : GameTest {
         BombingTutorial b = BombingLesson();
         Engine.Step();
         Assert.True(b.bombButtonArrow.activeSelf);
-        Assert.True(Zep.GetComponentInChildren<BombTrajectoryAssist>().enabled);
+        Assert.True(Zeppelin.GetComponentInChildren<BombTrajectoryAssist>().enabled);
         Engine.Run(4.1f);
-        foreach (GameObject h in Houses.Take(3)) Bomb(h);
+        foreach (GameObject h in Houses(3)) DropOn(h);
         Assert.Equal("3/3", Count);
         Assert.InRange(Until(() => done.Contains(b), 2), 1.1f, 1.4f);
-        Assert.InRange(Until(() => Zep.transform.position.x >= 200, 3), 1.4f, 1.6f);
+        Assert.InRange(Until(() => Zeppelin.transform.position.x >= 200, 3), 1.4f, 1.6f);
     }
 
     [Fact] // J96
     public void EarlyKillsAndTreesDontCount() {
         Level();
         BombingLesson();
-        Bomb(Houses[0]);
+        GameObject[] houses = Houses(3);
+        DropOn(houses[0]);
         Engine.Run(3.6f);
-        Houses[1].tag = "tree";
-        Bomb(Houses[1]);
+        houses[1].tag = "tree";
+        DropOn(houses[1]);
         Assert.Equal("", Count);
-        Bomb(Houses[2]);
+        DropOn(houses[2]);
         Assert.Equal("1/3", Count);
     }
 }

@@ -4,15 +4,13 @@ using UnityEngine;
 using Xunit;
 
 public class WorldTests : GameTest {
-    static GameController Game { get { return GameController.instance; } }
-
     static Target Shatterable(Vector3 at) {
         Engine.AddResource("BuildingPiece", Engine.Prefab("BuildingPiece", g => {
             g.AddComponent<MeshFilter>();
             g.AddComponent<MeshRenderer>();
             g.AddComponent<Rigidbody2D>();
         }));
-        Target t = CombatTests.House(at);
+        Target t = House(at);
         Build.Add<BuildingDestroyer>(t.gameObject, d => {
             d.numberOfPieces = 4;
             d.debrisParticleEffect = Prefabs.Smoke;
@@ -28,9 +26,9 @@ public class WorldTests : GameTest {
     static bool Standing(BuildingPiece p) { return p.rubble.GetComponent<Rigidbody2D>().isKinematic; }
 
     static void PauseAndResume() {
-        Game.TogglePause();
+        Gc.TogglePause();
         Assert.True(Engine.RunUntil(() => !UICanvas.Instance.pausePanel.InTransition, 3));
-        Game.TogglePause();
+        Gc.TogglePause();
         Assert.True(Engine.RunUntil(() => !UICanvas.Instance.pausePanel.InTransition, 3));
     }
 
@@ -44,19 +42,19 @@ public class WorldTests : GameTest {
 
     [Fact] // J22
     public void CameraWarmsUpThenFollowsAndZooms() {
-        Scenes.Register();
-        Engine.LoadScene("L1");
-        Game.selectedLevel = 1;
+        Open("L1");
         Transform cam = Camera.main.transform;
+        GroundSensor ground = Find<GroundSensor>();
+        float start = cam.position.x, width = 24f * 1920 / 1080;
         var xs = new List<float>();
         Assert.True(Engine.RunUntil(() => {
             if (xs.Count == 0 || xs[xs.Count - 1] != cam.position.x) xs.Add(cam.position.x);
-            return Game.gameState == GameState.Playing;
+            return Gc.gameState == GameState.Playing;
         }, 5));
-        float width = 24f * 1920 / 1080;
-        Assert.Equal(Enumerable.Range(0, 8).Select(k => -50 + k * width).Append(0f), xs, new Near(0.01f));
+        int steps = (int)System.Math.Ceiling((ground.toX - ground.fromX) / width);
+        Assert.Equal(Enumerable.Range(0, steps).Select(k => ground.fromX + k * width).Prepend(start).Append(start), xs, new Near(0.01f));
 
-        Zeppelin z = Game.zeppelin;
+        Zeppelin z = Gc.zeppelin;
         Engine.Run(3);
         z.transform.position = new Vector3(z.transform.position.x, 18, 0);
         Engine.Run(2);
@@ -68,7 +66,7 @@ public class WorldTests : GameTest {
 
     [Fact] // J22
     public void CameraShakesWithinAFallingRangeAndStaysAboveTheFloor() {
-        Zeppelin z = CombatTests.Level();
+        Zeppelin z = PlayLevel();
         Transform cam = Camera.main.transform;
         z.minSpeed = 0;
         z.Velocity = Vector2.zero;
@@ -90,12 +88,13 @@ public class WorldTests : GameTest {
 
     [Fact] // J23
     public void LevelLoopsUntilItsObjectiveAndRespawnsKillsOffScreen() {
-        Zeppelin z = CombatTests.Level();
-        Game.SetGameState(GameState.Paused);
+        Zeppelin z = PlayLevel();
+        Gc.SetGameState(GameState.Paused);
         Camera.main.transform.position = new Vector3(20, 5, -10);
-        LevelLooper looper = Looper(100, 4);
+        Target first = House(new Vector3(20, 2, 0));
+        ScoreObjective objective = Find<ScoreObjective>();
+        LevelLooper looper = Looper(100, objective.id);
         Engine.Step();
-        Target first = Object.FindObjectsOfType<Target>().OrderBy(t => t.transform.position.x).First();
         int id = first.targetId;
         first.ApplyDamage(new Damage { type = DamageType.Bomb, strength = 1, owner = z.gameObject });
         Engine.Run(0.5f);
@@ -112,23 +111,23 @@ public class WorldTests : GameTest {
         Assert.True(respawned());
 
         Assert.Equal(0, looper.activeSegmentIndex);
-        Game.score = 100000;
+        Gc.score = objective.targetScore;
         Assert.Equal(1, looper.activeSegmentIndex);
     }
 
     [Fact] // J23
     public void LoopMovesTheViewByTheZeppelinsOwnShift() {
-        Zeppelin z = CombatTests.Level();
-        Game.SetGameState(GameState.Paused);
+        Zeppelin z = PlayLevel();
+        Gc.SetGameState(GameState.Paused);
         Transform boss = Build.Obj("Boss", null, 60, 10).transform;
         Looper(100, 4);
         Engine.Run(1);
         Camera cam = Camera.main;
         Transform smoke = ObjectPool.GetObject(Prefabs.Smoke, cam.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, 10))).transform;
         var moved = new List<Transform> { cam.transform, boss, smoke };
-        moved.AddRange(Object.FindObjectOfType<CloudController>().GetClouds().Select(c => c.transform));
+        moved.AddRange(Find<CloudController>().GetClouds().Select(c => c.transform));
         moved.AddRange(Object.FindObjectsOfType<SpriteRenderer>().Where(r => r.name.StartsWith("SpeedLine")).Select(r => r.transform));
-        moved.AddRange(Object.FindObjectOfType<ParallaxLayer>().layers);
+        moved.AddRange(Find<ParallaxLayer>().layers);
         Assert.True(moved.Count > 12);
         float[] before = moved.Select(t => t.position.x).ToArray();
         z.transform.position = new Vector3(102, z.transform.position.y, 0);
@@ -159,14 +158,14 @@ public class WorldTests : GameTest {
     [Fact] // J36
     public void BuildingShattersNearTheHitAndCollapsesFromTheTop() {
         Target house = null;
-        Zeppelin z = CombatTests.Level(() => house = Shatterable(new Vector3(20, 2, 0)));
+        PlayLevel("L1", () => house = Shatterable(new Vector3(20, 2, 0)));
         BuildingPieceManager manager = Manager(house);
         Assert.False(manager.gameObject.activeSelf);
         List<BuildingPiece> pieces = manager.pieces;
         Assert.Equal(4, pieces.Count);
 
-        GameObject bomb = CombatTests.Drop(z);
-        CombatTests.Hit(bomb, new Vector3(22, 4, 0));
+        GameObject bomb = Drop();
+        LandBomb(bomb, new Vector3(22, 4, 0));
         Assert.True(manager.gameObject.activeSelf);
         Vector2 hit = new Vector2(22, 4), force = (hit + new Vector2(20, 2)) / 2;
         bool Near(BuildingPiece p) { return (p.center - force).sqrMagnitude < (force - hit).sqrMagnitude * 1.5f; }
@@ -185,13 +184,13 @@ public class WorldTests : GameTest {
 
     [Fact] // J36
     public void BuildingMadeDuringPlayHidesItsRubbleOnlyUntilItBreaks() {
-        Zeppelin z = CombatTests.Level();
+        PlayLevel();
         Target house = Shatterable(new Vector3(20, 2, 0));
         Engine.Step();
         BuildingPieceManager manager = Manager(house);
         Assert.False(manager.gameObject.activeSelf);
-        GameObject bomb = CombatTests.Drop(z);
-        CombatTests.Hit(bomb, new Vector3(22, 4, 0));
+        GameObject bomb = Drop();
+        LandBomb(bomb, new Vector3(22, 4, 0));
         PauseAndResume();
         Assert.True(manager.gameObject.activeSelf);
         Engine.Run(4);
@@ -257,7 +256,7 @@ public class WorldTests : GameTest {
 
     [Fact] // J39
     public void ExplosionsPlayTheirFlipBookFlashAndShockwaveThenGo() {
-        CombatTests.Level();
+        PlayLevel();
         GameObject boom = ObjectPool.GetObject(Prefabs.Explosion, new Vector3(10, 3, 0));
         var look = boom.GetComponent<SpriteRenderer>();
         List<Sprite> frames = boom.GetComponent<SpriteAnimator>().sprites;
@@ -292,7 +291,7 @@ public class WorldTests : GameTest {
             h.particleEffectPrefab = Prefabs.Smoke;
             h.shockwaveMaterial = wave;
         });
-        Transform[] layers = Object.FindObjectOfType<ParallaxLayer>().layers;
+        Transform[] layers = Find<ParallaxLayer>().layers;
         Engine.Run(0.6f);
         Assert.All(layers, l => Assert.Same(wave, l.GetComponent<Renderer>().sharedMaterial));
         Assert.Equal(5f, wave.GetFloat("_Distance"), 0);
@@ -303,8 +302,8 @@ public class WorldTests : GameTest {
 
     [Fact] // J40
     public void DecorationsStopWhenTheirTargetDies() {
-        Zeppelin z = CombatTests.Level();
-        Target t = CombatTests.House(new Vector3(20, 2, 0));
+        Zeppelin z = PlayLevel();
+        Target t = House(new Vector3(20, 2, 0));
         var animator = t.gameObject.AddComponent<Animator>();
         GameObject flag = Build.Obj("Flag", t.transform);
         Build.Add<StopAnimator>(t.gameObject, s => s.animatedObjects = new[] { flag });
@@ -324,7 +323,7 @@ public class WorldTests : GameTest {
 
     [Fact] // J42
     public void SpeedLinesComeFasterWithSpeedAndWarpAlong() {
-        Zeppelin z = CombatTests.Level();
+        Zeppelin z = PlayLevel();
         List<GameObject> Active() {
             return Object.FindObjectsOfType<SpriteRenderer>().Where(r => r.name.StartsWith("SpeedLine")).Select(r => r.gameObject).ToList();
         }
@@ -356,7 +355,7 @@ public class WorldTests : GameTest {
 
         List<GameObject> lines = Active();
         float[] xs = lines.Select(l => l.transform.position.x).ToArray();
-        Object.FindObjectOfType<SpeedLineController>().WarpLines(new Vector2(-100, 0));
+        Find<SpeedLineController>().WarpLines(new Vector2(-100, 0));
         Assert.Equal(xs.Select(x => x - 100), lines.Select(l => l.transform.position.x), new Near(1e-3f));
     }
 
