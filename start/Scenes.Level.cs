@@ -133,7 +133,7 @@ static partial class Scenes {
     /// placeholder (at x 0, y 8) that the controller swaps for the chosen skin. The level builders
     /// make the persistent objects last, so that the scene's event bus goes after its listeners
     /// when the scene is unloaded.</summary>
-    static UICanvas Stage(float length, bool bossFight = false) {
+    internal static UICanvas Stage(float length, bool bossFight = false) {
         Persistent();
         MainCamera(true);
         UICanvas hud = Hud();

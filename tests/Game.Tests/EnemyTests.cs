@@ -12,16 +12,12 @@ public class EnemyTests : GameTest {
     internal static GameController Game { get { return GameController.instance; } }
     internal static Zeppelin Zep { get { return GameController.instance.zeppelin; } }
 
-    /// <summary>Level 1, its houses taken away, with other scene objects; runs until the game is Playing.</summary>
+    /// <summary>Level 1 holding only what every level holds, with other scene objects; runs until the game is Playing.</summary>
     internal static void Level(Action build = null, bool play = true) {
         Scenes.Register();
+        Engine.AddScene("L1", () => Scenes.Stage(300));
         Engine.LoadScene("L1");
-        Game.selectedLevel = 1;
-        foreach (Target t in Object.FindObjectsOfType<Target>()) Object.Destroy(t.gameObject);
-        Engine.Build(() => {
-            Obj("Controllers");
-            if (build != null) build();
-        });
+        if (build != null) Engine.Build(build);
         if (play) Until(() => Game.gameState == GameState.Playing, 3);
         else Engine.Step();
     }
@@ -196,7 +192,9 @@ public class EnemyTests : GameTest {
     }
 
     static Light DirectionalLight() {
-        return Add<Light>(Obj("Directional light"), l => l.intensity = 0.5f);
+        Light light = GameObject.Find("Directional light").GetComponent<Light>();
+        light.intensity = 0.5f;
+        return light;
     }
 
     static void Bolt(StormCloud cloud) {
@@ -690,6 +688,16 @@ public class EnemyTests : GameTest {
 
     // ------------------------------------------------------------ J82 objective set pieces
 
+    // Level 1's score objective, id 4, done once the score reaches 3000.
+    static void ScoreObjective() {
+        Add<ScoreObjective>(Obj("Score"), o => {
+            o.id = 4;
+            o.awardsBanana = true;
+            o.targetScore = 3000;
+            o.description = "Level.ScoreObjective";
+        });
+    }
+
     [Fact] // J82
     public void BossRevealFliesOffWhenItsObjectiveIsDone() {
         Rigidbody2D boss = null;
@@ -698,6 +706,7 @@ public class EnemyTests : GameTest {
             boss = Body(g, true);
             Obj("ZeppelinWheel", g.transform);
             Add<BossReveal>(g, r => r.objectiveId = 4);
+            ScoreObjective();
         });
         Game.score = 5000;
         Engine.Run(2.9f);
@@ -711,12 +720,15 @@ public class EnemyTests : GameTest {
 
     [Fact] // J82
     public void LabExplodesWhenItsObjectiveIsDone() {
-        Level(() => Add<LabDestroyer>(Obj("LabDestroyer"), l => {
-            l.labBase = Tree(40, 100, 8, 6);
-            l.labObjective = 4;
-            l.explosion = Engine.Prefab("LabExplosion", g => Looks(g, "LabExplosion"));
-            l.explosionSound = Sound("LabBoom");
-        }));
+        Level(() => {
+            Add<LabDestroyer>(Obj("LabDestroyer"), l => {
+                l.labBase = Tree(40, 100, 8, 6);
+                l.labObjective = 4;
+                l.explosion = Engine.Prefab("LabExplosion", g => Looks(g, "LabExplosion"));
+                l.explosionSound = Sound("LabBoom");
+            });
+            ScoreObjective();
+        });
         Transform cam = Camera.main.transform;
         Engine.Run(1);
         Game.score = 5000;
