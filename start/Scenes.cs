@@ -39,8 +39,8 @@ static partial class Scenes {
     static AudioMixer mixer;
 
     /// <summary>The objects every scene holds: the controller with its loading screen, the event
-    /// bus, the sound pool and the input reader. A controller from an earlier scene survives, and
-    /// the new one removes itself.</summary>
+    /// bus, the sound pool, the input reader and the Facebook manager. A controller from an earlier
+    /// scene survives, and the new one removes itself.</summary>
     public static void Persistent() {
         if (mixer == null) mixer = new AudioMixer();
         var gc = Obj("GameController");
@@ -65,6 +65,7 @@ static partial class Scenes {
             a.inGameMusic = new[] { Sound("InGameMusic1", 120), Sound("InGameMusic2", 120) };
         });
         Add<InputController>(Obj("InputController"));
+        Add<FacebookManager>(Obj("FacebookManager"), f => f.shareUrl = "https://example.com/game");
         Obj("EventSystem").AddComponent<EventSystem>();
         Add<AudioSource>(Obj("ButtonSound"), s => s.clip = Sound("Button", 0.2f));
         Add<AudioSource>(Obj("BackButtonSound"), s => s.clip = Sound("Back", 0.2f));
@@ -103,7 +104,6 @@ static partial class Scenes {
         analytics.AddComponent<GameAnalyticsSDK.Events.GA_SpecialEvents>();
         analytics.SetActive(false);
         Add<UniRate>(Obj("UniRate"), u => u.enabled = false);
-        Add<FacebookManager>(Obj("FacebookManager"), f => f.shareUrl = "https://example.com/game");
         Add<SplashScreen>(Obj("SplashScreen"), s => {
             s.fadeTime = 0.5f;
             s.logoShowDuration = 1.5f;

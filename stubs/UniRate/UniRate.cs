@@ -21,6 +21,14 @@ public class UniRate : MonoBehaviour {
         };
     }
 
+    /// <summary>The first one made is kept across scenes, so the level end finds the splash screen's.</summary>
+    public void Awake() {
+        if (instance == null) {
+            instance = this;
+            DontDestroyOnLoad(gameObject);
+        }
+    }
+
     /// <summary>The scene's UniRate, or a new one kept across scenes.</summary>
     public static UniRate Instance {
         get {
