@@ -27,12 +27,9 @@ static partial class Scenes {
 
         ButtonNamed("PauseButton", canvas);
         RectTransform dialogue = Ui("DialoguePanel", canvas, 1400, 250);
-        Add<DialoguePanel>(dialogue.gameObject, d => {
-            d.moveDirection = MoveDirection.Up;
-            d.slideSound = SlideSound(dialogue);
-            d.dialogueText = Label("DialogueText", dialogue);
-            d.mugImage = Picture("Mug", dialogue);
-        });
+        var dialoguePanel = Panel<DialoguePanel>(dialogue, MoveDirection.Up);
+        dialoguePanel.dialogueText = Label("DialogueText", dialogue);
+        dialoguePanel.mugImage = Picture("Mug", dialogue);
         Picture("FadeImage", canvas).gameObject.SetActive(false);
 
         RectTransform powerup = Ui("PowerupPanel", canvas, 150, 150);
@@ -80,9 +77,7 @@ static partial class Scenes {
         OptionsPanel options = Options("OptionsTab", root, null);
         options.moveDirection = MoveDirection.None;
         Ui("Scrollbar", root).gameObject.AddComponent<Scrollbar>();
-        var panel = root.gameObject.AddComponent<PausePanel>();
-        panel.moveDirection = MoveDirection.Down;
-        panel.slideSound = SlideSound(root);
+        var panel = Panel<PausePanel>(root, MoveDirection.Down);
         RectTransform tabs = Ui("TabButtons", root);
         ButtonNamed("ObjectivesTabButton", tabs, panel.OnObjectiveTab);
         ButtonNamed("OptionsTabButton", tabs, panel.OnOptionsTab);

@@ -5,8 +5,12 @@ using UnityEngine.UI;
 using static Build;
 
 static partial class Scenes {
-    static AudioSource SlideSound(Transform parent) {
-        return Add<AudioSource>(Obj("SlideSound", parent), a => a.clip = Sound("Slide", 0.3f));
+    /// <summary>A sliding panel on its root, moving in the given direction, with its slide sound.</summary>
+    static T Panel<T>(RectTransform root, MoveDirection direction) where T : SlidablePanel {
+        return Add<T>(root.gameObject, p => {
+            p.moveDirection = direction;
+            p.slideSound = Add<AudioSource>(Obj("SlideSound", root), a => a.clip = Sound("Slide", 0.3f));
+        });
     }
 
     /// <summary>A row of the objective lists: thumbnail, description and banana.</summary>
@@ -32,10 +36,8 @@ static partial class Scenes {
     public static OptionsPanel Options(string name, Transform parent, GameObject mainMenu) {
         RectTransform root = Ui(name, parent, 1920, 1080);
         RectTransform content = Ui("OptionsContent", Ui("ScrollView", Ui("OptionsBgPanel", root)));
-        var panel = root.gameObject.AddComponent<OptionsPanel>();
+        var panel = Panel<OptionsPanel>(root, MoveDirection.Left);
         panel.mainMenuPanel = mainMenu;
-        panel.moveDirection = MoveDirection.Left;
-        panel.slideSound = SlideSound(root);
         panel.clickSound = Add<AudioSource>(Obj("ClickSound", root), a => a.clip = Sound("Click", 0.1f));
         panel.resetConfirmDialogPrefab = Engine.Prefab("ResetConfirmDialog", d => {
             d.AddComponent<RectTransform>();
@@ -73,10 +75,8 @@ static partial class Scenes {
         RectTransform canvas = Canvas("MenuCanvas");
 
         RectTransform menuRoot = Ui("MainMenu", canvas, 1920, 1080);
-        var menu = menuRoot.gameObject.AddComponent<MainMenu>();
+        var menu = Panel<MainMenu>(menuRoot, MoveDirection.Down);
         menu.mainMenuPanel = menuRoot.gameObject;
-        menu.moveDirection = MoveDirection.Down;
-        menu.slideSound = SlideSound(menuRoot);
         menu.audioMixer = mixer;
         menu.mainMusic = Sound("MenuMusic", 90);
         menu.playButton = ButtonNamed("PlayButton", menuRoot, menu.OnPlayPressed).GetComponent<Image>();
@@ -87,9 +87,7 @@ static partial class Scenes {
         menu.optionsPanel = Options("OptionsPanel", canvas, menuRoot.gameObject);
 
         RectTransform levelsRoot = Ui("LevelsPanel", canvas, 1920, 1080);
-        var levels = levelsRoot.gameObject.AddComponent<LevelsPanel>();
-        levels.moveDirection = MoveDirection.Left;
-        levels.slideSound = SlideSound(levelsRoot);
+        var levels = Panel<LevelsPanel>(levelsRoot, MoveDirection.Left);
         levels.buttonContent = Ui("LevelButtons", levelsRoot, 600, 1000);
         levels.scrollbar = Ui("Scrollbar", levelsRoot).gameObject.AddComponent<Scrollbar>();
         levels.levelButtonPrefab = Engine.Prefab("LevelButton", b => {
@@ -111,16 +109,12 @@ static partial class Scenes {
         menu.levelsPanel = levels;
 
         RectTransform extrasRoot = Ui("ExtrasPanel", canvas, 1920, 400);
-        var extras = extrasRoot.gameObject.AddComponent<ExtrasPanel>();
-        extras.moveDirection = MoveDirection.Up;
-        extras.slideSound = SlideSound(extrasRoot);
+        var extras = Panel<ExtrasPanel>(extrasRoot, MoveDirection.Up);
         extras.mainMenu = menu;
         menu.extrasPanel = extras;
 
         RectTransform skinsRoot = Ui("ZeppelinPanel", canvas, 1920, 1080);
-        var skins = skinsRoot.gameObject.AddComponent<ZeppelinPanel>();
-        skins.moveDirection = MoveDirection.Left;
-        skins.slideSound = SlideSound(skinsRoot);
+        var skins = Panel<ZeppelinPanel>(skinsRoot, MoveDirection.Left);
         skins.extrasPanel = extras;
         RectTransform grid = Ui("SkinLayout", skinsRoot, 1500, 700);
         Add<GridLayoutGroup>(grid.gameObject, l => l.cellSize = new Vector2(400, 200));

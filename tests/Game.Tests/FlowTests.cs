@@ -142,10 +142,14 @@ public class FlowTests : GameTest {
 
         Engine.Run(1);
         Gc.LoadMainMenu(MainMenuLoadState.ShowBriefing, 4);
+        MenuOpensOnTheBriefingOf("L4");
+    }
+
+    static void MenuOpensOnTheBriefingOf(string level) {
         Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MainMenu", 2));
         var levels = Find<LevelsPanel>();
         Assert.True(Engine.RunUntil(() => levels.briefingPanel.activeSelf && !Gc.loadingScreen.enabled, 3));
-        Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("Level.L4.Title"), levels.briefingTitle.text);
+        Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("Level." + level + ".Title"), levels.briefingTitle.text);
     }
 
     [Fact] // J16
@@ -232,10 +236,7 @@ public class FlowTests : GameTest {
         Assert.Equal(new[] { "mega" }, SavedFile().unlockedPowerups);
 
         Click(screen, "ContinueButton");
-        Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MainMenu", 2));
-        var levels = Find<LevelsPanel>();
-        Assert.True(Engine.RunUntil(() => levels.briefingPanel.activeSelf && !Gc.loadingScreen.enabled, 3));
-        Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("Level.L2.Title"), levels.briefingTitle.text);
+        MenuOpensOnTheBriefingOf("L2");
     }
 
     [Fact] // J19
