@@ -11,7 +11,6 @@ using System.Linq;
 namespace UnityEngine {
     public static class Physics2D {
         public const int DefaultRaycastLayers = ~(1 << 2);   // all but Ignore Raycast
-        const int AllLayers = ~0;
         const float Slop = 0.005f;   // overlap left in a resting contact, so that it lasts
 
         public static Vector2 gravity = new Vector2(0f, -9.81f);
@@ -97,12 +96,14 @@ namespace UnityEngine {
         // ---------------------------------------------------------------- the fixed step
 
         static void Step(float dt) {
-            Rigidbody2D[] bodies = Engine.FindObjects(typeof(Rigidbody2D)).Cast<Rigidbody2D>().ToArray();
+            // One pass over the scene's components: no message runs before the contacts below.
+            Component[] live = Engine.FindObjects(typeof(Component)).Cast<Component>().ToArray();
+            Rigidbody2D[] bodies = live.OfType<Rigidbody2D>().ToArray();
             foreach (Rigidbody2D b in bodies) b.Integrate(dt);
-            Joint2D[] joints = Engine.FindObjects(typeof(Joint2D)).Cast<Joint2D>().Where(j => j.enabled).ToArray();
+            Joint2D[] joints = live.OfType<Joint2D>().Where(j => j.enabled).ToArray();
             for (int i = 0; i < 4; i++) foreach (Joint2D j in joints) j.Solve(dt);
 
-            Collider2D[] colliders = Colliders(AllLayers).ToArray();
+            Collider2D[] colliders = live.OfType<Collider2D>().Where(c => c.enabled).ToArray();
             Shape2D[] shapes = colliders.Select(c => c.WorldShape()).ToArray();
             Rigidbody2D[] owner = colliders.Select(c => c.body).ToArray();
             bool[] dynamic = owner.Select(b => b != null && b.isDynamic).ToArray();
