@@ -159,8 +159,6 @@ namespace UnityEngine {
             return names.Count - 1;
         }
 
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Count ? names[layer] : ""; }
-
         public static int GetMask(params string[] layerNames) {
             int m = 0;
             foreach (string n in layerNames) {

@@ -27,7 +27,6 @@ namespace UnityEngine {
         public Component GetComponentInChildren(Type type) { return attachedTo.GetComponentInChildren(type); }
         public T[] GetComponentsInChildren<T>() { return attachedTo.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return attachedTo.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return attachedTo.GetComponentInParent<T>(); }
     }
 
     public class Behaviour : Component {
@@ -67,9 +66,6 @@ namespace UnityEngine {
 
         public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Engine.CancelInvoke(this, null); }
-        public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
-        public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
     }
 
     public class YieldInstruction { }
@@ -91,7 +87,6 @@ namespace UnityEngine {
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     /// <summary>A wait that lasts as long as keepWaiting says so.</summary>
     public abstract class CustomYieldInstruction : IEnumerator {

@@ -62,7 +62,6 @@ namespace UnityEngine {
                 try {
                     foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.started) Send(mb, "FixedUpdate");
                     if (FixedStepped != null) FixedStepped(fdt);
-                    ResumeCoroutines(c => c.waitFor is WaitForFixedUpdate);
                 }
                 finally { InFixedStep = false; }
             }
@@ -70,7 +69,7 @@ namespace UnityEngine {
             foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.started) Send(mb, "Update");
             if (FrameUpdated != null) FrameUpdated();
             Answer();
-            ResumeCoroutines(c => c.yieldedFrame < FrameCount && !(c.waitFor is WaitForEndOfFrame) && !(c.waitFor is WaitForFixedUpdate) && Ready(c));
+            ResumeCoroutines(c => c.yieldedFrame < FrameCount && !(c.waitFor is WaitForEndOfFrame) && Ready(c));
             RunInvokes();
             foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.started) Send(mb, "LateUpdate");
             ResumeCoroutines(c => c.waitFor is WaitForEndOfFrame);
@@ -343,14 +342,6 @@ namespace UnityEngine {
 
         internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat) {
             invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + time, repeat = repeat });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method) {
-            invokes.RemoveAll(i => i.owner == owner && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method) {
-            return invokes.Any(i => i.owner == owner && i.method == method);
         }
 
         static void RunInvokes() {

@@ -37,9 +37,6 @@ namespace UnityEngine {
             if (t > 0f) Engine.DestroyLater(obj, Time.time + t);
             else Engine.DestroyAtEndOfFrame(obj);
         }
-        public static void DestroyImmediate(Object obj) {
-            if (!IsNull(obj)) Engine.DestroyNow(obj);
-        }
 
         public static void DontDestroyOnLoad(Object target) {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;

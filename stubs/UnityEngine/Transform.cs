@@ -56,7 +56,6 @@ namespace UnityEngine {
             return new Vector3(Div(q.x, _localScale.x), Div(q.y, _localScale.y), Div(q.z, _localScale.z));
         }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
         public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
@@ -105,7 +104,6 @@ namespace UnityEngine {
         }
 
         public Transform GetChild(int index) { return children[index]; }
-        public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
         public void SetSiblingIndex(int index) {
             if (parentTransform == null) return;
             parentTransform.children.Remove(this);
@@ -116,11 +114,6 @@ namespace UnityEngine {
 
         public void DetachChildren() {
             foreach (Transform c in children.ToArray()) c.SetParent(null, true);
-        }
-
-        public bool IsChildOf(Transform p) {
-            for (Transform t = this; t != null; t = t.parentTransform) if (t == p) return true;
-            return false;
         }
 
         /// <summary>A child by name, or by a path of names ("Gauge/Needle"); inactive ones included.</summary>
