@@ -57,18 +57,18 @@ public class ShrinkerPowerup : Powerup
 	{
 		zeppelin.transform.DOScale(Vector3.one, 1.0f);
 
+		// Accelerations are restored at once, before a shrinker that replaces this one stores them.
+		zeppelin.horizontalAcceleration = oldHorizontalAcc;
+		zeppelin.upwardAcceleration = oldUpwardAcc;
+		zeppelin.downwardAcceleration = oldDownwardAcc;
+
 		float propellerPitchModifier = 1.5f;
 		DG.Tweening.Core.TweenerCore<float, float, DG.Tweening.Plugins.Options.FloatOptions> scaleTween = DOTween.To(() => propellerPitchModifier, x => propellerPitchModifier = x, 1.0f, 1.0f);
 
-		// Pitch is driven until the tween finishes. Accelerations stay boosted until then, so they
-		// are restored only after about one second.
+		// Pitch is driven until the tween finishes.
 		while (!scaleTween.IsComplete()) {
 			propeller.source.pitch = zeppelin.propellerPitch * propellerPitchModifier;
 			yield return null;
 		}
-
-		zeppelin.horizontalAcceleration = oldHorizontalAcc;
-		zeppelin.upwardAcceleration = oldUpwardAcc;
-		zeppelin.downwardAcceleration = oldDownwardAcc;
 	}
 }

@@ -233,10 +233,23 @@ public class PowerupTests : GameTest {
         Assert.Equal(0.3f, Zeppelin.transform.localScale.x, 3);
         Engine.Run(1.1f);
         Assert.Null(Zeppelin.activePowerup);
-        Assert.Equal(7.5f, Zeppelin.horizontalAcceleration);
         Engine.Run(1.1f);
         Assert.Equal(new[] { 5f, 8f, 5f }, new[] { Zeppelin.horizontalAcceleration, Zeppelin.upwardAcceleration, Zeppelin.downwardAcceleration });
         Assert.Equal(Vector3.one, Zeppelin.transform.localScale);
+    }
+
+    [Fact]
+    public void ASecondShrinkerEndsWithTheZeppelinsOwnAccelerations() {
+        PlayLevel();
+        Activate<ShrinkerPowerup>("shrinker", p => p.pickupSound = Sound("Shrink"));
+        Engine.Run(0.5f);
+        var second = Activate<ShrinkerPowerup>("shrinker", p => p.pickupSound = Sound("Shrink"));
+        Engine.Run(1.1f);
+        Assert.Equal(second, Zeppelin.activePowerup);
+        Assert.Equal(new[] { 7.5f, 12f, 7.5f }, new[] { Zeppelin.horizontalAcceleration, Zeppelin.upwardAcceleration, Zeppelin.downwardAcceleration });
+        Engine.Run(2.2f);
+        Assert.Null(Zeppelin.activePowerup);
+        Assert.Equal(new[] { 5f, 8f, 5f }, new[] { Zeppelin.horizontalAcceleration, Zeppelin.upwardAcceleration, Zeppelin.downwardAcceleration });
     }
 
     static Vector2 Screen(float x, float y) { return Camera.main.WorldToScreenPoint(new Vector3(x, y, 0)); }
