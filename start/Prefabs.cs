@@ -223,6 +223,7 @@ static class Prefabs {
     public static GameObject Balloon => Once("Balloons", g => BalloonParts(g));
 
     public static GameObject MineBalloon => Once("MineBalloon", g => Clips(Add<Mine>(Cargo(g, "Mine", "Mine", null, true), m => {
+        Physics2D.IgnoreLayerCollision(m.gameObject.layer, LayerMask.NameToLayer("Level"));   // mines pass the lines only the zeppelin meets
         m.hitPoints = 1;
         m.basePointValue = 20;
         m.strength = 3;

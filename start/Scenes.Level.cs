@@ -26,7 +26,7 @@ static partial class Scenes {
         });
 
         ButtonNamed("PauseButton", canvas);
-        RectTransform dialogue = Ui("DialoguePanel", canvas, 1400, 250);
+        RectTransform dialogue = Ui("DialoguePanel", canvas, 1400, 250, 0, -ReferenceResolution.y);   // out, below the screen
         var dialoguePanel = Panel<DialoguePanel>(dialogue, MoveDirection.Up);
         dialoguePanel.dialogueText = Label("DialogueText", dialogue);
         dialoguePanel.mugImage = Picture("Mug", dialogue);
@@ -94,14 +94,16 @@ static partial class Scenes {
         return Obj("TouchStickControl", inControl.transform).AddComponent<TouchStickControl>();
     }
 
-    /// <summary>Flat ground from x -50 to the level's end, its top at y 0, on the Terrain layer.</summary>
+    /// <summary>Flat ground from x -50 to the level's end, its top at y 0, on the Terrain layer, in
+    /// pieces 20 wide with their origin at their middle: a scorch decal moves to its piece's origin
+    /// and goes once that is a quarter screen (about 10.7) past the left edge, by then off screen.</summary>
     static void Ground(float length) {
-        var ground = Obj("Terrain");
-        Layer(ground, "Terrain", "terrain");
-        Looks(ground, "Terrain", length, 10).transform.position = Vector3.zero;
-        Add<PolygonCollider2D>(ground, c => c.points = new[] {
-            new Vector2(-50, -10), new Vector2(-50, 0), new Vector2(length - 50, 0), new Vector2(length - 50, -10)
-        });
+        for (float x = -40; x < length - 50; x += 20) {
+            var ground = Obj("Terrain", null, x);
+            Layer(ground, "Terrain", "terrain");
+            Looks(ground, "Terrain", 20, 10);
+            Add<PolygonCollider2D>(ground, c => c.points = new[] { new Vector2(-10, -10), new Vector2(-10, 0), new Vector2(10, 0), new Vector2(10, -10) });
+        }
         Add<GroundSensor>(Obj("GroundSensor"), s => { s.fromX = -50; s.toX = length - 50; });
     }
 
@@ -221,6 +223,7 @@ static partial class Scenes {
             d.onWinTexts = new[] { "That's the buildings done!" };
             d.onFailTexts = new[] { "Oh no!" };
             d.onWinMugSprites = d.onFailMugSprites = new[] { mug };
+            d.onFailVoices = new[] { Sound("Fail") };
             d.useAudioClipLength = false;
         });
 
@@ -230,7 +233,9 @@ static partial class Scenes {
         Objective<PopBalloonsObjective>("PopBalloons", 2, texts[2], o => o.numberOfBalloons = 2);
         Objective<FreeAnimalsObjective>("FreeAnimals", 3, texts[3], o => { o.requiredPercentage = 50; o.animals = animals; });
         Objective<ScoreObjective>("Score", 4, "Level.ScoreObjective", o => o.targetScore = description.scoreObjectiveValue);
-        Add<LevelEnd>(Obj("LevelEnd", null, end, 0), e => {
+        GameObject levelEnd = Obj("LevelEnd", null, end, 0);
+        Layer(levelEnd, "Level");   // the line only the zeppelin meets
+        Add<LevelEnd>(levelEnd, e => {
             e.waitBeforeDebriefing = 2f;
             e.successSound = Sound("Success", 2f);
             e.bananaSplatSound = Sound("BananaSplat", 0.3f);

@@ -83,6 +83,7 @@ static partial class Scenes {
         menu.optionsExtrasButton = Picture("OptionsExtras", menuRoot);
         ButtonNamed("OptionsButton", menu.optionsExtrasButton.transform, menu.OnOptionsPressed);
         ButtonNamed("ExtrasButton", menu.optionsExtrasButton.transform, menu.OnExtrasPressed);
+        ButtonNamed("QuitButton", menuRoot, menu.OnQuitPressed);
 
         menu.optionsPanel = Options("OptionsPanel", canvas, menuRoot.gameObject);
 

@@ -37,18 +37,19 @@ static partial class Scenes {
             }));
             b.healthBar = Picture("Bar", health);
         }));
-        var truck = Put(Prefabs.ArmedTruck, 60, 1).GetComponent<GroundCrawler>();
-        truck.zeppelinTriggerX = 30;
-        truck.stopAtX = 120;
-        Add<VehicleManager>(GameObject.Find("Controllers"), m => m.managedVehicles = new[] { truck });
-        Objective<DestroyObjective>("DefeatBoss", 0, "Objective.DefeatBoss", o => { o.requiredPercentage = 100; o.targets = new[] { boss }; });
-        Add<LevelLooper>(Obj("LevelLooper"), l => l.levelSegments = new[] { new LevelLooper.LevelSegment { loopStartObject = Obj("LoopStart").transform, loopEndObject = Obj("LoopEnd", null, 200).transform } });
+        // made before the truck, so it starts first and finds the truck before it hides itself
         var end = Add<BossLevelEnd>(Obj("BossLevelEnd"), e => {
             e.boss = bz;
             e.zeppelin = GameObject.Find("Zeppelin").GetComponent<Zeppelin>();
             e.fallingSound = Sound("Falling", 8);
         });
         bz.bossExploded.AddListener(end.BossExploded);
+        var truck = Put(Prefabs.ArmedTruck, 60, 1).GetComponent<GroundCrawler>();
+        truck.zeppelinTriggerX = 30;
+        truck.stopAtX = 120;
+        Add<VehicleManager>(GameObject.Find("Controllers"), m => m.managedVehicles = new[] { truck });
+        Objective<DestroyObjective>("DefeatBoss", 0, "Objective.DefeatBoss", o => { o.requiredPercentage = 100; o.targets = new[] { boss }; });
+        Add<LevelLooper>(Obj("LevelLooper"), l => l.levelSegments = new[] { new LevelLooper.LevelSegment { loopStartObject = Obj("LoopStart").transform, loopEndObject = Obj("LoopEnd", null, 200).transform } });
     }
 
     /// <summary>"Tutorial": the flying lessons from x 10, a teleport to the bombing lesson at x 200 with
@@ -72,7 +73,7 @@ static partial class Scenes {
             Picture("Banana", panel, "BananaUnset");
             Label("Text", panel, lessons[i + 1]);
         }
-        Label("Number", hud.Find("BombTutorialPanel"), "0/5");
+        Label("Number", hud.Find("BombTutorialPanel"), "0/3");
         Text steer = Label("SteerHint", hud, "Hold the stick to steer.");
         Text bomb = Label("BombHint", hud, "Tap the bomb button to drop a bomb.");
         Add<TutorialTrigger>(Obj("TutorialTrigger", null, 5), t => t.graphics = new[] { new TutorialTrigger.TutorialGraphic { graphic = steer }, new TutorialTrigger.TutorialGraphic { graphic = bomb, delay = 5 } });
@@ -114,6 +115,8 @@ static partial class Scenes {
                 Add<BombTrajectoryAssist>(a, t => t.timeStep = 0.1f);
             });
         });
-        Obj("TutorialEnd", null, 440).AddComponent<TutorialEnd>();
+        GameObject tutorialEnd = Obj("TutorialEnd", null, 440);
+        Layer(tutorialEnd, "Level");
+        tutorialEnd.AddComponent<TutorialEnd>();
     }
 }

@@ -104,7 +104,7 @@ static partial class Scenes {
         analytics.AddComponent<GameAnalyticsSDK.Events.GA_SpecialEvents>();
         analytics.SetActive(false);
         Add<UniRate>(Obj("UniRate"), u => u.enabled = false);
-        Add<SplashScreen>(Obj("SplashScreen"), s => {
+        var splash = Add<SplashScreen>(Obj("SplashScreen"), s => {
             s.fadeTime = 0.5f;
             s.logoShowDuration = 1.5f;
             s.background = Picture("Background", canvas);
@@ -115,6 +115,7 @@ static partial class Scenes {
             s.secondLogo.color = new Color(1, 1, 1, 0);
             s.analytics = analytics;
         });
+        ButtonNamed("SkipButton", canvas, splash.OnButton).GetComponent<RectTransform>().sizeDelta = ReferenceResolution;   // a tap anywhere skips the logos
     }
 
     static void Credits() {

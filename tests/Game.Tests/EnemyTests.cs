@@ -297,6 +297,13 @@ public class EnemyTests : GameTest {
         Assert.Contains(mine.explosionSound, AudioSource.Played);
     }
 
+    [Fact] // J62
+    public void LevelMinesHangOnTheLinesOnlyTheZeppelinMeets() {
+        PlayLevel("L2");
+        Engine.Run(0.5f);
+        Assert.Equal(2, Object.FindObjectsOfType<Mine>().Length);
+    }
+
     static GameObject ShotPrefab {
         get {
             return Engine.Prefab("Shot", g => {

@@ -41,7 +41,7 @@ public class FlowTests : GameTest {
     public void SkippingTheLogosOrSigningOutLeavesAtOnce() {
         Splash();
         Engine.Run(0.2f);
-        Find<SplashScreen>().OnButton();
+        Click("SplashCanvas/SkipButton");
         Assert.InRange(TimeToMenu(), 0.2f, 0.25f);
 
         Assert.Empty(Engine.Exceptions);
@@ -221,6 +221,8 @@ public class FlowTests : GameTest {
         WriteSave(s => s.levels[0].score = 2000, "FFTFF");
         PlayLevel();
         Gc.score = 1234;
+        LandBomb(Drop(), Find<LevelEnd>().transform.position + new Vector3(0, 8, 0));
+        Assert.Equal(GameState.Playing, Gc.gameState);
         CrossTheLine();
         var complete = GameAnalytics.RecordedEvents.Single(e => e.Status == GAProgressionStatus.Complete);
         Assert.Equal("L1", complete.EventId);
@@ -297,6 +299,19 @@ public class FlowTests : GameTest {
         Assert.Equal(Color.black, Gc.loadingScreen.color);
         Assert.Equal("EndingMovie.mp4", Handheld.LastMovie);
         Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "CreditsLevel", 1));
+    }
+
+    [Fact] // J20
+    public void TheFallingBossSilencesTheArmedTruck() {
+        PlayLevel("LevelBoss");
+        Zeppelin.transform.position = new Vector3(35, 8, 0);
+        Assert.True(Engine.RunUntil(() => EnemyTests.Active("Shot") > 0, 5));
+        Find<BossZeppelin>().ApplyDamage(new Damage { type = DamageType.Bomb, strength = 100, owner = Zeppelin.gameObject });
+        Assert.Equal(GameState.Ended, Gc.gameState);
+        Engine.Run(1);
+        int shots = EnemyTests.Active("Shot");
+        Engine.Run(2);
+        Assert.True(EnemyTests.Active("Shot") <= shots);
     }
 
     [Fact] // J21

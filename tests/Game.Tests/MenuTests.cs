@@ -149,7 +149,7 @@ public class MenuTests : GameTest {
         Engine.Run(0.6f);
         Assert.Equal(new Vector2(1920, 0), Pos(options));
         Assert.Equal(Vector2.zero, Pos(menu));
-        menu.OnQuitPressed();
+        Click("MainMenu/QuitButton");
         Assert.True(Engine.QuitRequested);
     }
 

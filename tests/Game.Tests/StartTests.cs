@@ -25,6 +25,7 @@ public class StartTests : GameTest {
             Assert.True(Engine.RunUntil(() => Application.loadedLevelName == scene && gc.gameState == GameState.Playing, 5));
             Engine.Run(5);
             if (scene == "Tutorial") Assert.NotNull(GameObject.Find("UICanvas/HighArrow"));
+            if (scene == "Tutorial") Assert.Equal("0/3", TextAt(UICanvas.Instance, "BombTutorialPanel/Number"));
         }
         Assert.True(GameObject.Find("Boss").transform.position.x > 40);
         Assert.NotNull(GameObject.Find("UICanvas/BossHealthPanel"));

@@ -16,7 +16,6 @@ public class TutorialTests : GameTest {
         hud = UICanvas.Instance.transform;
         panel = hud.GetComponentInChildren<DialoguePanel>();
         panel.DialogueMug = Build.Art("Mug");
-        ((RectTransform)panel.transform).anchoredPosition = new Vector2(0, -1080);
     }
 
     /// <summary>An object ahead of the zeppelin, built as a scene would be.</summary>
@@ -156,6 +155,16 @@ public class TutorialTests : GameTest {
         fail.PlayDialogue(false);
         Assert.Equal("fail", panel.dialogueText.text);
         Assert.Contains(fail.onFailVoices[0], AudioSource.Played);
+    }
+
+    [Fact] // J102
+    public void LevelsPanelStartsHiddenAndItsOutcomeLineCanFail() {
+        PlayLevel();
+        panel = UICanvas.Instance.GetComponentInChildren<DialoguePanel>();
+        Assert.False(Shown);
+        Assert.Equal(new Vector2(0, -1080), ((RectTransform)panel.transform).anchoredPosition);
+        GameObject.Find("WinDialogue").GetComponent<TargetDialogueTrigger>().PlayDialogue(false);
+        Assert.Equal("Oh no!", panel.dialogueText.text);
     }
 
     [Fact] // J102

@@ -235,6 +235,16 @@ public class WorldTests : GameTest {
     }
 
     [Fact] // J37
+    public void ScorchDecalStaysWhileItsGroundIsOnScreen() {
+        PlayLevel();
+        Zeppelin.transform.position = new Vector3(60, 8, 0);
+        Engine.Run(1);
+        LandBomb(Drop(), new Vector3(Zeppelin.transform.position.x, 0.2f, 0));
+        Engine.Run(0.5f);
+        Assert.NotNull(Find<TerrainDecal>());
+    }
+
+    [Fact] // J37
     public void ScorchDecalIsClippedToTheGround() {
         Mesh Decal(params Vector2[] top) {
             var ground = new GameObject("Ground");
