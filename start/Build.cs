@@ -41,9 +41,11 @@ static class Build {
         return i;
     }
 
+    /// <summary>A button; a script's method given as its listener is wired as the editor wires it, kept by Instantiate.</summary>
     public static Button ButtonNamed(string name, Transform parent, UnityAction onClick = null) {
         var b = Picture(name, parent).gameObject.AddComponent<Button>();
-        if (onClick != null) b.onClick.AddListener(onClick);
+        if (onClick != null && onClick.Target is MonoBehaviour) b.onClick.AddPersistentListener(onClick);
+        else if (onClick != null) b.onClick.AddListener(onClick);
         return b;
     }
 

@@ -2,6 +2,8 @@
 // UnityEvent and UnityAction (UnityEngine.Events), and the UnityEngine.UI components the game uses.
 // Nothing is laid out or drawn: components hold their values; toggles and sliders raise
 // onValueChanged when their value changes, and a button's onClick is raised by calling Invoke.
+// A UnityEvent's persistent listeners (set as the editor sets them) are copied by Instantiate, their
+// targets remapped to the clone's own components.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,14 +43,25 @@ namespace UnityEngine.Events {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    /// <summary>Listeners added at run time (not copied by Instantiate, as in Unity), called in order.</summary>
+    /// <summary>Persistent listeners (a target and a method name, serialized), then listeners added at
+    /// run time (not copied by Instantiate, as in Unity), called in order.</summary>
     [Serializable]
     public class UnityEvent {
+        [Serializable]
+        class PersistentCall {
+            public MonoBehaviour target;
+            public string method;
+        }
+
+        List<PersistentCall> persistent = new List<PersistentCall>();
         [NonSerialized] readonly List<UnityAction> listeners = new List<UnityAction>();
 
+        /// <summary>Stand-in for the editor's wiring: a listener on a script's method, kept with the event.</summary>
+        public void AddPersistentListener(UnityAction call) { persistent.Add(new PersistentCall { target = (MonoBehaviour)call.Target, method = call.Method.Name }); }
         public void AddListener(UnityAction call) { listeners.Add(call); }
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public void Invoke() {
+            foreach (PersistentCall c in persistent.ToArray()) Engine.Send(c.target, c.method);
             foreach (UnityAction a in listeners.ToArray()) a();
         }
     }

@@ -93,7 +93,7 @@ public class ServiceTests : GameTest {
         PlayLevel();
         var panel = ((GameObject)UnityEngine.Object.Instantiate(Find<LevelEnd>().leaderboardPrefab)).GetComponent<LeaderboardPanel>();
         panel.Show(1);
-        panel.OnFriendsTab();
+        Click(panel, "FriendsTab");
         Engine.Run(0.1f);
         Transform row = panel.content.Cast<Transform>().Single();
         Assert.Equal("800", TextAt(row, "Score"));
