@@ -2,7 +2,8 @@
 // time: Play and CrossFade switch to it at once (a cross-fade takes no time), and its normalizedTime
 // grows each frame by Time.deltaTime x speed / the state's length (1 second unless SetStateLength
 // says otherwise). A state's float curves (SetCurve) drive the parameters of the same name, read
-// with GetFloat. Each frame the animator sends OnAnimatorMove to the scripts on its object.
+// with GetFloat. A state's events (AddEvent) call a method of the scripts on its object each time the
+// state plays past their time. Each frame the animator sends OnAnimatorMove to the scripts on its object.
 using System;
 using System.Collections.Generic;
 
@@ -22,6 +23,7 @@ namespace UnityEngine {
             public int fullPath, shortName;
             public float length = 1f;
             public readonly Dictionary<string, Func<float, float>> curves = new Dictionary<string, Func<float, float>>();
+            public readonly List<KeyValuePair<float, string>> events = new List<KeyValuePair<float, string>>();
         }
 
         readonly Dictionary<int, StateClip> clips = new Dictionary<int, StateClip>();
@@ -48,6 +50,10 @@ namespace UnityEngine {
         /// <summary>Stand-in: a float curve of a state's clip over its normalized time, 0..1 (wrapping
         /// as the state loops); while the state plays, GetFloat(parameter) gives its value.</summary>
         public void SetCurve(string stateName, string parameter, Func<float, float> curve) { Clip(stateName).curves[parameter] = curve; }
+
+        /// <summary>Stand-in: an animation event of a state's clip, the method sent to the scripts on the
+        /// animator's object each time the state's normalized time passes time (0..1, each loop).</summary>
+        public void AddEvent(string stateName, float time, string method) { Clip(stateName).events.Add(new KeyValuePair<float, string>(time, method)); }
 
         StateClip Clip(string stateName) {
             StateClip c;
@@ -121,8 +127,10 @@ namespace UnityEngine {
             if (!isActiveAndEnabled) return;
             StateClip c = Current();
             float length = c == null ? 1f : c.length;
+            float from = stateTime;
             if (length > 0f) stateTime += Time.deltaTime * speed / length;
             foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>()) {
+                if (c != null) foreach (var e in c.events) if (Math.Ceiling(from - e.Key) < Math.Ceiling(stateTime - e.Key)) Engine.Send(mb, e.Value);
                 if (mb.isActiveAndEnabled) Engine.Send(mb, "OnAnimatorMove");
             }
         }

@@ -182,7 +182,12 @@ public class AnimalTests : GameTest {
         Level(() => {
             wall = Block<Target>("Wall", "target", 40, 2, 2, 10);
             Add<MonkeyMoshpit>(Obj("Moshpit", null, 20, 0), m => {
-                m.animalPrefabs = new[] { Engine.Prefab("Gorilla", g => { Looks(g, "Gorilla", 2, 4); g.AddComponent<Animator>(); g.AddComponent<MoshpitAnimal>(); }) };
+                m.animalPrefabs = new[] { Engine.Prefab("Gorilla", g => {
+                    Looks(g, "Gorilla", 2, 4);
+                    var a = g.AddComponent<Animator>();
+                    foreach (string s in new[] { "Punching4", "Punching5", "Punching6", "Punching7", "HeadOn" }) a.AddEvent("GH_" + s + "_baked", 0.5f, "Punch");
+                    g.AddComponent<MoshpitAnimal>();
+                }) };
                 m.numberOfAnimals = 2;
                 m.damagePerHit = 5;
                 m.dustCloudPrefab = Prefabs.Smoke;
@@ -197,9 +202,7 @@ public class AnimalTests : GameTest {
         MoshpitAnimal front = herd.OrderBy(a => a.transform.position.x).Last();
         Until(() => front.currentState == front.StateBanging, 4);
         var dead = Heard<TargetDeadEvent>();
-        front.Punch();
-        Assert.Empty(dead);
-        front.Punch();
+        Until(() => dead.Count > 0, 2);
         Assert.Same(wall, dead.Single().target);
         Assert.Equal(front.StateRunning, front.currentState);
     }
