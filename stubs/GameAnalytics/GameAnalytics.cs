@@ -1,6 +1,6 @@
 // Stand-in for the GameAnalytics SDK (GameAnalyticsSDK.GameAnalytics, GAProgressionStatus and
 // GameAnalyticsSDK.Events.GA_SpecialEvents): events are recorded in GameAnalytics.RecordedEvents, in
-// order, for tests to read; nothing is sent.
+// order, for tests to read; nothing is sent. The analytics object stays across scene loads, as the SDK's does.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -19,6 +19,8 @@ namespace GameAnalyticsSDK {
         public static readonly List<GAEvent> RecordedEvents = new List<GAEvent>();
 
         static GameAnalytics() { Engine.Resetting += RecordedEvents.Clear; }
+
+        void Awake() { DontDestroyOnLoad(gameObject); }
 
         public static void NewDesignEvent(string eventName) { Record(eventName, null, null); }
         public static void NewDesignEvent(string eventName, float eventValue) { Record(eventName, null, eventValue); }

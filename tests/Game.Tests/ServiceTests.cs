@@ -154,6 +154,18 @@ public class ServiceTests : GameTest {
         Assert.False(Find<SplashScreen>().analytics.activeSelf);
     }
 
+    [Fact] // J110
+    public void AnalyticsAreSwitchedOffFromTheMenuOptions() {
+        Open("SplashScreen");
+        GameObject ga = Find<SplashScreen>().analytics;
+        Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MainMenu", 15));
+        Find<MainMenu>().OnOptionsPressed();
+        Engine.Run(0.6f);
+        GameObject.Find("AnalyticsToggle").GetComponent<Toggle>().isOn = false;
+        Assert.False(Gc.settings.AnalyticsEnabled);
+        Assert.False(ga.activeSelf);
+    }
+
     [Fact] // J111
     public void RatingUsesTheStoreThatInstalledTheGame() {
         AndroidJavaObject.Answers["getInstallerPackageName"] = "com.amazon.venezia";
