@@ -3,6 +3,8 @@
 // one that gives a local token (FB.Login.cs), and a feed share is recorded (FB.LastFeedShare) and
 // answered as posted.
 // As the SDK does, it answers in a later frame: every callback runs in the next frame, after Update.
+// The login and share "dialogs" call the onHideUnity given to FB.Init with false as they open and with
+// true as they close, before their answer.
 // Nothing reaches a network.
 using System;
 using System.Collections.Generic;
@@ -19,6 +21,7 @@ namespace Facebook.Unity {
         public static int ActivateAppCount { get; private set; }
 
         static int posts;
+        static HideUnityDelegate onHide;
 
         static FB() {
             Engine.Resetting += () => {
@@ -26,14 +29,16 @@ namespace Facebook.Unity {
                 AccessToken.CurrentAccessToken = null;
                 LastFeedShare = null;
                 ActivateAppCount = posts = 0;
+                onHide = null;
             };
         }
 
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
-        /// <summary>Initializes the SDK; onHideUnity is never called, since no Facebook view covers the game here.</summary>
+        /// <summary>Initializes the SDK; onHideUnity is told when a dialog hides the game and shows it again.</summary>
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null) {
+            onHide = onHideUnity;
             Engine.Later(() => {
                 IsInitialized = true;
                 if (onInitComplete != null) onInitComplete();
@@ -42,13 +47,22 @@ namespace Facebook.Unity {
 
         public static void ActivateApp() { ActivateAppCount++; }
 
+        // A dialog over the game: the game is hidden until the next frame, when the dialog closes and answers.
+        static void Dialog(Action answer) {
+            if (onHide != null) onHide(false);
+            Engine.Later(() => {
+                if (onHide != null) onHide(true);
+                answer();
+            });
+        }
+
         public static void FeedShare(string toId, Uri link, string linkName, string linkCaption, string linkDescription, Uri picture,
                 string mediaSource, FacebookDelegate<IShareResult> callback = null) {
             LastFeedShare = new FeedShareArguments {
                 ToId = toId, Link = link, LinkName = linkName, LinkCaption = linkCaption,
                 LinkDescription = linkDescription, Picture = picture, MediaSource = mediaSource
             };
-            Engine.Later(() => {
+            Dialog(() => {
                 string error = IsInitialized ? null : "FB.Init() has not been called.";
                 var result = new ShareResult(error, error == null ? "local-post-" + (++posts) : null);
                 if (error == null) result.ResultDictionary["id"] = result.PostId;

@@ -125,9 +125,9 @@ public class ServiceTests : GameTest {
         int activations = FB.ActivateAppCount;
         Engine.Build(() => Make<FacebookManager>());
         Assert.Equal(activations + 1, FB.ActivateAppCount);
-        Engine.Send(fb, "OnHideUnity", false);
+        fb.Share("T", "D");
         Assert.Equal(0f, Time.timeScale);
-        Engine.Send(fb, "OnHideUnity", true);
+        Engine.Step();
         Assert.Equal(1f, Time.timeScale);
     }
 
