@@ -93,7 +93,7 @@ public class ServiceTests : GameTest {
         PlayLevel();
         var panel = ((GameObject)UnityEngine.Object.Instantiate(Find<LevelEnd>().leaderboardPrefab)).GetComponent<LeaderboardPanel>();
         panel.Show(1);
-        panel.OnFriendsTab();
+        Click(panel, "FriendsTab");
         Engine.Run(0.1f);
         Transform row = panel.content.Cast<Transform>().Single();
         Assert.Equal("800", TextAt(row, "Score"));
@@ -125,9 +125,9 @@ public class ServiceTests : GameTest {
         int activations = FB.ActivateAppCount;
         Engine.Build(() => Make<FacebookManager>());
         Assert.Equal(activations + 1, FB.ActivateAppCount);
-        Engine.Send(fb, "OnHideUnity", false);
+        fb.Share("T", "D");
         Assert.Equal(0f, Time.timeScale);
-        Engine.Send(fb, "OnHideUnity", true);
+        Engine.Step();
         Assert.Equal(1f, Time.timeScale);
     }
 
@@ -152,6 +152,18 @@ public class ServiceTests : GameTest {
         Open("SplashScreen");
         Engine.Step();
         Assert.False(Find<SplashScreen>().analytics.activeSelf);
+    }
+
+    [Fact] // J110
+    public void AnalyticsAreSwitchedOffFromTheMenuOptions() {
+        Open("SplashScreen");
+        GameObject ga = Find<SplashScreen>().analytics;
+        Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MainMenu", 15));
+        Find<MainMenu>().OnOptionsPressed();
+        Engine.Run(0.6f);
+        GameObject.Find("AnalyticsToggle").GetComponent<Toggle>().isOn = false;
+        Assert.False(Gc.settings.AnalyticsEnabled);
+        Assert.False(ga.activeSelf);
     }
 
     [Fact] // J111
