@@ -238,7 +238,7 @@ public class PowerupTests : GameTest {
         Assert.Equal(Vector3.one, Zeppelin.transform.localScale);
     }
 
-    [Fact]
+    [Fact] // J52
     public void ASecondShrinkerEndsWithTheZeppelinsOwnAccelerations() {
         PlayLevel();
         Activate<ShrinkerPowerup>("shrinker", p => p.pickupSound = Sound("Shrink"));

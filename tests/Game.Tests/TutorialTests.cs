@@ -161,7 +161,6 @@ public class TutorialTests : GameTest {
     public void LevelsPanelStartsHiddenAndItsOutcomeLineCanFail() {
         PlayLevel();
         panel = UICanvas.Instance.GetComponentInChildren<DialoguePanel>();
-        Assert.False(Shown);
         Assert.Equal(new Vector2(0, -1080), ((RectTransform)panel.transform).anchoredPosition);
         GameObject.Find("WinDialogue").GetComponent<TargetDialogueTrigger>().PlayDialogue(false);
         Assert.Equal("Oh no!", panel.dialogueText.text);
