@@ -327,7 +327,8 @@ public class AudioController : MonoBehaviour
 
         // Only busy sources are muted. Free ones pick up bSoundsMuted on their next Play.
         foreach (var source in usedSources)
-            source.GetComponent<AudioSource>().mute = true;
+            if (source != null)
+                source.GetComponent<AudioSource>().mute = true;
 
         // The UI mixer needs snapshots named "Muted" and "Unmuted". A transition time of 0
         // switches at once.
@@ -341,7 +342,8 @@ public class AudioController : MonoBehaviour
         bSoundsMuted = false;
 
         foreach (var source in usedSources)
-            source.GetComponent<AudioSource>().mute = false;
+            if (source != null)
+                source.GetComponent<AudioSource>().mute = false;
 
         AudioMixerSnapshot uiUnmute = uiGroup.audioMixer.FindSnapshot("Unmuted");
         AudioMixerSnapshot[] snapshots = new AudioMixerSnapshot[] { uiUnmute };
@@ -385,6 +387,13 @@ public class AudioController : MonoBehaviour
 
         // Waits the real playback time. A 3 s clip at pitch 1.5 frees after 2 s.
         yield return new WaitForSeconds(audio.clip.length / Mathf.Abs(audio.pitch));
+
+        // A parent destroyed during playback took the pooled object with it, so it leaves the pool.
+        if (go == null)
+        {
+            usedSources.Remove(go);
+            yield break;
+        }
 
         audio.Stop();
 

@@ -388,6 +388,20 @@ public class FlowTests : GameTest {
         Assert.Equal(2.95f, a.Play(three, null, false, -1).time, 3);
     }
 
+    [Fact] // J103
+    public void ASoundWhoseParentIsDestroyedLeavesThePool() {
+        AudioController a = Audio(1);
+        AudioClip three = Build.Sound("Three", 3);
+        var parent = new GameObject("Parent");
+        a.Play(three, parent.transform);
+        Object.Destroy(parent);
+        Engine.Step();
+        a.MuteSounds();
+        Engine.Run(3.1f);
+        a.UnMuteSounds();
+        Assert.True(a.Play(three).isPlaying);
+    }
+
     [Fact] // J104
     public void AmbientSoundsStartOnceWhenTheLevelPlays() {
         Open("L1");
