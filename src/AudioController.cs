@@ -396,6 +396,8 @@ public class AudioController : MonoBehaviour
         }
 
         audio.Stop();
+        // A dialogue fade still running would go on to fade the next sound played on this object.
+        audio.DOKill();
 
         // Clears the reference only if no newer dialogue has replaced it.
         if (dialogueAudio == audio)

@@ -50,6 +50,7 @@ namespace DG.Tweening.Core {
 
         internal static void Add(Tween t) { tweens.Add(t); }
         internal static void Remove(Tween t) { tweens.Remove(t); }
+        internal static List<Tween> Running(object target) { return tweens.FindAll(t => t.target == target && !t.killed); }
 
         static void Update() {
             foreach (Tween t in tweens.ToArray()) {
@@ -300,6 +301,13 @@ namespace DG.Tweening {
     }
 
     public static class ShortcutExtensions {
+        /// <summary>Kills the target's running tweens (completing them first with complete); returns how many.</summary>
+        public static int DOKill(this Component target, bool complete = false) {
+            List<Tween> running = TweenManager.Running(target);
+            foreach (Tween t in running) t.Kill(complete);
+            return running.Count;
+        }
+
         public static Tweener DOFade(this AudioSource target, float endValue, float duration) {
             return TweenManager.Make<float, FloatOptions>(target, () => target.volume, v => target.volume = v, endValue, duration, DOTween.Lerp);
         }
