@@ -63,6 +63,8 @@ public class KillCountRaceObjective : LevelObjective
 			
 			ObjectiveComplete();
 			Destroy(goalTrigger);
+			Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
+			Events.instance.RemoveListener<ThingDeadEvent>(OnThingDead);
 		}
 	}
 }

@@ -220,6 +220,16 @@ public class ObjectiveTests : GameTest {
         Assert.Equal(1, Done(o));
     }
 
+    [Fact] // J89
+    public void KillRaceVerdictStaysAfterLaterKills() {
+        Level();
+        var o = Race();
+        DropOn(houses[0]);
+        Cross(o);
+        Hit(houses[1], DamageType.Animal);
+        Assert.Equal("You win!", o.scoreText.text);
+    }
+
     LandsharkWithoutTreesObjective Landshark(System.Action<LandsharkWithoutTreesObjective> set) {
         return Add<LandsharkWithoutTreesObjective>(l => {
             l.goalObject.transform.position = new Vector3(20, 0, 0);
