@@ -13,7 +13,8 @@ public class AvoidStormCloudsObjective : LevelObjective {
 	}
 
 	public void OnDestroy() {
-		Events.instance.RemoveListener<CloudCollisionEvent>(OnCloudCollision);
+		if (Events.instance != null)
+			Events.instance.RemoveListener<CloudCollisionEvent>(OnCloudCollision);
 	}
 	
 	public void OnTriggerEnter2D(Collider2D other){

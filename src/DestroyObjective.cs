@@ -19,8 +19,10 @@ public class DestroyObjective : LevelObjective {
 	}
 
 	public void OnDestroy() {
-		Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
-		Events.instance.RemoveListener<ThingDeadEvent>(OnThingDead);
+		if (Events.instance != null) {
+			Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
+			Events.instance.RemoveListener<ThingDeadEvent>(OnThingDead);
+		}
 	}
 
 	private void CheckTargetCount() {

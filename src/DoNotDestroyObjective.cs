@@ -16,8 +16,10 @@ public class DoNotDestroyObjective : LevelObjective {
 	}
 
 	public void OnDestroy() {
-		Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
-		Events.instance.RemoveListener<ThingDeadEvent>(OnThingDead);
+		if (Events.instance != null) {
+			Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
+			Events.instance.RemoveListener<ThingDeadEvent>(OnThingDead);
+		}
 	}
 
 	public void OnTriggerEnter2D(Collider2D other) {

@@ -13,7 +13,8 @@ public class FreeAnimalsObjective : LevelObjective {
 	}
 
 	public void OnDestroy() {
-		Events.instance.RemoveListener<AnimalFreeEvent>(OnAnimalFree);
+		if (Events.instance != null)
+			Events.instance.RemoveListener<AnimalFreeEvent>(OnAnimalFree);
 	}
 
 	public void OnAnimalFree(AnimalFreeEvent e) {

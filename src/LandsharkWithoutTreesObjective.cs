@@ -36,8 +36,11 @@ public class LandsharkWithoutTreesObjective : LevelObjective
 	
 	public void OnDestroy()
 	{
-		Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
-		Events.instance.RemoveListener<ThingDeadEvent>(OnThingDead);
+		if (Events.instance != null)
+		{
+			Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
+			Events.instance.RemoveListener<ThingDeadEvent>(OnThingDead);
+		}
 	}
 	
 	public new void OnTriggerEnter2D (Collider2D other) {

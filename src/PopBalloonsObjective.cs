@@ -13,7 +13,8 @@ public class PopBalloonsObjective : LevelObjective
 	
 	public void OnDestroy()
 	{
-		Events.instance.RemoveListener<BalloonPoppedEvent>(OnBalloonPopped);
+		if (Events.instance != null)
+			Events.instance.RemoveListener<BalloonPoppedEvent>(OnBalloonPopped);
 	}
 	
 	/// <summary>

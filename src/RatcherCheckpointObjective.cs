@@ -16,7 +16,8 @@ public class RatcherCheckpointObjective : LevelObjective
 	
 	public void OnDestroy()
 	{
-		Events.instance.RemoveListener<RatcherCheckpointEvent>(OnCheckpoint);
+		if (Events.instance != null)
+			Events.instance.RemoveListener<RatcherCheckpointEvent>(OnCheckpoint);
 	}
 
 	public void OnCheckpoint(RatcherCheckpointEvent e)

@@ -24,7 +24,8 @@ public class VehicleManager : MonoBehaviour {
 	}
 
 	private void OnDestroy () {
-		Events.instance.RemoveListener<GameStateChangedEvent> (OnGameStateChanged);
+		if (Events.instance != null)
+			Events.instance.RemoveListener<GameStateChangedEvent> (OnGameStateChanged);
 	}
 
 	public void OnGameStateChanged (GameStateChangedEvent e) {
