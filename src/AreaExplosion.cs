@@ -25,6 +25,12 @@ public class AreaExplosion : MonoBehaviour
 		Events.instance.AddListener<TargetDeadEvent>(OnTargetDead);
 	}
 
+	public void OnDestroy()
+	{
+		if (Events.instance != null)
+			Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
+	}
+
 	public void OnTargetDead(TargetDeadEvent e)
 	{
 		// The event is raised for every target, so ignore the deaths of others.

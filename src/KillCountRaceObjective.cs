@@ -22,6 +22,15 @@ public class KillCountRaceObjective : LevelObjective
 		SetupGoalTrigger();
 	}
 	
+	public void OnDestroy()
+	{
+		if (Events.instance != null)
+		{
+			Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
+			Events.instance.RemoveListener<ThingDeadEvent>(OnThingDead);
+		}
+	}
+	
 	public void OnTargetDead(TargetDeadEvent e)
 	{
 		// Ignore trees

@@ -13,6 +13,12 @@ public class LabDestroyer : MonoBehaviour
         Events.instance.AddListener<LevelObjectiveEvent>(OnObjective);
     }
 
+    public void OnDestroy()
+    {
+        if (Events.instance != null)
+            Events.instance.RemoveListener<LevelObjectiveEvent>(OnObjective);
+    }
+
     /// <summary>
     /// Runs once: the listener is removed when the matching objective fires.
     /// </summary>

@@ -122,6 +122,13 @@ public class SplashScreen : MonoBehaviour
 		cloudSaveOk = true;
 	}
 
+	void OnDestroy()
+	{
+		// A splash left before any cloud save came stops listening for one.
+		if(CloudSaveManager.GetInstance() != null)
+			CloudSaveManager.Instance.onCloudSaveReceived -= OnCloudSaveReceived;
+	}
+
 	void CheckAnalytics()
 	{
 		// if analytics enabled load the prefab
