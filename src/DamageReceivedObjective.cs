@@ -25,7 +25,7 @@ public class DamageReceivedObjective : LevelObjective {
 	}
 
 	public void DamageReceived(Damage damage) {
-		// NONE accepts any damage type.
+		// None accepts any damage type.
 		if (requiredDamageType == DamageType.None || damage.type == requiredDamageType) {
 			if (iDamageable.HitPoints < maxHitPoints * (hitpointPercentage / 100)) {
 				ObjectiveComplete();
@@ -35,8 +35,8 @@ public class DamageReceivedObjective : LevelObjective {
 	}
 
 	public void OnDestroy() {
-		// Unsubscribes only while the target still exists and is active.
-		if (iDamageable != null && target != null && target.activeSelf) {
+		// Unsubscribes while the target still exists, active or not.
+		if (iDamageable != null && target != null) {
 			iDamageable.OnDamageReceived -= DamageReceived;
 		}
 	}
