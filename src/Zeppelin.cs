@@ -52,6 +52,7 @@ public class Zeppelin : MonoBehaviour {
 	private ParticleSystem smokeTrail;
 	private List<Transform> wheels;
 	private GameObject fire;
+	private Coroutine crashAndBurn;
 
 	private Rigidbody2D _rigidbody2D;
 	private Camera mainCamera;
@@ -400,7 +401,7 @@ public class Zeppelin : MonoBehaviour {
 			source.pitch = 0.4f;
 		}
 
-		StartCoroutine (CrashAndBurn ());
+		crashAndBurn = StartCoroutine (CrashAndBurn ());
 
 		StartCoroutine(FadeColors());
 	}
@@ -455,7 +456,7 @@ public class Zeppelin : MonoBehaviour {
 		}
 
 		GetComponent<Renderer>().enabled = false;
-		StopCoroutine (CrashAndBurn());
+		StopCoroutine (crashAndBurn);
 		fire.GetComponent<Animator> ().enabled = false;
 		fire.GetComponent<Renderer> ().enabled = false;
 
