@@ -503,8 +503,9 @@ public class SettingsHandler
 				CloudSaveManager.Instance.UpdateCloudSave(saveGameContainer, isReset);
 			}
 		}
-		catch(Exception)
+		catch(Exception e)
 		{
+			Debug.LogException(e);
 		}
 	}
 
