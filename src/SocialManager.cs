@@ -72,13 +72,13 @@ public class SocialManager : MonoBehaviour {
 		}
 
 		public void Authenticate(Action<bool> onComplete) {
+			// show loading icon, before a sign-in that answers at once can stop it
+			Handheld.SetActivityIndicatorStyle (AndroidActivityIndicatorStyle.Large);
+			Handheld.StartActivityIndicator();
+
 			Social.localUser.Authenticate((bool success) => {
 				CheckAuthentication(success, onComplete);
 			});
-
-			// show loading icon
-			Handheld.SetActivityIndicatorStyle (AndroidActivityIndicatorStyle.Large);
-			Handheld.StartActivityIndicator();
 		}
 
 		public void SignOut() {
