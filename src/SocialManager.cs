@@ -133,6 +133,10 @@ public class SocialManager : MonoBehaviour {
 				PlayGamesPlatform.Instance.LoadScores(GetLeaderboardId(levelNumber), LeaderboardStart.TopScores, 
 					10, LeaderboardCollection.Public, LeaderboardTimeSpan.AllTime, 
 					(LeaderboardScoreData data) => {
+						if (!data.Valid) {
+							onComplete(false, null);
+							return;
+						}
 						ProcessScores(data.Scores, onComplete);
 					});
 			} else {
@@ -141,6 +145,10 @@ public class SocialManager : MonoBehaviour {
 				PlayGamesPlatform.Instance.LoadScores (GetLeaderboardId(levelNumber), LeaderboardStart.PlayerCentered, 
 					10, scope == LeaderboardScope.All ? LeaderboardCollection.Public : LeaderboardCollection.Social, 
 					LeaderboardTimeSpan.AllTime, (LeaderboardScoreData data) => {
+						if (!data.Valid) {
+							onComplete(false, null);
+							return;
+						}
 						ProcessScores(data.Scores, onComplete);
 					});
 			}

@@ -87,8 +87,8 @@ namespace GooglePlayGames {
 
         /// <summary>Scores of a board, best first (ties: earliest first). Public: every player of this
         /// machine; Social: the player's circles, where only the player is. PlayerCentered: rowCount rows
-        /// around the player (from the top if the player has no score). Empty when not signed in. The
-        /// scores kept are all-time bests.</summary>
+        /// around the player (from the top if the player has no score). Not valid, and empty, when not signed
+        /// in (the plug-in answers NotAuthorized). The scores kept are all-time bests.</summary>
         public void LoadScores(string leaderboardId, LeaderboardStart start, int rowCount, LeaderboardCollection collection,
                 LeaderboardTimeSpan timeSpan, Action<LeaderboardScoreData> callback) {
             Later(() => {
@@ -98,7 +98,7 @@ namespace GooglePlayGames {
                 for (int i = 0; i < board.Count; i++) board[i].rank = i + 1;
                 int first = 0, me = board.FindIndex(s => s.userID == user.id);
                 if (start == LeaderboardStart.PlayerCentered && me >= 0) first = Math.Max(0, Math.Min(me - rowCount / 2, board.Count - rowCount));
-                callback(new LeaderboardScoreData(board.Skip(first).Take(rowCount).ToArray<IScore>()));
+                callback(new LeaderboardScoreData(board.Skip(first).Take(rowCount).ToArray<IScore>(), user.authenticated));
             });
         }
 
@@ -195,9 +195,14 @@ namespace GooglePlayGames.BasicApi {
     public enum LeaderboardTimeSpan { AllTime }
 
     public class LeaderboardScoreData {
-        internal LeaderboardScoreData(IScore[] scores) { Scores = scores; }
+        internal LeaderboardScoreData(IScore[] scores, bool valid) {
+            Scores = scores;
+            Valid = valid;
+        }
 
         public IScore[] Scores { get; private set; }
+        /// <summary>False when the scores couldn't be loaded.</summary>
+        public bool Valid { get; private set; }
     }
 
     public class PlayGamesClientConfiguration {

@@ -88,6 +88,16 @@ public class ServiceTests : GameTest {
     }
 
     [Fact] // J108
+    public void ScoresThatCannotLoadAreAFailure() {
+        PlayGamesPlatform.SignInRefused = true;
+        Quiet();
+        bool? loaded = null;
+        Gc.Social.GetScores(1, SocialManager.LeaderboardScope.Top, (ok, s) => loaded = ok);
+        Engine.Run(0.1f);
+        Assert.False(loaded);
+    }
+
+    [Fact] // J108
     public void TheLeaderboardPanelShowsTheLastTabAskedFor() {
         Board("LB1\tu1\tAnn\t900", "LB1\tlocal-player\tMe\t800");
         PlayLevel();
