@@ -171,6 +171,7 @@ public class AerialHazardController : MonoBehaviour {
 
 			for( int i = 0; i < size; ++i) {
 				if( stormClouds[i] == null) {
+					yield return null;
 					continue;
 				}
 				OffScreen offs = IsOutsideScreen(stormClouds[i], 25f);

@@ -191,6 +191,15 @@ public class EnemyTests : GameTest {
         Assert.True(clouds[1].IsDead);
     }
 
+    [Fact] // J59
+    public void CullingGoesOnWhenEveryCloudIsDestroyedElsewhere() {
+        StormCloud cloud = null;
+        Level(() => cloud = Cloud(10, 15));
+        Engine.Run(0.1f);
+        Object.Destroy(cloud.gameObject);
+        Assert.True(System.Threading.Tasks.Task.Run(() => Engine.Run(0.1f)).Wait(5000));
+    }
+
     static Light DirectionalLight() {
         Light light = GameObject.Find("Directional light").GetComponent<Light>();
         light.intensity = 0.5f;
