@@ -62,7 +62,7 @@ public class AerialHazardController : MonoBehaviour {
 		if( a.myTransform.position.x < b.myTransform.position.x) {
 			return 1;
 		}
-		return -1;
+		return a.myTransform.position.x > b.myTransform.position.x ? -1 : 0;
 	}
 
     IEnumerator LateStart() {
