@@ -213,6 +213,11 @@ public class StormCloud : AerialHazard
 
     IEnumerator ShowWarningIcon()
     {
+        // A cloud without a warning sprite has no icon to show.
+        if (mWIcon == null)
+        {
+            yield break;
+        }
         Camera cam = Camera.main;
 
         Vector3 topleft = new Vector3(0, cam.pixelHeight, 0);
@@ -254,14 +259,20 @@ public class StormCloud : AerialHazard
         while (t > 0f)
         {
             rendy.color = blinkColour1;
-            mWIcon.GetComponent<Renderer>().enabled = true;
+            if (mWIcon != null)
+            {
+                mWIcon.GetComponent<Renderer>().enabled = true;
+            }
             // Each blink waits a fifth of what is left, so blinks speed up: with warningTime 1 the
             // waits are 0.2, then about 0.16, and so on.
             yield return new WaitForSeconds(t / 5);
             t -= t / 5;
             
             rendy.color = blinkColour2;
-            mWIcon.GetComponent<Renderer>().enabled = false;
+            if (mWIcon != null)
+            {
+                mWIcon.GetComponent<Renderer>().enabled = false;
+            }
             yield return null;
             t -= Time.deltaTime;
 

@@ -240,6 +240,21 @@ public class EnemyTests : GameTest {
         Assert.Contains(cloud.lightningSounds[0], AudioSource.Played);
     }
 
+    [Fact] // J60
+    public void StormCloudWithoutAWarningIconStillStrikes() {
+        Light light = null;
+        Level(() => {
+            light = DirectionalLight();
+            Bolt(Cloud(0, 15, c => {
+                c.warningIcon = null;
+                c.discharges = 1;
+                c.lightningInterval = 2;
+                c.lightningSounds = new AudioClip[0];
+            }));
+        }, false);
+        Until(() => light.intensity > 1, 3.3f);
+    }
+
     [Fact] // J61
     public void TouchedCloudShovesTheZeppelinDownForItsPlummetTime() {
         Level(() => Cloud(20, 14, c => c.zeppelinSpeedChange = 0.5f));
