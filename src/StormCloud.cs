@@ -130,7 +130,10 @@ public class StormCloud : AerialHazard
 
     public void OnDisable()
     {
-        mWIcon.SetActive(false);
+        if (mWIcon != null)
+        {
+            mWIcon.SetActive(false);
+        }
     }
 
     public override void FlyingUpdate()
@@ -138,7 +141,7 @@ public class StormCloud : AerialHazard
         // Once the discharges run out, the cloud only drifts.
         if (discharges > 0)
         {
-            if (Zeppelin.isDead)
+            if (Zeppelin.isDead && mThunder != null)
             {
                 // A dead airship can no longer be hit, so the bolt stops colliding but can still
                 // show.
