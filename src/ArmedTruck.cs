@@ -242,10 +242,11 @@ public class ArmedTruck : GroundCrawler
 			}
 			else
 			{
+				// eulerAngles reads 0..360, so a side is reached by the signed difference to it.
 				float gunAngle = mGUN.eulerAngles.z;
 				if (nextThreeWayPosition == -1)
 				{
-					if (gunAngle > startAngle - angleDifference)
+					if (Mathf.DeltaAngle(startAngle - angleDifference, gunAngle) > 0)
 					{
 						float target = Mathf.MoveTowardsAngle(mGUN.eulerAngles.z, startAngle - angleDifference, aimSpeed * Time.deltaTime);
 						mGUN.eulerAngles = new Vector3(0, 0, target);
@@ -259,7 +260,7 @@ public class ArmedTruck : GroundCrawler
 				}
 				else if (nextThreeWayPosition == +1)
 				{
-					if (gunAngle < startAngle + angleDifference)
+					if (Mathf.DeltaAngle(gunAngle, startAngle + angleDifference) > 0)
 					{
 						float target = Mathf.MoveTowardsAngle(mGUN.eulerAngles.z, startAngle + angleDifference, aimSpeed * Time.deltaTime);
 						mGUN.eulerAngles = new Vector3(0, 0, target);

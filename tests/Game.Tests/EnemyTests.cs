@@ -197,7 +197,9 @@ public class EnemyTests : GameTest {
         Level(() => cloud = Cloud(10, 15));
         Engine.Run(0.1f);
         Object.Destroy(cloud.gameObject);
-        Assert.True(System.Threading.Tasks.Task.Run(() => Engine.Run(0.1f)).Wait(5000));
+        var frames = new System.Threading.Thread(() => Engine.Run(0.1f)) { IsBackground = true };
+        frames.Start();
+        Assert.True(frames.Join(5000));
     }
 
     static Light DirectionalLight() {
@@ -469,6 +471,25 @@ public class EnemyTests : GameTest {
         Assert.Equal(truck.StateDefault, truck.currentState);
         Engine.Run(1, 0.02f);
         Assert.Equal(shots, Active("Shot"));
+    }
+
+    [Fact] // J67
+    public void ThreeWayTruckSweepsBelowAStartAngleOfZeroAndBackUp() {
+        ArmedTruck truck = null;
+        Level(() => truck = Gunner(40, t => {
+            t.shootingMode = ShootingMode.ThreeWayIsTheBestWay;
+            t.shotCountBetweenPositions = 1;
+            t.angleDifference = 20;
+            t.upFirst = true;
+        }));
+        Transform cannon = truck.transform.Find("Cannon");
+        var angles = new List<int>();
+        for (int i = 0; i < 150; i++) {
+            Engine.Step(0.02f);
+            angles.Add(Mathf.RoundToInt(cannon.eulerAngles.z));
+        }
+        Assert.Contains(340, angles);
+        Assert.Contains(20, angles);
     }
 
     [Fact] // J66
