@@ -20,8 +20,9 @@ public class LaserBeam : MonoBehaviour
         Vector2 dir = t.position - end;
         t.localScale = new Vector3(dir.magnitude, t.localScale.y, t.localScale.z);
 
-        // Vector3.Angle is unsigned, so the angle is always between 0 and 180.
+        // Vector3.Angle is unsigned (0..180), so an end below the start turns the other way.
         float angle = Vector3.Angle(-Vector3.right, dir);
+        if (end.y < t.position.y) angle = -angle;
         t.eulerAngles = new Vector3(0f, 0f, angle);    // rotate to point in the right direction
     }
 

@@ -400,7 +400,7 @@ public class WorldTests : GameTest {
         laser.pulseIntensity = 0.1f;
         laser.PointAt(new Vector3(-3, -4, 0));
         Assert.Equal(5f, go.transform.localScale.x, 4);
-        Assert.Equal(126.87f, go.transform.eulerAngles.z, 2);
+        Assert.Equal(233.13f, go.transform.eulerAngles.z, 2);
         Engine.Step();
         float noise = Mathf.PerlinNoise(0, Time.time);
         Assert.Equal(1 - 0.6f + noise * 0.6f, go.GetComponent<SpriteRenderer>().color.a, 4);
