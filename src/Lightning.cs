@@ -185,6 +185,7 @@ public class Lightning : MonoBehaviour {
 			
 			// Fit the collider vertices to the bolt's vertices, making it slightly thinner
 			// than the bolt to hopefully look better
+			ctr1 = 0;
 			while(!done)
 			{
 				// if bolt y is within 2 of collider y, collider x takes on bolt x
@@ -464,7 +465,8 @@ public class Lightning : MonoBehaviour {
 		float strobowait = strobo / 3;
         
         // Only bolts that can hit the player brighten the light by one unit.
-        directionalLight.intensity = (lightningData.collisionEnabled) ? directionalLightIntensity+1 : directionalLightIntensity;
+        float flash = (lightningData.collisionEnabled) ? directionalLightIntensity+1 : directionalLightIntensity;
+        directionalLight.intensity = flash;
         
         while(mDur > 0)
         {
@@ -482,7 +484,7 @@ public class Lightning : MonoBehaviour {
             }
             
             // Dim the directional light back down
-            directionalLight.intensity = Mathf.Lerp(directionalLightIntensity, directionalLightIntensity+1,alpha);
+            directionalLight.intensity = Mathf.Lerp(directionalLightIntensity, flash,alpha);
             
             yield return null;
            	
