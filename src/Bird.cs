@@ -141,12 +141,12 @@ public class Bird : AerialHazard {
 		mTempV.y *= Time.deltaTime;
 		mTempV.z = 0f;
 		// mTempF is a countdown. When it goes below zero a new value from 0 to 5 is drawn, and
-		// while it is under 2.9 it also sets the vertical speed, so the bird drifts toward
-		// flyAltitude for part of each cycle.
+		// while it is under 2.9 it also sets the vertical speed, so a bird more than 5 units from
+		// flyAltitude drifts back toward it for part of each cycle.
 		if (mTempF < 0f) 
 			mTempF = UnityEngine.Random.Range(0f, 5f);
 		if (mTempF < 2.9f) {
-			if (myTransform.position.y > flyAltitude-5f) {
+			if (myTransform.position.y > flyAltitude+5f) {
 				mTempV.y = -mTempF * Time.deltaTime;
 				// mChangeAnimT stops the flap and glide states from switching more often than
 				// every 0.5s or 1s.
@@ -155,7 +155,7 @@ public class Bird : AerialHazard {
 					isGliding = true;
 					mChangeAnimT = 0.5f;
 				}
-			} else if (myTransform.position.y < flyAltitude+5f) {
+			} else if (myTransform.position.y < flyAltitude-5f) {
 				mTempV.y = mTempF * Time.deltaTime;
 				if (isGliding && mChangeAnimT < 0) {
 					mAni.SetBool(mHash, false);
