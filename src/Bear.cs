@@ -126,6 +126,9 @@ public class Bear : GroundCrawler {
 			mAnim.enabled = true;
 			mWaitTime = 3.7475f;
 			yield return new WaitForSeconds(mWaitTime);
+			if (!mIdleLoopRunning) {
+				break;
+			}
 			mAnim.enabled = false;
 			mWaitTime = UnityEngine.Random.Range(0f, 2f);
 			yield return new WaitForSeconds(mWaitTime);
