@@ -130,7 +130,10 @@ public class StormCloud : AerialHazard
 
     public void OnDisable()
     {
-        mWIcon.SetActive(false);
+        if (mWIcon != null)
+        {
+            mWIcon.SetActive(false);
+        }
     }
 
     public override void FlyingUpdate()
@@ -138,7 +141,7 @@ public class StormCloud : AerialHazard
         // Once the discharges run out, the cloud only drifts.
         if (discharges > 0)
         {
-            if (Zeppelin.isDead)
+            if (Zeppelin.isDead && mThunder != null)
             {
                 // A dead airship can no longer be hit, so the bolt stops colliding but can still
                 // show.
@@ -213,6 +216,11 @@ public class StormCloud : AerialHazard
 
     IEnumerator ShowWarningIcon()
     {
+        // A cloud without a warning sprite has no icon to show.
+        if (mWIcon == null)
+        {
+            yield break;
+        }
         Camera cam = Camera.main;
 
         Vector3 topleft = new Vector3(0, cam.pixelHeight, 0);
@@ -254,14 +262,20 @@ public class StormCloud : AerialHazard
         while (t > 0f)
         {
             rendy.color = blinkColour1;
-            mWIcon.GetComponent<Renderer>().enabled = true;
+            if (mWIcon != null)
+            {
+                mWIcon.GetComponent<Renderer>().enabled = true;
+            }
             // Each blink waits a fifth of what is left, so blinks speed up: with warningTime 1 the
             // waits are 0.2, then about 0.16, and so on.
             yield return new WaitForSeconds(t / 5);
             t -= t / 5;
             
             rendy.color = blinkColour2;
-            mWIcon.GetComponent<Renderer>().enabled = false;
+            if (mWIcon != null)
+            {
+                mWIcon.GetComponent<Renderer>().enabled = false;
+            }
             yield return null;
             t -= Time.deltaTime;
 

@@ -191,6 +191,17 @@ public class EnemyTests : GameTest {
         Assert.True(clouds[1].IsDead);
     }
 
+    [Fact] // J59
+    public void CullingGoesOnWhenEveryCloudIsDestroyedElsewhere() {
+        StormCloud cloud = null;
+        Level(() => cloud = Cloud(10, 15));
+        Engine.Run(0.1f);
+        Object.Destroy(cloud.gameObject);
+        var frames = new System.Threading.Thread(() => Engine.Run(0.1f)) { IsBackground = true };
+        frames.Start();
+        Assert.True(frames.Join(5000));
+    }
+
     static Light DirectionalLight() {
         Light light = GameObject.Find("Directional light").GetComponent<Light>();
         light.intensity = 0.5f;
@@ -229,6 +240,21 @@ public class EnemyTests : GameTest {
         Assert.Equal(GameState.Ended, Game.gameState);
         Until(() => light.intensity == 0.5f && !bolt.enabled, 0.3f);
         Assert.Contains(cloud.lightningSounds[0], AudioSource.Played);
+    }
+
+    [Fact] // J60
+    public void StormCloudWithoutAWarningIconStillStrikes() {
+        Light light = null;
+        Level(() => {
+            light = DirectionalLight();
+            Bolt(Cloud(0, 15, c => {
+                c.warningIcon = null;
+                c.discharges = 1;
+                c.lightningInterval = 2;
+                c.lightningSounds = new AudioClip[0];
+            }));
+        }, false);
+        Until(() => light.intensity > 1, 3.3f);
     }
 
     [Fact] // J61
@@ -445,6 +471,25 @@ public class EnemyTests : GameTest {
         Assert.Equal(truck.StateDefault, truck.currentState);
         Engine.Run(1, 0.02f);
         Assert.Equal(shots, Active("Shot"));
+    }
+
+    [Fact] // J67
+    public void ThreeWayTruckSweepsBelowAStartAngleOfZeroAndBackUp() {
+        ArmedTruck truck = null;
+        Level(() => truck = Gunner(40, t => {
+            t.shootingMode = ShootingMode.ThreeWayIsTheBestWay;
+            t.shotCountBetweenPositions = 1;
+            t.angleDifference = 20;
+            t.upFirst = true;
+        }));
+        Transform cannon = truck.transform.Find("Cannon");
+        var angles = new List<int>();
+        for (int i = 0; i < 150; i++) {
+            Engine.Step(0.02f);
+            angles.Add(Mathf.RoundToInt(cannon.eulerAngles.z));
+        }
+        Assert.Contains(340, angles);
+        Assert.Contains(20, angles);
     }
 
     [Fact] // J66
