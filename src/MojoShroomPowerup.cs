@@ -85,7 +85,7 @@ public class MojoShroomPowerup : Powerup
 			for (int i = 0; i < TouchManager.TouchCount; i++)
 			{
 				Touch touch = TouchManager.GetTouch(i);
-				if (touch.phase == TouchPhase.Began)
+				if (touch.phase == TouchPhase.Began && targetPositions.Count < maxTargets)
 				{
 					Vector3 target = Camera.main.ScreenToWorldPoint(touch.position);
 					target.z = 0;

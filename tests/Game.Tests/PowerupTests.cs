@@ -319,6 +319,21 @@ public class PowerupTests : GameTest {
         Assert.Equal(0.3f, Zeppelin.minTimeBetweenBombs);
     }
 
+    [Fact] // J54
+    public void MojoShroomTakesNoMoreTapsThanItsTargets() {
+        PlayLevel();
+        Activate<MojoShroomPowerup>("mojo", p => {
+            p.maxTargets = 2;
+            p.targetIndicatorPrefab = Engine.Prefab("Indicator", g => Looks(g, "Crosshair"));
+            p.tickSound = Sound("Tick");
+            p.whooshSound = Sound("Whoosh");
+        });
+        Engine.Run(1.05f);
+        for (int i = 0; i < 3; i++) InControl.TouchManager.BeginTouch(i, Screen(Zeppelin.transform.position.x + 5 + i, 2));
+        Engine.Step();
+        Assert.Empty(Engine.Exceptions);
+    }
+
     [Fact] // J27
     public void BombButtonFiresOnPressOrChargesTheBouncyBomb() {
         PlayLevel();
