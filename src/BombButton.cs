@@ -45,6 +45,7 @@ public class BombButton : MonoBehaviour {
 	private bool launchingBouncy;
 	private float bouncyBombTimer;
 	private BombType previousBombType;
+	private Tweener gaugeFadeOut;
 
 	public void Awake () {
 		button = transform.Find("Button").GetComponent<Button>();
@@ -183,6 +184,9 @@ public class BombButton : MonoBehaviour {
 			// The gauge fades in only when coming from a non-charging bomb; switching between
 			// Bouncy and Shrapnel leaves it as is.
 			if (previousBombType != BombType.Bouncy && previousBombType != BombType.Shrapnel) {
+				// A fade-out still running from the last switch would hide the gauge when it ends.
+				if (gaugeFadeOut != null)
+					gaugeFadeOut.Kill();
 				bombGauge.SetActive(true);
 				bombGaugeGroup.alpha = 0;
 				bombGaugeGroup.DOFade(controlOpacity, 0.3f);
@@ -192,7 +196,7 @@ public class BombButton : MonoBehaviour {
 		if (bomb != BombType.Bouncy && bomb != BombType.Shrapnel) {
 			if (previousBombType == BombType.Bouncy || previousBombType == BombType.Shrapnel) {
 				// Deactivated only after the fade finishes so it does not vanish abruptly.
-				bombGaugeGroup.DOFade(0f, 0.3f).OnComplete(() => 
+				gaugeFadeOut = bombGaugeGroup.DOFade(0f, 0.3f).OnComplete(() => 
 					bombGauge.SetActive(false)
 				);
 			}

@@ -356,6 +356,19 @@ public class PowerupTests : GameTest {
         Assert.Single(UnityEngine.Object.FindObjectsOfType<MegaBomb>(), b => b.gameObject.activeSelf);
     }
 
+    [Fact] // J27
+    public void GaugeStaysOnAQuickSwitchBackToTheBouncyBomb() {
+        PlayLevel();
+        GameObject gauge = UICanvas.Instance.bombButton.transform.Find("BouncingBombGauge").gameObject;
+        Zeppelin.SelectBomb(BombType.Bouncy);
+        Engine.Run(0.5f);
+        Zeppelin.SelectBomb(BombType.Normal);
+        Engine.Run(0.1f);
+        Zeppelin.SelectBomb(BombType.Bouncy);
+        Engine.Run(0.5f);
+        Assert.True(gauge.activeSelf);
+    }
+
     [Fact] // J48
     public void DebriefingAnnouncesTheUnlockedPowerupUntilOk() {
         PlayLevel();
