@@ -32,8 +32,8 @@ public class TargetDialogueTrigger : SimpleDialogueTrigger
     public bool triggerImmediately;
 
     /// <summary>
-    /// When randomizing, the index is drawn and clamped against onWinTexts only. The fail arrays
-    /// are indexed with the same value.
+    /// When randomizing, the index is drawn and clamped against onWinTexts, and clamped again
+    /// against onFailTexts when the fail line shows. The other arrays are indexed with the same value.
     /// </summary>
     public bool randomizeDialogue;
     public string[] onWinTexts;
@@ -116,6 +116,14 @@ public class TargetDialogueTrigger : SimpleDialogueTrigger
 		{
 			// Event-driven display fades in, while the collider path shows it without animation.
 			TriggerDialogue(true);
+        }
+    }
+
+    public void OnDestroy()
+    {
+        if (Events.instance != null)
+        {
+            Events.instance.RemoveListener<LevelObjectiveEvent>(OnObjectiveEvent);
         }
     }
 
@@ -283,10 +291,15 @@ public class TargetDialogueTrigger : SimpleDialogueTrigger
         }
         else
         {
-            if (this.onFailVoices.Length == 0)
+            if (this.onFailTexts.Length == 0)
             {
                 // Returns with the panel contents and both timers left as they were.
                 return;
+            }
+
+            if (randomizeDialogue && selectedDialogue >= onFailTexts.Length)
+            {
+                selectedDialogue = onFailTexts.Length - 1;
             }
 
             // set texts and stuff :

@@ -158,6 +158,22 @@ public class TutorialTests : GameTest {
     }
 
     [Fact] // J102
+    public void FailLineWithoutVoiceStillShows() {
+        Level();
+        Outcome(t => t.onFailVoices = new AudioClip[0]).PlayDialogue(false);
+        Assert.Equal("fail", panel.dialogueText.text);
+    }
+
+    [Fact] // J102
+    public void FailLineIndexIsClampedToTheFailTexts() {
+        Level();
+        TargetDialogueTrigger t = Outcome(o => o.onWinTexts = new[] { "win", "won" });
+        t.SetSelectedDialogue(1);
+        t.PlayDialogue(false);
+        Assert.Equal("fail", panel.dialogueText.text);
+    }
+
+    [Fact] // J102
     public void LevelsPanelStartsHiddenAndItsOutcomeLineCanFail() {
         PlayLevel();
         panel = UICanvas.Instance.GetComponentInChildren<DialoguePanel>();
