@@ -105,6 +105,7 @@ public class BananaPanel : MonoBehaviour {
 	public void AddBananaWithText (string description) {
 		if (numberOfBananas >= 5) return;
 
+		numberOfBananas++;
 		queuedBananas.Add(description);
 
 		// Only one queue runner at a time; descriptions added meanwhile are picked up by the

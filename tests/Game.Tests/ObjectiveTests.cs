@@ -67,6 +67,18 @@ public class ObjectiveTests : GameTest {
         Assert.False(Gc.Bananas[2]);
     }
 
+    [Fact] // J83
+    public void HudHoldsFiveBananasAtMostAndClears() {
+        PlayLevel();
+        BananaPanel p = UICanvas.Instance.bananaPanel;
+        for (int i = 0; i < 6; i++) p.AddBananaWithText("Banana " + i);
+        Engine.Run(3f);
+        Assert.Equal(5, HudBananas());
+        p.ClearBananas();
+        Engine.Step();
+        Assert.Equal(0, HudBananas());
+    }
+
     [Fact] // J84
     public void ScoreObjectiveDoneOnceAtItsTarget() {
         Level();
