@@ -268,6 +268,7 @@ public class FlyingTutorial : LevelObjective {
 			UpdateArrowPositions();
 			yield return null;
 		}
+		offsetTweener.Kill(false);
 
 		yield return new WaitForSeconds(2.5f);
 
@@ -292,7 +293,7 @@ public class FlyingTutorial : LevelObjective {
 		controlHintPanel.DOAnchorPos(new Vector2(controlHintPanel.anchoredPosition.x, controlHintPanel.anchoredPosition.y + 1000f), 0.3f, false).From().
 			SetEase(Ease.OutQuad).SetUpdate(true);
 		Image arrow = controlHintPanel.Find("Arrow").GetComponent<Image>();
-		arrow.DOFade(0f, 0.5f).SetLoops(-1, LoopType.Yoyo).SetUpdate(true);
+		Tweener arrowBlink = arrow.DOFade(0f, 0.5f).SetLoops(-1, LoopType.Yoyo).SetUpdate(true);
 
 		bool dialogOk = false;
 		bool pauseOk = false;
@@ -329,6 +330,7 @@ public class FlyingTutorial : LevelObjective {
 		stick.snapToInitialTouch = GameController.instance.settings.FloatingStick;
 
 		yield return new WaitForSeconds(1f);
+		arrowBlink.Kill(false);
 		StartCoroutine(TeleportToNextTutorial());
 	}
 

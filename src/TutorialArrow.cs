@@ -19,7 +19,7 @@ public class TutorialArrow : MonoBehaviour
             endLength = rt.sizeDelta.y;
         }
         if (animated)
-            StartCoroutine(AnimateArrow());
+            StartCoroutine("AnimateArrow");
     }
 
     public void OnDisable()
@@ -39,5 +39,6 @@ public class TutorialArrow : MonoBehaviour
             t += Time.deltaTime;
             yield return null;
         }
+        rt.sizeDelta = new Vector2(rt.sizeDelta.x, endLength);
     }
 }

@@ -89,6 +89,9 @@ public class TutorialTrigger : MonoBehaviour {
             t += Time.deltaTime;
             yield return null;
         }
+        Color full = g.graphic.color;
+        full.a = 1;
+        g.graphic.color = full;
         yield return new WaitForSeconds(g.timeVisible);
         g.graphic.gameObject.SetActive(false);
     }
