@@ -47,6 +47,8 @@ public class ResetSaveConfirmDialog : MonoBehaviour
 	
 	void Hide(bool reset)
 	{
+		// The first answer stands; the buttons take no more presses during the fade-out.
+		cancelButton.interactable = resetButton.interactable = false;
 		CanvasGroup group = GetComponent<CanvasGroup>();
 		group.DOFade(0, 0.25f).OnComplete(()=>
 		{
