@@ -319,6 +319,21 @@ public class PowerupTests : GameTest {
         Assert.Equal(0.3f, Zeppelin.minTimeBetweenBombs);
     }
 
+    [Fact] // J54
+    public void MojoShroomTakesNoMoreTapsThanItsTargets() {
+        PlayLevel();
+        Activate<MojoShroomPowerup>("mojo", p => {
+            p.maxTargets = 2;
+            p.targetIndicatorPrefab = Engine.Prefab("Indicator", g => Looks(g, "Crosshair"));
+            p.tickSound = Sound("Tick");
+            p.whooshSound = Sound("Whoosh");
+        });
+        Engine.Run(1.05f);
+        for (int i = 0; i < 3; i++) InControl.TouchManager.BeginTouch(i, Screen(Zeppelin.transform.position.x + 5 + i, 2));
+        Engine.Step();
+        Assert.Empty(Engine.Exceptions);
+    }
+
     [Fact] // J27
     public void BombButtonFiresOnPressOrChargesTheBouncyBomb() {
         PlayLevel();
@@ -339,6 +354,19 @@ public class PowerupTests : GameTest {
         a.SetPressed(true);
         Engine.Step();
         Assert.Single(UnityEngine.Object.FindObjectsOfType<MegaBomb>(), b => b.gameObject.activeSelf);
+    }
+
+    [Fact] // J27
+    public void GaugeStaysOnAQuickSwitchBackToTheBouncyBomb() {
+        PlayLevel();
+        GameObject gauge = UICanvas.Instance.bombButton.transform.Find("BouncingBombGauge").gameObject;
+        Zeppelin.SelectBomb(BombType.Bouncy);
+        Engine.Run(0.5f);
+        Zeppelin.SelectBomb(BombType.Normal);
+        Engine.Run(0.1f);
+        Zeppelin.SelectBomb(BombType.Bouncy);
+        Engine.Run(0.5f);
+        Assert.True(gauge.activeSelf);
     }
 
     [Fact] // J48
