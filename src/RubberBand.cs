@@ -23,14 +23,15 @@ public class RubberBand
 	public RubberBand(Transform mytransform)
 	{
 		animatorSpeed = 1;
-		// med is the midpoint of the speed range, 6.5 for the defaults 1 and 12.
-		med = (maximumSpeed-minimumSpeed)/2 + minimumSpeed;
 		targetTransform = GameController.instance.zeppelin.transform;
 		myTransform = mytransform;
 	}
 
 	public float CalcSpeed()
 	{
+		// med is the midpoint of the speed range, 6.5 for the defaults 1 and 12; read here, as the
+		// callers set the range after construction.
+		med = (maximumSpeed-minimumSpeed)/2 + minimumSpeed;
 		switch(rubberBand) 
 		{
 

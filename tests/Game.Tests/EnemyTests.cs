@@ -618,6 +618,13 @@ public class EnemyTests : GameTest {
         Assert.Equal(1, band.animatorSpeed);
     }
 
+    [Fact] // J71
+    public void RubberBandSpeedKeepsToTheRangeItIsGiven() {
+        Level();
+        var band = new RubberBand(Obj("Chaser").transform) { minimumSpeed = 2, maximumSpeed = 4 };
+        Assert.Equal(3, band.CalcSpeed());
+    }
+
     // ------------------------------------------------------------ the boss
 
     const int TripleBullets = 4, Laser = 5, Falling = 6;   // BossZeppelin's states, in the order it adds them
