@@ -58,14 +58,16 @@ public class RatcherSpider : GroundCrawler, RatcherVehicle
 
     public override void Start()
     {
-        // Runs before base.Start so the dummy and the walking state are set before the base setup.
-        FindRatcher();
         base.Start();
 
         mRB = new RubberBand(_transform);
         mRB.rubberBand = rubberBand;
         mRB.minimumSpeed = minimumSpeed;
         mRB.maximumSpeed = maximumSpeed;
+
+        // Runs after the base setup and the rubber band, so a villain aboard from the start walks
+        // in the active state at the band's speed.
+        FindRatcher();
     }
 
     public void StartWalking()
@@ -204,7 +206,7 @@ public class RatcherSpider : GroundCrawler, RatcherVehicle
         foreach (Transform t in destroyableParts) {
             Rigidbody2D r = t.gameObject.AddComponent<Rigidbody2D>();
 
-            if (t.gameObject.name == "Spine") {
+            if (t.gameObject.name == "Body") {
                 r.mass = 2.0f;
             }
 

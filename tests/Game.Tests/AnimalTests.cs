@@ -279,4 +279,11 @@ public class AnimalTests : GameTest {
         Assert.True(ratcher.gameObject.activeSelf);
         Assert.Equal(Running, ratcher.currentState);
     }
+
+    [Fact] // J81
+    public void SpiderBuiltWithTheRatcherAboardWalksAtBandSpeed() {
+        RatcherSpider spider = null;
+        Level(() => Obj("Ratcher", (spider = Spider(30, 500)).transform));
+        Assert.Equal(6.5f, spider.speed);
+    }
 }
