@@ -188,8 +188,10 @@ public class SpiderCutter : GroundCrawler
         // sound.
         if (audioSourceOfLaser == null) {
             audioSourceOfLaser = AudioController.instance.Play (cuttingSound, _transform.position, true, 1f);
-            audioSourceOfLaser.volume = 0.3f;
-            audioSourceOfLaser.minDistance = 10f;
+            if (audioSourceOfLaser != null) {
+                audioSourceOfLaser.volume = 0.3f;
+                audioSourceOfLaser.minDistance = 10f;
+            }
         }
 
         Damage cutterDamage = new Damage {

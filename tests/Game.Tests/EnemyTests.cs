@@ -594,6 +594,19 @@ public class EnemyTests : GameTest {
         Assert.True(Time.time > 3);
     }
 
+    [Fact] // J70
+    public void SpiderCutterWithoutALaserSoundStillCutsAndWalksOn() {
+        SpiderCutter spider = null;
+        Target tree = null;
+        Level(() => {
+            spider = Spider(6);
+            spider.cuttingSound = null;
+            tree = Tree(10.5f, 5);
+        });
+        Until(() => tree.IsDead, 2);
+        Until(() => spider.currentState == Active_, 0.1f);
+    }
+
     // ------------------------------------------------------------ rubber band
 
     [Fact] // J71
