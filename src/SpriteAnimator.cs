@@ -41,6 +41,8 @@ public class SpriteAnimator : MonoBehaviour {
 		}
 		set {
 			mCurrentFrame = value;
+			// Counted here too, so a frame set before the animation routine has run finds the sprites.
+			mSpriteArraySize = sprites.Count;
 
 			// Out-of-range values are clamped to the last or first frame instead of throwing; an
 			// empty sprite list still fails since the index becomes -1.

@@ -310,6 +310,14 @@ public class WorldTests : GameTest {
         Assert.All(layers, l => Assert.NotSame(wave, l.GetComponent<Renderer>().sharedMaterial));
     }
 
+    [Fact] // J39
+    public void FlipBookFrameSetBeforeItPlaysShowsThatSprite() {
+        var flip = Build.Add<SpriteAnimator>(Build.Looks(Build.Obj("Flip"), "A").gameObject, a => a.startImmediately = false);
+        flip.sprites = new List<Sprite> { Build.Art("A"), Build.Art("B") };
+        flip.CurrentFrame = 1;
+        Assert.Same(flip.sprites[1], flip.Renderer.sprite);
+    }
+
     [Fact] // J40
     public void DecorationsStopWhenTheirTargetDies() {
         Zeppelin z = PlayLevel();
