@@ -160,8 +160,9 @@ public partial class TerrainDecal : MonoBehaviour {
 			}
 		}
 
-		// with right-bottom handled, handle the row of right edge
-		Vector2 decalTop = Vector2.zero;
+		// with right-bottom handled, handle the row of right edge; a row that meets no collider
+		// edge keeps the right top corner
+		Vector2 decalTop = rightTop;
 		// does the right-bottom row intersect?
 		if (!rightClipped && !rightCorner && LineIntersectCollider(rightTop, new Vector2(leftTop.x, rightTop.y), colliderPoints, out intersection)){
 			decalTop = intersection;

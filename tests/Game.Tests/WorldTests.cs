@@ -264,6 +264,15 @@ public class WorldTests : GameTest {
         Assert.Equal(3, bump.triangles.Length / 3);
     }
 
+    [Fact] // J37
+    public void ScorchDecalOverALedgeKeepsToItsOwnBounds() {
+        var ground = new GameObject("Ground");
+        ground.AddComponent<PolygonCollider2D>().points = new[] { new Vector2(0, -10), new Vector2(0, 0), new Vector2(49.5f, 0), new Vector2(49.5f, -2), new Vector2(60, -2), new Vector2(60, -10) };
+        var decal = ObjectPool.GetObject(Prefabs.Decal, new Vector3(50, 0.2f, 0)).GetComponent<TerrainDecal>();
+        decal.CreateDecal(ground);
+        Assert.All(decal.GetComponent<MeshFilter>().mesh.vertices, v => Assert.InRange(v.x, 49, 51));
+    }
+
     [Fact] // J39
     public void ExplosionsPlayTheirFlipBookFlashAndShockwaveThenGo() {
         PlayLevel();
