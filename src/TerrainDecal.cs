@@ -223,10 +223,13 @@ public partial class TerrainDecal : MonoBehaviour {
 		CalcUVs(mesh, decalBounds);
 
 		// assign mesh to object
+		// a pooled decal made again drops its earlier mesh and material copy
 		if (meshFilter==null) meshFilter = gameObject.AddComponent<MeshFilter>();
+		else Destroy(meshFilter.sharedMesh);
 		meshFilter.mesh = mesh;
 		
 		if (meshRenderer==null) meshRenderer = gameObject.AddComponent<MeshRenderer>();
+		else Destroy(meshRenderer.material);
 		meshRenderer.material = decalMaterial;
 		meshRenderer.material.mainTexture = decalTexture;
 		meshRenderer.sortingLayerName = "Terrain";
