@@ -119,5 +119,8 @@ public class StopAnimator : MonoBehaviour
 	{
 		// Redundancy, some Animators will not let you stop them peacefully this way.
 		Stop();
+		// Gone before its target died, so the listener is dropped here.
+		if (Events.instance != null)
+			Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
 	}
 }

@@ -348,6 +348,18 @@ public class WorldTests : GameTest {
         Assert.False(smoke.isPlaying);
     }
 
+    [Fact] // J40
+    public void RemovedDecorationLeavesLaterDeathsAlone() {
+        PlayLevel();
+        Target t = House(new Vector3(20, 2, 0));
+        t.gameObject.AddComponent<Animator>();
+        Build.Add<StopAnimator>(t.gameObject, s => s.animatedObjects = new GameObject[0]);
+        Engine.Step();
+        Object.Destroy(t.gameObject);
+        Engine.Step();
+        House(new Vector3(30, 2, 0)).ApplyDamage(new Damage { type = DamageType.Bomb, strength = 1, position = new Vector3(30, 2, 0) });
+    }
+
     [Fact] // J42
     public void SpeedLinesComeFasterWithSpeedAndWarpAlong() {
         Zeppelin z = PlayLevel();
