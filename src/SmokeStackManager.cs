@@ -43,4 +43,10 @@ public class SmokeStackManager : MonoBehaviour
 			Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
 		}
 	}
+
+	private void OnDestroy()
+	{
+		if (Events.instance != null)
+			Events.instance.RemoveListener<TargetDeadEvent>(OnTargetDead);
+	}
 }
