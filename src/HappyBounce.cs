@@ -55,6 +55,15 @@ public class HappyBounce : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        if (Events.instance != null)
+        {
+            Events.instance.RemoveListener<TargetDeadEvent>(OnCageDestroy);
+            Events.instance.RemoveListener<CageOpenEvent>(OnCageOpen);
+        }
+    }
+
 	void OnCageOpen(CageOpenEvent e)
 	{
         // Matches by the cage's triggering object, so only this animal's own cage frees it.
