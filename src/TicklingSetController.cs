@@ -145,7 +145,7 @@ public class TicklingSetController : MonoBehaviour {
 						BoxCollider2D box = chainAnchorPole.gameObject.AddComponent<BoxCollider2D>();
 					box.size = Vector2.one;
 						chainAnchorPole.isKinematic = false;
-					} else {
+					} else if (rope != null) {
 						rope.startAnchor = null;
 					}
 					doloop = false;
@@ -174,7 +174,10 @@ public class TicklingSetController : MonoBehaviour {
 			yield return new WaitForSeconds(0.1675f);
 		}
 
-		Destroy(rope.gameObject, 2.0f);
+		// No rope when the pole died before the set was ever shown.
+		if (rope != null) {
+			Destroy(rope.gameObject, 2.0f);
+		}
 		if (chainAnchorPole != null) {
 			Destroy(chainAnchorPole.gameObject, 4.1f);
 		}
