@@ -95,8 +95,10 @@ public class TicklingSetController : MonoBehaviour {
 	}
 
 	private void OnDestroy() {
-		if (Events.instance != null)
+		if (Events.instance != null) {
 			Events.instance.RemoveListener<ThingDeadEvent>(OnThingDead);
+			Events.instance.RemoveListener<GameStateChangedEvent>(OnStateChanged);
+		}
 	}
 
 	IEnumerator DoOnscreenCheck() {
