@@ -79,10 +79,10 @@ public class Rope : MonoBehaviour
 	
 			// gets number of segments needed to full distance
 			// and set scale of segmente so they will only fit the distance
-			segmentCount = (int) (distance/width);
+			segmentCount = Mathf.Max(1, (int) (distance/width));
 			// Stretches segments so they fill the distance exactly, e.g. distance 10.5 and width 2
-			// give 5 segments scaled by 10.5/10 = 1.05. A distance shorter than one width gives 0
-			// segments and a division by zero here.
+			// give 5 segments scaled by 10.5/10 = 1.05. A distance shorter than one width gives the
+			// one segment, shrunk to it.
 			temp = new Vector3(temp.x * (distance/(segmentCount*width)), temp.y, temp.z);
 			segment.transform.localScale = temp;
 		}
