@@ -82,7 +82,7 @@ public class RatcherCatcherObjective : LevelObjective
 			if (!chaseArrow.gameObject.activeSelf)
 				chaseArrow.gameObject.SetActive(true);
 
-			var screenPos = (Time.time < startTime + 4.25f || !ratcherVisible) ?
+			var screenPos = !ratcherVisible ?
 				new Vector2(ratcherPos.x, ratcherPos.y + 0.1f)
 				: new Vector2(0.95f, 0.5f);
 			chaseArrow.anchoredPosition = new Vector2(screenPos.x * referenceResolution.x,
