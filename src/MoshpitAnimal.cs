@@ -289,9 +289,9 @@ public class MoshpitAnimal : Thing
             2 * Physics2D.gravity.y * (bombPosition.y - (trans.position.y + bombHeadOffset.y));
         float hitTime =
             (-bombVelocity.y - Mathf.Sqrt(discriminant)) / Physics2D.gravity.y;
-        // Less than 0.3 seconds is too soon to react; a NaN from a bomb that never gets this low
-        // also fails this test and is rejected later.
-        if (hitTime < 0.3f)
+        // Less than 0.3 seconds is too soon to react; a bomb that never gets this low has a
+        // negative discriminant and is let go too.
+        if (discriminant < 0 || hitTime < 0.3f)
         {
             return;
         }

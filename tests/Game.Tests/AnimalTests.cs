@@ -176,22 +176,26 @@ public class AnimalTests : GameTest {
 
     // ------------------------------------------------------------ the monkey moshpit
 
+    static void Moshpit(int animals) {
+        Add<MonkeyMoshpit>(Obj("Moshpit", null, 20, 0), m => {
+            m.animalPrefabs = new[] { Engine.Prefab("Gorilla", g => {
+                Looks(g, "Gorilla", 2, 4);
+                var a = g.AddComponent<Animator>();
+                foreach (string s in new[] { "Punching4", "Punching5", "Punching6", "Punching7", "HeadOn" }) a.AddEvent("GH_" + s + "_baked", 0.5f, "Punch");
+                g.AddComponent<MoshpitAnimal>();
+            }) };
+            m.numberOfAnimals = animals;
+            m.damagePerHit = 5;
+            m.dustCloudPrefab = Prefabs.Smoke;
+        });
+    }
+
     [Fact] // J78
     public void MoshpitHerdRunsAtBandSpeedAndPunchesATargetDown() {
         Target wall = null;
         Level(() => {
             wall = Block<Target>("Wall", "target", 40, 2, 2, 10);
-            Add<MonkeyMoshpit>(Obj("Moshpit", null, 20, 0), m => {
-                m.animalPrefabs = new[] { Engine.Prefab("Gorilla", g => {
-                    Looks(g, "Gorilla", 2, 4);
-                    var a = g.AddComponent<Animator>();
-                    foreach (string s in new[] { "Punching4", "Punching5", "Punching6", "Punching7", "HeadOn" }) a.AddEvent("GH_" + s + "_baked", 0.5f, "Punch");
-                    g.AddComponent<MoshpitAnimal>();
-                }) };
-                m.numberOfAnimals = 2;
-                m.damagePerHit = 5;
-                m.dustCloudPrefab = Prefabs.Smoke;
-            });
+            Moshpit(2);
         });
         MoshpitAnimal[] herd = Object.FindObjectsOfType<MoshpitAnimal>();
         Assert.Equal(2, herd.Length);
@@ -205,6 +209,16 @@ public class AnimalTests : GameTest {
         Until(() => dead.Count > 0, 2);
         Assert.Same(wall, dead.Single().target);
         Assert.Equal(front.StateRunning, front.currentState);
+    }
+
+    [Fact] // J78
+    public void MoshpitAnimalLetsABombBelowItsHeadGo() {
+        Level(() => Moshpit(1));
+        MoshpitAnimal animal = Find<MoshpitAnimal>();
+        GameObject bomb = Zep.LaunchBomb(0, Vector2.zero);
+        bomb.transform.position = animal.transform.position + new Vector3(2, 1, 0);
+        animal.TargetBomb(bomb.GetComponent<Bomb>(), Vector2.zero);
+        Assert.Equal(animal.StateRunning, animal.currentState);
     }
 
     // ------------------------------------------------------------ Ratcher
