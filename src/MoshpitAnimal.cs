@@ -372,8 +372,10 @@ public class MoshpitAnimal : Thing
     {
         // just follow the animation
         body.MovePosition(trans.position + velocity * Time.deltaTime);
-        // Ends after 75 percent of the climb clip, whether or not the top was reached.
-        if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 0.75f)
+        AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo(0);
+        // Ends after 75 percent of the climb clip, whether or not the top was reached; the clip
+        // faded from is not counted.
+        if (state.fullPathHash == climbingStateHash && state.normalizedTime > 0.75f)
         {
             SetState(StateRunning);
         }
