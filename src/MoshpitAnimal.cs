@@ -289,9 +289,9 @@ public class MoshpitAnimal : Thing
             2 * Physics2D.gravity.y * (bombPosition.y - (trans.position.y + bombHeadOffset.y));
         float hitTime =
             (-bombVelocity.y - Mathf.Sqrt(discriminant)) / Physics2D.gravity.y;
-        // Less than 0.3 seconds is too soon to react; a NaN from a bomb that never gets this low
-        // also fails this test and is rejected later.
-        if (hitTime < 0.3f)
+        // Less than 0.3 seconds is too soon to react; a bomb that never gets this low has a
+        // negative discriminant and is let go too.
+        if (discriminant < 0 || hitTime < 0.3f)
         {
             return;
         }
@@ -372,8 +372,10 @@ public class MoshpitAnimal : Thing
     {
         // just follow the animation
         body.MovePosition(trans.position + velocity * Time.deltaTime);
-        // Ends after 75 percent of the climb clip, whether or not the top was reached.
-        if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 0.75f)
+        AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo(0);
+        // Ends after 75 percent of the climb clip, whether or not the top was reached; the clip
+        // faded from is not counted.
+        if (state.fullPathHash == climbingStateHash && state.normalizedTime > 0.75f)
         {
             SetState(StateRunning);
         }

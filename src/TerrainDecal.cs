@@ -160,8 +160,9 @@ public partial class TerrainDecal : MonoBehaviour {
 			}
 		}
 
-		// with right-bottom handled, handle the row of right edge
-		Vector2 decalTop = Vector2.zero;
+		// with right-bottom handled, handle the row of right edge; a row that meets no collider
+		// edge keeps the right top corner
+		Vector2 decalTop = rightTop;
 		// does the right-bottom row intersect?
 		if (!rightClipped && !rightCorner && LineIntersectCollider(rightTop, new Vector2(leftTop.x, rightTop.y), colliderPoints, out intersection)){
 			decalTop = intersection;
@@ -222,10 +223,13 @@ public partial class TerrainDecal : MonoBehaviour {
 		CalcUVs(mesh, decalBounds);
 
 		// assign mesh to object
+		// a pooled decal made again drops its earlier mesh and material copy
 		if (meshFilter==null) meshFilter = gameObject.AddComponent<MeshFilter>();
+		else Destroy(meshFilter.sharedMesh);
 		meshFilter.mesh = mesh;
 		
 		if (meshRenderer==null) meshRenderer = gameObject.AddComponent<MeshRenderer>();
+		else Destroy(meshRenderer.material);
 		meshRenderer.material = decalMaterial;
 		meshRenderer.material.mainTexture = decalTexture;
 		meshRenderer.sortingLayerName = "Terrain";

@@ -639,6 +639,19 @@ public class EnemyTests : GameTest {
         Assert.True(Time.time > 3);
     }
 
+    [Fact] // J70
+    public void SpiderCutterWithoutALaserSoundStillCutsAndWalksOn() {
+        SpiderCutter spider = null;
+        Target tree = null;
+        Level(() => {
+            spider = Spider(6);
+            spider.cuttingSound = null;
+            tree = Tree(10.5f, 5);
+        });
+        Until(() => tree.IsDead, 2);
+        Until(() => spider.currentState == Active_, 0.1f);
+    }
+
     // ------------------------------------------------------------ rubber band
 
     [Fact] // J71
@@ -661,6 +674,13 @@ public class EnemyTests : GameTest {
         band.rubberBand = RubberBandType.None;
         Assert.Equal(6.5f, band.CalcSpeed());
         Assert.Equal(1, band.animatorSpeed);
+    }
+
+    [Fact] // J71
+    public void RubberBandSpeedKeepsToTheRangeItIsGiven() {
+        Level();
+        var band = new RubberBand(Obj("Chaser").transform) { minimumSpeed = 2, maximumSpeed = 4 };
+        Assert.Equal(3, band.CalcSpeed());
     }
 
     // ------------------------------------------------------------ the boss

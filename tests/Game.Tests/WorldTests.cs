@@ -264,6 +264,15 @@ public class WorldTests : GameTest {
         Assert.Equal(3, bump.triangles.Length / 3);
     }
 
+    [Fact] // J37
+    public void ScorchDecalOverALedgeKeepsToItsOwnBounds() {
+        var ground = new GameObject("Ground");
+        ground.AddComponent<PolygonCollider2D>().points = new[] { new Vector2(0, -10), new Vector2(0, 0), new Vector2(49.5f, 0), new Vector2(49.5f, -2), new Vector2(60, -2), new Vector2(60, -10) };
+        var decal = ObjectPool.GetObject(Prefabs.Decal, new Vector3(50, 0.2f, 0)).GetComponent<TerrainDecal>();
+        decal.CreateDecal(ground);
+        Assert.All(decal.GetComponent<MeshFilter>().mesh.vertices, v => Assert.InRange(v.x, 49, 51));
+    }
+
     [Fact] // J39
     public void ExplosionsPlayTheirFlipBookFlashAndShockwaveThenGo() {
         PlayLevel();
@@ -310,6 +319,14 @@ public class WorldTests : GameTest {
         Assert.All(layers, l => Assert.NotSame(wave, l.GetComponent<Renderer>().sharedMaterial));
     }
 
+    [Fact] // J39
+    public void FlipBookFrameSetBeforeItPlaysShowsThatSprite() {
+        var flip = Build.Add<SpriteAnimator>(Build.Looks(Build.Obj("Flip"), "A").gameObject, a => a.startImmediately = false);
+        flip.sprites = new List<Sprite> { Build.Art("A"), Build.Art("B") };
+        flip.CurrentFrame = 1;
+        Assert.Same(flip.sprites[1], flip.Renderer.sprite);
+    }
+
     [Fact] // J40
     public void DecorationsStopWhenTheirTargetDies() {
         Zeppelin z = PlayLevel();
@@ -329,6 +346,18 @@ public class WorldTests : GameTest {
         Assert.False(animator.enabled);
         Assert.False(flag.activeSelf);
         Assert.False(smoke.isPlaying);
+    }
+
+    [Fact] // J40
+    public void RemovedDecorationLeavesLaterDeathsAlone() {
+        PlayLevel();
+        Target t = House(new Vector3(20, 2, 0));
+        t.gameObject.AddComponent<Animator>();
+        Build.Add<StopAnimator>(t.gameObject, s => s.animatedObjects = new GameObject[0]);
+        Engine.Step();
+        Object.Destroy(t.gameObject);
+        Engine.Step();
+        House(new Vector3(30, 2, 0)).ApplyDamage(new Damage { type = DamageType.Bomb, strength = 1, position = new Vector3(30, 2, 0) });
     }
 
     [Fact] // J42
