@@ -305,6 +305,7 @@ public class FlowTests : GameTest {
     public void TheFallingBossSilencesTheArmedTruck() {
         PlayLevel("LevelBoss");
         Zeppelin.transform.position = new Vector3(35, 8, 0);
+        Find<BossZeppelin>().transform.position = new Vector3(55, 12, 0);   // ahead, so it doesn't ram the zeppelin on its way
         Assert.True(Engine.RunUntil(() => EnemyTests.Active("Shot") > 0, 5));
         Find<BossZeppelin>().ApplyDamage(new Damage { type = DamageType.Bomb, strength = 100, owner = Zeppelin.gameObject });
         Assert.Equal(GameState.Ended, Gc.gameState);
