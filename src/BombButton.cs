@@ -45,7 +45,6 @@ public class BombButton : MonoBehaviour {
 	private bool launchingBouncy;
 	private float bouncyBombTimer;
 	private BombType previousBombType;
-	private Tweener gaugeFadeOut;
 
 	public void Awake () {
 		button = transform.Find("Button").GetComponent<Button>();
@@ -185,8 +184,7 @@ public class BombButton : MonoBehaviour {
 			// Bouncy and Shrapnel leaves it as is.
 			if (previousBombType != BombType.Bouncy && previousBombType != BombType.Shrapnel) {
 				// A fade-out still running from the last switch would hide the gauge when it ends.
-				if (gaugeFadeOut != null)
-					gaugeFadeOut.Kill();
+				bombGaugeGroup.DOKill();
 				bombGauge.SetActive(true);
 				bombGaugeGroup.alpha = 0;
 				bombGaugeGroup.DOFade(controlOpacity, 0.3f);
@@ -196,7 +194,7 @@ public class BombButton : MonoBehaviour {
 		if (bomb != BombType.Bouncy && bomb != BombType.Shrapnel) {
 			if (previousBombType == BombType.Bouncy || previousBombType == BombType.Shrapnel) {
 				// Deactivated only after the fade finishes so it does not vanish abruptly.
-				gaugeFadeOut = bombGaugeGroup.DOFade(0f, 0.3f).OnComplete(() => 
+				bombGaugeGroup.DOFade(0f, 0.3f).OnComplete(() => 
 					bombGauge.SetActive(false)
 				);
 			}
