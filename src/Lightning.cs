@@ -9,17 +9,17 @@ using UnityEngine;
 public class LightningData
 {
 	public Mesh[] lightningMesh;
-	public int meshCount = 4;
+	public int meshCount = LightningDefaults.MeshCount;
 	public bool collisionEnabled = true;
 	
-	public float thickness = 1.5f;
-	public float randomness = 1f;
+	public float thickness = LightningDefaults.Thickness;
+	public float randomness = LightningDefaults.Randomness;
 	public int forksMin;
-	public int forksMax = 5;
-	public float forkDeviationMax = 1f;
+	public int forksMax = LightningDefaults.ForksMax;
+	public float forkDeviationMax = LightningDefaults.ForkDeviationMax;
 	
 	public List<Vector2[]> colliders;
-	public float colliderThinness = 0.5f;
+	public float colliderThinness = LightningDefaults.ColliderThinness;
 	
 	/// <summary>
 	/// Next mesh to show. It is shared with every bolt using the same data, so strikes cycle
