@@ -31,7 +31,7 @@ public class BombingTutorial : LevelObjective {
 	}
 	
 	IEnumerator StartTutorial() {
-		var container = Instantiate(aimAssistPrefab) as GameObject;
+		var container = Instantiate(aimAssistPrefab);
 		container.transform.SetParent(GameController.instance.zeppelin.transform, false);
 		aimAssist = container.GetComponent<BombTrajectoryAssist>();
 		aimAssist.zeppelin = GameController.instance.zeppelin;

@@ -102,12 +102,12 @@ public class GroundCrawler : Thing
             startTrigger.layer = LayerMask.NameToLayer("Level");
 
             EdgeCollider2D edge = startTrigger.AddComponent<EdgeCollider2D>();
-            Vector2[] es = new Vector2[2];
+            Vector2[] points = new Vector2[2];
             // Edge points are in the trigger's local space; converting the world points spans a
             // vertical line from -50 to 50 at zeppelinTriggerX.
-            es[0] = startTrigger.transform.InverseTransformPoint(new Vector3(zeppelinTriggerX, -50f));
-            es[1] = startTrigger.transform.InverseTransformPoint(new Vector3(zeppelinTriggerX, 50f));
-            edge.points = es;
+            points[0] = startTrigger.transform.InverseTransformPoint(new Vector3(zeppelinTriggerX, -50f));
+            points[1] = startTrigger.transform.InverseTransformPoint(new Vector3(zeppelinTriggerX, 50f));
+            edge.points = points;
             edge.isTrigger = true;
 
             states[StateDefault].onTriggerEnter2D = OnZeppelinTriggerEnter;
@@ -138,7 +138,7 @@ public class GroundCrawler : Thing
     /// </summary>
     protected void PlaceOnGround(bool useTransform = false)
     {
-        Vector2 currentPositionV2 = (Vector2) currentPosition;
+        Vector2 currentPositionV2 = currentPosition;
         Vector2 frontWheel = new Vector2(currentPositionV2.x,currentPositionV2.y);
         Vector2 backWheel = new Vector2(currentPositionV2.x, currentPositionV2.y);
 

@@ -52,7 +52,7 @@ public class GuidedMissilePowerup : Powerup
 				t = touch;
 				waypoints.Add(start);
 
-				pathRenderer = ((GameObject) Instantiate(pathRendererPrefab)).GetComponent <LineRenderer> ();
+				pathRenderer = Instantiate(pathRendererPrefab).GetComponent <LineRenderer> ();
 				pathRenderer.sortingLayerName = "Foreground";
 				pathRenderer.SetVertexCount(1);
 				pathRenderer.SetPosition(0, start);

@@ -42,7 +42,7 @@ public partial class LevelEnd : MonoBehaviour {
 	}
 	
 	public void Start () {
-		levelEndStatScreen = Instantiate(levelEndScreen) as GameObject;
+		levelEndStatScreen = Instantiate(levelEndScreen);
 		// Fails loudly when the prefab is unset, rather than failing later on a null screen.
 		if (levelEndStatScreen == null) {
 			throw new UnityException("LevelEndCanvas not found!");
@@ -106,7 +106,7 @@ public partial class LevelEnd : MonoBehaviour {
 	void ShowLeaderboard() {
 		// Built on first use and reused after that.
 		if (leaderboardPanel == null) {
-			var leaderboard = Instantiate(leaderboardPrefab) as GameObject;
+			var leaderboard = Instantiate(leaderboardPrefab);
 			leaderboard.transform.SetParent(UICanvas.Instance.transform, false);
 			leaderboardPanel = leaderboard.GetComponent<LeaderboardPanel>();
 		}

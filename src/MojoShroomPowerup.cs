@@ -35,7 +35,7 @@ public class MojoShroomPowerup : Powerup
 		targetIndicators = new List <GameObject>(maxTargets);
 		for (int i = 0; i < maxTargets; i++)
 		{
-			GameObject indicator = ((GameObject) Instantiate(targetIndicatorPrefab));
+			GameObject indicator = Instantiate(targetIndicatorPrefab);
 			targetIndicators.Add(indicator);
 		}
 

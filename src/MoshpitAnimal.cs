@@ -111,13 +111,13 @@ public class MoshpitAnimal : Thing
         // Allocates a new array on every call.
         RaycastHit2D[] hits = Physics2D.RaycastAll(trans.position + Vector3.up * 5, -Vector2.up, 20, terrainMask);
         float hitY = -100;
-        LayerMask terrainLayer = LayerMask.NameToLayer("Terrain");
+        int terrainLayer = LayerMask.NameToLayer("Terrain");
         for (int i = 0; i < hits.Length; i++)
         {
             GameObject obj = hits[i].collider.gameObject;
             // Only terrain, platforms and climbable targets count as ground; other Target-layer
             // objects are passed over.
-            if (obj.layer == (int)terrainLayer || obj.CompareTag("platform") || obj.CompareTag("climbabletarget"))
+            if (obj.layer == terrainLayer || obj.CompareTag("platform") || obj.CompareTag("climbabletarget"))
             {
                 hitY = Mathf.Max(hitY, hits[i].point.y);
             }

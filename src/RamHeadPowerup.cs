@@ -39,7 +39,7 @@ public class RamHeadPowerup : Powerup
 		colorFlash = WarningColorFlash();
 		StartCoroutine(colorFlash);
 
-		ramHead = (GameObject) Instantiate(ramHeadAttachment);
+		ramHead = Instantiate(ramHeadAttachment);
 		ramHead.transform.SetParent(zeppelin.transform, false);
 		ramHead.GetComponent<SpriteRenderer>().sharedMaterial = zeppelinRenderer.sharedMaterial;
 

@@ -57,7 +57,7 @@ public class UICanvas : MonoBehaviour
 	/// </summary>
 	public IEnumerator ShowPowerupHelp(PowerupDescription description)
 	{
-		GameObject dialogObject = (GameObject)Instantiate(powerupHelpDialogPrefab);
+		GameObject dialogObject = Instantiate(powerupHelpDialogPrefab);
 		dialogObject.transform.SetParent(transform, false);
 		PowerupHelpDialog dialog = dialogObject.GetComponent<PowerupHelpDialog>();
 		dialog.PowerupName = description.displayName;

@@ -478,7 +478,7 @@ public class Zeppelin : MonoBehaviour {
 			rendy.sprite = sp;
 			rendy.sortingLayerName	= "BehindBuildings";
 			Rigidbody2D riggy = go.AddComponent<Rigidbody2D> ();
-			Vector2 v2 = (Vector2)(3f*(go.transform.position - tzeppy.position).normalized);
+			Vector2 v2 = 3f*(go.transform.position - tzeppy.position).normalized;
 			v2.x += UnityEngine.Random.Range (-1f, 1f);
 			riggy.AddForce ((v2 + Vector2.up) * randy * 600);
 			riggy.AddTorque (randy * 720);

@@ -73,7 +73,7 @@ public class ZeppelinPanel : SlidablePanel
             ZeppelinSkin skin = skins.zeppelinSkins[i];
             // Child i is skin i only because SetupGrid adds the elements in order under an empty
             // layout.
-            ZeppelinSkinElement element = (ZeppelinSkinElement)gridRT.GetChild(i).GetComponent<ZeppelinSkinElement>();
+            ZeppelinSkinElement element = gridRT.GetChild(i).GetComponent<ZeppelinSkinElement>();
             element.Title = skin.title;
             element.PreviewImage = skin.skin;
             
