@@ -105,22 +105,22 @@ public class ArmedTruck : GroundCrawler
 
 		for (int i = 0; i < this._transform.childCount; i++)
 		{
-			Transform ob = this._transform.GetChild(i);
+			Transform child = this._transform.GetChild(i);
 
-			this.mChildren[i] = ob.gameObject;
+			this.mChildren[i] = child.gameObject;
 
 			// Child names must match exactly, or that part stays null.
 			if (this.mChildren[i].name == "BackWheel1")
-				this.mBW1 = ob;
+				this.mBW1 = child;
 
             if (this.mChildren[i].name == "BackWheel2")
-                this.mBW2 = ob;
+                this.mBW2 = child;
 
             if (this.mChildren[i].name == "FrontWheel")
-                this.mFW1 = ob;
+                this.mFW1 = child;
 
             if (this.mChildren[i].name == "Cannon")
-                this.mGUN = ob;
+                this.mGUN = child;
         }
     }
 	//---------------------------------------------------
@@ -366,12 +366,12 @@ public class ArmedTruck : GroundCrawler
 
 		smoke.GetComponent<ParticleSystem>().Emit(pos, -mGUN.right * 2, .75f, .7f, Color.white);
 
-		AudioSource audioClip = AudioController.instance.Play(shotSound, pos);
-		if (audioClip != null)
+		AudioSource source = AudioController.instance.Play(shotSound, pos);
+		if (source != null)
 		{
-			audioClip.volume = 0.2f;
-			audioClip.maxDistance = 60f;
-			audioClip.rolloffMode = AudioRolloffMode.Linear;
+			source.volume = 0.2f;
+			source.maxDistance = 60f;
+			source.rolloffMode = AudioRolloffMode.Linear;
 		}
 
 		ObjectPool.FreeObject(smoke, 1f);

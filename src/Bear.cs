@@ -163,10 +163,10 @@ public class Bear : GroundCrawler {
 		mAnim.CrossFade(mAttackingAnimation, 0.1f);
 		
 		if (roarSound.Length > 0) {
-			var a = AudioController.instance.Play(roarSound[UnityEngine.Random.Range(0, roarSound.Length)], this.transform.position, false, 1f);
-			if (a != null) {
-				a.minDistance = 10f;
-				a.volume = 0.6f;
+			var source = AudioController.instance.Play(roarSound[UnityEngine.Random.Range(0, roarSound.Length)], this.transform.position, false, 1f);
+			if (source != null) {
+				source.minDistance = 10f;
+				source.volume = 0.6f;
 			}
 		}
 		
@@ -205,19 +205,19 @@ public class Bear : GroundCrawler {
 		Events.instance.Raise(new ThingDeadEvent { thing = this, damage = damage });
 		
 		if (roarSound.Length > 0) {
-			var a = AudioController.instance.Play(roarSound[UnityEngine.Random.Range(0, roarSound.Length)], this.transform.position, false, 1f);
-			if (a != null) {
-				a.minDistance = 10f;
-				a.volume = 0.4f;
+			var source = AudioController.instance.Play(roarSound[UnityEngine.Random.Range(0, roarSound.Length)], this.transform.position, false, 1f);
+			if (source != null) {
+				source.minDistance = 10f;
+				source.volume = 0.4f;
 			}
 		}
 
-		int s = GameController.instance.CalculateScore(damage, basePointValue, 1);
-		BoxCollider2D b = GetComponent<BoxCollider2D>();
+		int score = GameController.instance.CalculateScore(damage, basePointValue, 1);
+		BoxCollider2D box = GetComponent<BoxCollider2D>();
 		// The popup sits at the top centre of the collider, at z 0.5.
-		Vector3 p = new Vector3(b.bounds.center.x, b.bounds.center.y + b.bounds.extents.y, 0.5f);
-		ScorePopup o = ObjectPool.GetObject(scoreTextPrefab, p).GetComponent<ScorePopup>();
-		o.ShowPopup(s, ScorePopupType.Score, damage);
+		Vector3 scorePos = new Vector3(box.bounds.center.x, box.bounds.center.y + box.bounds.extents.y, 0.5f);
+		ScorePopup popup = ObjectPool.GetObject(scoreTextPrefab, scorePos).GetComponent<ScorePopup>();
+		popup.ShowPopup(score, ScorePopupType.Score, damage);
 		Destroy(gameObject);
 	}
 	

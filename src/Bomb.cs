@@ -87,7 +87,7 @@ public class Bomb : MonoBehaviour, IBomb, IPoolable {
 	
 	public virtual Damage MakeDamage() {
 		// dropTime is counted from Recycle, so it measures time since this particular drop.
-		Damage d = new Damage {
+		return new Damage {
 			type = DamageType.Bomb,
 			owner = Owner,
 			position = transform.position,
@@ -96,7 +96,6 @@ public class Bomb : MonoBehaviour, IBomb, IPoolable {
 			dropTime = Time.time - startTime,
 			dropSpeed = launchSpeed
 		};
-		return d;
 	}
 	
 	public virtual void OnTriggerEnter2D(Collider2D other) 
@@ -136,10 +135,10 @@ public class Bomb : MonoBehaviour, IBomb, IPoolable {
 			}
 		}
 		
-		var a = AudioController.instance.Play(sound, transform.position, false, 1f);
-		if (a != null) {
-			a.minDistance = 10f;
-			a.volume = 0.2f;
+		var source = AudioController.instance.Play(sound, transform.position, false, 1f);
+		if (source != null) {
+			source.minDistance = 10f;
+			source.volume = 0.2f;
 		}
 	}
 	
@@ -160,23 +159,23 @@ public class Bomb : MonoBehaviour, IBomb, IPoolable {
 		// A ground hit lowers a multiplier above 1 by one step and shows a popup for the drop.
 		if (GameController.instance.multiplier > 1) {
 			GameController.instance.multiplier--;
-			var p = ObjectPool.GetObject(scoreTextPrefab, transform.position).GetComponent<ScorePopup>();
-			p.ShowPopup(0, ScorePopupType.Multiplier);
+			var popup = ObjectPool.GetObject(scoreTextPrefab, transform.position).GetComponent<ScorePopup>();
+			popup.ShowPopup(0, ScorePopupType.Multiplier);
 		}
 
-		var a = AudioController.instance.Play(terrainHitSound, transform.position, false, 1f);
-		if (a != null) {
-			a.minDistance = 10f;
-			a.volume = 0.8f;
+		var source = AudioController.instance.Play(terrainHitSound, transform.position, false, 1f);
+		if (source != null) {
+			source.minDistance = 10f;
+			source.volume = 0.8f;
 		}
 	}
 	
 	protected virtual void PlatformHit(GameObject platformObj) 
 	{
-		var a = AudioController.instance.Play(terrainHitSound, transform.position, false, 1f);
-		if (a != null) {
-			a.minDistance = 10f;
-			a.volume = 0.8f;
+		var source = AudioController.instance.Play(terrainHitSound, transform.position, false, 1f);
+		if (source != null) {
+			source.minDistance = 10f;
+			source.volume = 0.8f;
 		}
 	}
 }

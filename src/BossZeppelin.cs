@@ -500,8 +500,8 @@ public class BossZeppelin : Thing
         explosion.GetComponent<Renderer>().sortingLayerName = "Foreground";
         ObjectPool.FreeObject(explosion, 3.0f);
 
-        var s = Random.Range(0.5f, 1.0f);
-        explosion.transform.localScale = new Vector3(s, s, 1.0f);
+        var scale = Random.Range(0.5f, 1.0f);
+        explosion.transform.localScale = new Vector3(scale, scale, 1.0f);
 
         return explosion;
     }
@@ -542,7 +542,7 @@ public class BossZeppelin : Thing
 		StartCoroutine(StartSmoking());
 
 		// Create the fire
-		var fire = Instantiate(firePrefab) as GameObject;
+		var fire = Instantiate(firePrefab);
 		fire.transform.SetParent(transform);
 		fire.transform.localPosition = new Vector3(0, 0.4f, 0);
 		fire.transform.localScale = new Vector3(2.5f, 1.0f, 0);
@@ -583,31 +583,31 @@ public class BossZeppelin : Thing
 		}
 
         // Make a big explosion
-		var gobject = (GameObject)Instantiate(hugeExplosionPrefab, transform.position, Quaternion.identity);
-		Destroy(gobject, 3.0f);
+		var hugeExplosion = (GameObject)Instantiate(hugeExplosionPrefab, transform.position, Quaternion.identity);
+		Destroy(hugeExplosion, 3.0f);
 
 		mainCamera.Shake(0.5f, 3.0f);
 
-        var clip = AudioController.instance.Play(hugeExplosionSound, transform.position, false, 0.6f);
-        if( clip != null )
+        var hugeExplosionSource = AudioController.instance.Play(hugeExplosionSound, transform.position, false, 0.6f);
+        if( hugeExplosionSource != null )
         {
-            clip.minDistance = 10f;
-            clip.volume = 0.6f;
+            hugeExplosionSource.minDistance = 10f;
+            hugeExplosionSource.volume = 0.6f;
         }
 
         yield return new WaitForSeconds(0.4f);
 
 		// Make the other huge explosion in the middle 
-		var gobject2 = (GameObject)Instantiate(hugeExplosion2Prefab, transform.position, Quaternion.identity);
-        gobject2.GetComponent<Renderer>().sortingLayerName = "BuildingEffects";
+		var hugeExplosion2 = (GameObject)Instantiate(hugeExplosion2Prefab, transform.position, Quaternion.identity);
+        hugeExplosion2.GetComponent<Renderer>().sortingLayerName = "BuildingEffects";
 
-		Destroy(gobject2, 3.0f);
+		Destroy(hugeExplosion2, 3.0f);
 
-        var clip2 = AudioController.instance.Play(hugeExplosion2Sound, transform.position, false, 0.5f);
-        if( clip2 != null )
+        var hugeExplosion2Source = AudioController.instance.Play(hugeExplosion2Sound, transform.position, false, 0.5f);
+        if( hugeExplosion2Source != null )
         {
-            clip2.minDistance = 10f;
-            clip2.volume = 0.8f;
+            hugeExplosion2Source.minDistance = 10f;
+            hugeExplosion2Source.volume = 0.8f;
         }
 
 		// Okay, it's really dead now. Let's start winning the game

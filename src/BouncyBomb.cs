@@ -32,7 +32,7 @@ public class BouncyBomb : Bomb, IBomb, IPoolable {
 	}
 	
 	public override Damage MakeDamage() {
-		Damage d = new Damage {
+		return new Damage {
 			type = bounces > 0 ? DamageType.BombBounce : DamageType.Bomb,
 			owner = Owner,
 			position = transform.position,
@@ -42,7 +42,6 @@ public class BouncyBomb : Bomb, IBomb, IPoolable {
 			dropSpeed = launchSpeed,
 			scoreMultiplier = targetBounces > 0 ? Mathf.Pow(bounceScoreMultiplier, targetBounces) : 0f
 		};
-		return d;
 	}
 
 	public override void OnTriggerEnter2D(Collider2D other) 
@@ -54,16 +53,16 @@ public class BouncyBomb : Bomb, IBomb, IPoolable {
 			|| other.gameObject.CompareTag("platform");
 	
 		if (targetHit) {
-			IDamageable d = (IDamageable)other.gameObject.GetComponent(typeof(IDamageable));
-			if (d != null) {
+			IDamageable damageable = (IDamageable)other.gameObject.GetComponent(typeof(IDamageable));
+			if (damageable != null) {
 				Damage damage = MakeDamage();
-				d.ApplyDamage(damage);	
+				damageable.ApplyDamage(damage);	
 			}
 			Explode();
 			mainCamera.Shake(0.3f, 0.3f);
-			var aa = AudioController.instance.Play(defaultTargetHitSound, transform.position, false, 1f);
-			aa.minDistance = 10f;
-			aa.volume = 0.3f;
+			var source = AudioController.instance.Play(defaultTargetHitSound, transform.position, false, 1f);
+			source.minDistance = 10f;
+			source.volume = 0.3f;
 			// Trees count toward bounces but do not raise the score multiplier.
 			if (!other.gameObject.CompareTag("tree")) {
 				targetBounces++;
@@ -73,12 +72,12 @@ public class BouncyBomb : Bomb, IBomb, IPoolable {
 			}
 		} else if (groundHit) {
 			if (bounceEffect != null) {
-				GameObject be = ObjectPool.GetObject(bounceEffect, transform.position, Quaternion.identity);
-				ObjectPool.FreeObject(be, 1.5f);
+				GameObject effect = ObjectPool.GetObject(bounceEffect, transform.position, Quaternion.identity);
+				ObjectPool.FreeObject(effect, 1.5f);
 			}
-			var a = AudioController.instance.Play(terrainHitSound, transform.position, false, 1f);
-			a.minDistance = 10f;
-			a.volume = 0.8f;
+			var source = AudioController.instance.Play(terrainHitSound, transform.position, false, 1f);
+			source.minDistance = 10f;
+			source.volume = 0.8f;
 			bounces++;
 		} 
 	

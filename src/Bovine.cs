@@ -138,8 +138,8 @@ public class Bovine : Thing
         BoxCollider2D bc = GetComponent<BoxCollider2D>();
         // The popup sits at the top centre of the collider, at a fixed z of 0.5.
         Vector3 pos = new Vector3(bc.bounds.center.x,  bc.bounds.center.y + bc.bounds.extents.y, 0.5f);
-        ScorePopup tempPopup = ObjectPool.GetObject(scoreTextPrefab, pos).GetComponent<ScorePopup>();
-        tempPopup.ShowPopup(score, ScorePopupType.Score, damage);
+        ScorePopup popup = ObjectPool.GetObject(scoreTextPrefab, pos).GetComponent<ScorePopup>();
+        popup.ShowPopup(score, ScorePopupType.Score, damage);
         // The popup comes from the pool, so it outlives this destroyed object.
         Destroy(gameObject);
     }

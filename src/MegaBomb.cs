@@ -20,8 +20,7 @@ public class MegaBomb : Bomb {
 		GameObject go = new GameObject("AreaExplosion");
 		go.transform.position = transform.position;
 		AreaEffect ae = go.AddComponent<AreaEffect>();
-		Damage d = MakeDamage();
-		ae.Explode(explosionRadius, d, propagationSpeed, defaultTargetHitSound);
+		ae.Explode(explosionRadius, MakeDamage(), propagationSpeed, defaultTargetHitSound);
 		
 		mainCamera.Shake(0.4f, 0.75f);
 	}
@@ -34,10 +33,10 @@ public class MegaBomb : Bomb {
 		var decal = ObjectPool.GetObject(terrainDecal, transform.position, Quaternion.identity).GetComponent<TerrainDecal>();
 		decal.CreateDecal(terrainObj);
 
-		var a = AudioController.instance.Play(terrainHitSound, transform.position, false, 1f);
-		if (a != null) {
-			a.minDistance = 10f;
-			a.volume = 0.8f;
+		var source = AudioController.instance.Play(terrainHitSound, transform.position, false, 1f);
+		if (source != null) {
+			source.minDistance = 10f;
+			source.volume = 0.8f;
 		}
 	}
 }

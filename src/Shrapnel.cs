@@ -10,10 +10,10 @@ public class Shrapnel : Bomb {
 		var decal = ObjectPool.GetObject(terrainDecal, transform.position, Quaternion.identity).GetComponent<TerrainDecal>();
 		decal.CreateDecal(terrainObj);
 		
-		var a = AudioController.instance.Play(terrainHitSound, transform.position, false, 1f);
-		if (a != null) {
-			a.minDistance = 10f;
-			a.volume = 0.8f;
+		var source = AudioController.instance.Play(terrainHitSound, transform.position, false, 1f);
+		if (source != null) {
+			source.minDistance = 10f;
+			source.volume = 0.8f;
 		}
 	}
 }
