@@ -121,10 +121,9 @@ public class Ratcher : GroundCrawler
             mNoMoreStumbles = false;
             for (int i = 0; i < stumbleAtXSize; i++) {
                 float newX = 0.0f;
-                Vector3 tmp, vehiclePosition;
+                Vector3 vehiclePosition;
                 do {
-                    tmp = _transform.position;
-                    newX = tmp.x + UnityEngine.Random.Range(10.0f, 500.0f);
+                    newX = _transform.position.x + UnityEngine.Random.Range(10.0f, 500.0f);
                     if (mVT == null) {
                         //if there is no vehicle to avoid we don't need to loop
                         break;
@@ -213,11 +212,11 @@ public class Ratcher : GroundCrawler
         }
     }
 
-    public void SetNextVehicle(GameObject nv)
+    public void SetNextVehicle(GameObject vehicle)
     {
-        mNextVehicle = nv;
-        if (nv != null) {
-            mVT = nv.transform;
+        mNextVehicle = vehicle;
+        if (vehicle != null) {
+            mVT = vehicle.transform;
         }
     }
 
@@ -232,26 +231,26 @@ public class Ratcher : GroundCrawler
 
     void FindNextVehicle()
     {
-        int c = vehicles.Length;
+        int vehicleCount = vehicles.Length;
         // Only vehicles at least 2 units ahead count, which skips the one just left. Anything
         // beyond 1000 units past that is ignored.
         float newX = _transform.position.x + 2.0f;
-        float bestVehicle = newX + 1000.0f;
-        int bV = -1;
-        for (int i = 0; i < c; i++) {
+        float bestX = newX + 1000.0f;
+        int bestIndex = -1;
+        for (int i = 0; i < vehicleCount; i++) {
             if (vehicles[i] != null) {
                 float x = vehicles[i].transform.position.x;
                 if (x < newX) {
                     continue;
                 }
-                if (x < bestVehicle) {
-                    bestVehicle = x;
-                    bV = i;
+                if (x < bestX) {
+                    bestX = x;
+                    bestIndex = i;
                 }
             }
         }
-        if (bV > -1 && bV < c) {
-            SetNextVehicle(vehicles[bV]);
+        if (bestIndex > -1 && bestIndex < vehicleCount) {
+            SetNextVehicle(vehicles[bestIndex]);
         } else {
             SetNextVehicle(null);
         }
@@ -271,9 +270,8 @@ public class Ratcher : GroundCrawler
 
     public void MovingUpdate()
     {
-        Vector3 tmp = _transform.position;
         // Past the destination he leaves any vehicle. On foot he goes idle and is deactivated.
-        if (tmp.x > finalDestinationX) {
+        if (_transform.position.x > finalDestinationX) {
             if (IsInVehicle) {
                 JumpOut();
             } else {
@@ -284,39 +282,32 @@ public class Ratcher : GroundCrawler
             if (!IsInVehicle) {
                 base.MovingUpdate();
                 if ((stumble) && !mNoMoreStumbles) {
-                    int a = 0;
+                    int usedStumbles = 0;
                     // Counts stumble points already used. At most one new stumble is triggered per
                     // frame.
                     for (int i = 0; i < stumbleAtXSize; i++) {
                         if (mRAX[i]) {
-                            a++;
+                            usedStumbles++;
                         } else if (!mRAX[i]) {
-                            Vector3 currentPosition = _transform.position;
-                            if (currentPosition.x > stumbleAtX[i]) {
+                            if (_transform.position.x > stumbleAtX[i]) {
                                 SetState(StateStumbling);
                                 mRAX[i] = true;
                                 break;
                             }
                         }
                     }
-                    if (a >= stumbleAtXSize) {
+                    if (usedStumbles >= stumbleAtXSize) {
                         mNoMoreStumbles = true;
                     }
                 }
                 if (mNextVehicle != null) {
-                    Vector3 tmp1 = _transform.position;
-                    float currentPositionX = tmp1.x;
-                    Vector3 tmp2 = mVT.position;
                     // The vehicle counts as reached within ±1 unit of its x position.
-                    if (currentPositionX > tmp2.x - 1.0f) {
-                        Vector3 tmp3 = _transform.position;
-                        float fCurrentPositionX = tmp3.x;
-                        Vector3 tmp4 = mVT.position;
-                        if (fCurrentPositionX < tmp4.x + 1.0f) {
-                            IDamageable id = (IDamageable) mNextVehicle.GetComponent(typeof(IDamageable));
+                    if (_transform.position.x > mVT.position.x - 1.0f) {
+                        if (_transform.position.x < mVT.position.x + 1.0f) {
+                            IDamageable damageable = (IDamageable) mNextVehicle.GetComponent(typeof(IDamageable));
                             // A destroyed vehicle is skipped, with an Exit event, and the next one
                             // ahead is sought.
-                            if (id.IsDead) {
+                            if (damageable.IsDead) {
                                 Events.instance.Raise(new RatcherCheckpointEvent()
                                 {
                                     type = RatcherCheckpointType.Exit,
@@ -362,11 +353,11 @@ public class Ratcher : GroundCrawler
         }
     }
 
-    public void EnableRenderers(bool b = true)
+    public void EnableRenderers(bool enable = true)
     {
-        SpriteRenderer[] tmp = GetComponentsInChildren<SpriteRenderer>();
-        foreach (SpriteRenderer p in tmp) {
-            p.enabled = b;
+        SpriteRenderer[] renderers = GetComponentsInChildren<SpriteRenderer>();
+        foreach (SpriteRenderer p in renderers) {
+            p.enabled = enable;
         }
     }
 

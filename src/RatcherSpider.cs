@@ -51,8 +51,8 @@ public class RatcherSpider : GroundCrawler, RatcherVehicle
         }
 
         //get the ratcher dummy:
-        GameObject tmp = _transform.Find("Spine/Ratcher").gameObject;
-        SpriteRenderer[] all = tmp.GetComponentsInChildren<SpriteRenderer>();
+        GameObject ratcherDummy = _transform.Find("Spine/Ratcher").gameObject;
+        SpriteRenderer[] all = ratcherDummy.GetComponentsInChildren<SpriteRenderer>();
         ratcherDummyParts.AddRange(all);
     }
 
@@ -76,10 +76,10 @@ public class RatcherSpider : GroundCrawler, RatcherVehicle
         StartCoroutine(SpeedUpdater());
     }
 
-    public void HideRatcherDummy(bool b = true)
+    public void HideRatcherDummy(bool hide = true)
     {
         foreach (SpriteRenderer p in ratcherDummyParts) {
-            p.enabled = !b;
+            p.enabled = !hide;
         }
     }
 
@@ -174,10 +174,9 @@ public class RatcherSpider : GroundCrawler, RatcherVehicle
         }
 
         HideRatcherDummy();
-        GameObject r = _transform.GetChild(ratcherIndex).gameObject;
-        r.SetActive(true);
-        Ratcher tmp = r.GetComponent<Ratcher>();
-        tmp.JumpOut();
+        GameObject ratcher = _transform.GetChild(ratcherIndex).gameObject;
+        ratcher.SetActive(true);
+        ratcher.GetComponent<Ratcher>().JumpOut();
 
         // Reset to -1 so a second release call returns early.
         ratcherIndex = -1;
@@ -185,10 +184,10 @@ public class RatcherSpider : GroundCrawler, RatcherVehicle
 
     public void PlayWalkingSound()
     {
-        AudioSource tmp = AudioController.instance.Play(walkingSound, _transform.position, false, 1.0f);
-        if (tmp != null) {
-            tmp.volume = 0.3f;
-            tmp.minDistance = 10.0f;
+        AudioSource source = AudioController.instance.Play(walkingSound, _transform.position, false, 1.0f);
+        if (source != null) {
+            source.volume = 0.3f;
+            source.minDistance = 10.0f;
         }
     }
 
@@ -197,10 +196,10 @@ public class RatcherSpider : GroundCrawler, RatcherVehicle
         mAnim.enabled = false;
         HideRatcherDummy();
 
-        SpriteRenderer[] tmp = this.gameObject.GetComponentsInChildren<SpriteRenderer>();
-        for (int i = 0; i < tmp.Length; i++) {
+        SpriteRenderer[] renderers = this.gameObject.GetComponentsInChildren<SpriteRenderer>();
+        for (int i = 0; i < renderers.Length; i++) {
             // Debris is drawn behind buildings after the explosion.
-            tmp[i].sortingLayerName = "BehindBuildings";
+            renderers[i].sortingLayerName = "BehindBuildings";
         }
 
         foreach (Transform t in destroyableParts) {

@@ -40,8 +40,7 @@ public class StopAnimator : MonoBehaviour
 			// Without its own Animator it falls back to the parent's, and a root object with
 			// neither is an error.
 			if (p == null) throw new UnityException("StopAnimator: Parent not found!");
-			GameObject po = p.gameObject;
-			mAni = po.GetComponent<Animator>();
+			mAni = p.gameObject.GetComponent<Animator>();
 		}
 
 		if (mAni == null) throw new UnityException("StopAnimator: Animator not found!");
@@ -77,7 +76,7 @@ public class StopAnimator : MonoBehaviour
 		if (isStopped || mAni == null) return;
 
 		int j;
-		int b = animatedObjects.Length;
+		int objectCount = animatedObjects.Length;
 
 		// First off, disable the animator to prevent incorrect transforms while we are stopping.
 		mAni.enabled = false;
@@ -91,7 +90,7 @@ public class StopAnimator : MonoBehaviour
 
 		// Do we want to disable the objects instead?
 		if (deactivateAnimatedObjects) {
-			for (j = 0; j < b; j++) {
+			for (j = 0; j < objectCount; j++) {
 				if (animatedObjects[j] != null) {
 					animatedObjects[j].SetActive(false);
 				}
@@ -103,7 +102,7 @@ public class StopAnimator : MonoBehaviour
 			GameObject.Destroy(mAni);
 			mAni = null;
 
-			for (j = 0; j < b; j++) {
+			for (j = 0; j < objectCount; j++) {
 				if (animatedObjects[j] != null) {
 					GameObject.Destroy(animatedObjects[j]);
 					animatedObjects[j] = null;

@@ -75,8 +75,7 @@ public class StormCloud : AerialHazard
 
             if (child.name == "Lightning")
             {
-                GameObject thunderGO = child.gameObject;
-                mThunder = thunderGO.GetComponent<Lightning>();
+                mThunder = child.GetComponent<Lightning>();
                 // Only the first child named "Lightning" is used; without one the cloud still
                 // warns but never strikes.
                 mThunder.Initialize(true);
@@ -326,11 +325,11 @@ public class StormCloud : AerialHazard
     IEnumerator MessUpZeppy()
     {
         float plummet = 0f;
-        float testt = 0f;
-        while (testt < zeppelinPlummetTime)
+        float elapsed = 0f;
+        while (elapsed < zeppelinPlummetTime)
         {
-            testt += Time.deltaTime;
-            if (testt < 0.5f * zeppelinPlummetTime)
+            elapsed += Time.deltaTime;
+            if (elapsed < 0.5f * zeppelinPlummetTime)
             {
                 // Drops for the first half and rises slightly less in the second, so the airship
                 // ends a little lower; with force 12 and time 1 each frame adds about -1.32 and
