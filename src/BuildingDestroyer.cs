@@ -211,11 +211,11 @@ public class BuildingDestroyer : MonoBehaviour
 
             // The region centre, shifted from collider space into sprite space, converted into
             // texture UVs.
-            Vector2 uvBase = (Vector2)box.bounds.min - (Vector2)sr.bounds.min + (Vector2)regions[i].center;
-            float unitInPixels = sizeInTextureX / sr.bounds.size.x;
-            float unitInPixelsY = sizeInTextureY / sr.bounds.size.y;
-            uvBase.x *= unitInPixels;
-            uvBase.y *= unitInPixelsY;
+            Vector2 uvBase = (Vector2)box.bounds.min - (Vector2)sr.bounds.min + regions[i].center;
+            float uvPerUnitX = sizeInTextureX / sr.bounds.size.x;
+            float uvPerUnitY = sizeInTextureY / sr.bounds.size.y;
+            uvBase.x *= uvPerUnitX;
+            uvBase.y *= uvPerUnitY;
 
             // set vertices and uvs
             for (int j = 0; j < nPoints; j++)
@@ -224,8 +224,8 @@ public class BuildingDestroyer : MonoBehaviour
                 vertices[j] = local;
 
                 Vector2 uv = local;
-                uv.x *= unitInPixels;
-                uv.y *= unitInPixelsY;
+                uv.x *= uvPerUnitX;
+                uv.y *= uvPerUnitY;
                 uv += uvBase + texOffset;
 
                 uvs[j] = uv;
@@ -236,18 +236,18 @@ public class BuildingDestroyer : MonoBehaviour
 
             // Configure the mesh
             MeshFilter mf = newPiece.GetComponent<MeshFilter>();
-            Mesh me = new Mesh();
-            me.vertices = vertices;
-            me.triangles = triangles;
-            me.uv = uvs;
-            Vector3[] normals = new Vector3[me.vertices.Length];
-            for (int n = 0; n < me.vertices.Length; n++)
+            Mesh mesh = new Mesh();
+            mesh.vertices = vertices;
+            mesh.triangles = triangles;
+            mesh.uv = uvs;
+            Vector3[] normals = new Vector3[mesh.vertices.Length];
+            for (int n = 0; n < mesh.vertices.Length; n++)
             {
                 normals[n] = new Vector3(0.0f, 0.0f, -1.0f);
             }
-            me.normals = normals;
-            me.Optimize();
-            mf.mesh = me;
+            mesh.normals = normals;
+            mesh.Optimize();
+            mf.mesh = mesh;
 
             // Configure the material
             MeshRenderer mr = newPiece.GetComponent<MeshRenderer>();

@@ -58,14 +58,14 @@ public class CageDoorOpener : MonoBehaviour
                 Rigidbody2D rb2D = cableStart.AddComponent<Rigidbody2D>();
                 // Kinematic so the rope end follows the cage instead of being pulled by the rope.
                 rb2D.isKinematic = true;
-                GameObject newCable = (GameObject)Instantiate(cablePrefab);
+                GameObject newCable = Instantiate(cablePrefab);
                 Rope r = newCable.GetComponent<Rope>();
                 r.startAnchor = rb2D;
 
-                Rigidbody2D rb2dEnd = (Rigidbody2D)triggerAnchor.GetComponent<Rigidbody2D>();
+                Rigidbody2D rb2dEnd = triggerAnchor.GetComponent<Rigidbody2D>();
                 if (rb2dEnd == null)
                 {
-                    rb2dEnd = (Rigidbody2D)triggerAnchor.gameObject.AddComponent<Rigidbody2D>();
+                    rb2dEnd = triggerAnchor.gameObject.AddComponent<Rigidbody2D>();
                     rb2dEnd.isKinematic = true;
                 }
                 r.endAnchor = rb2dEnd;
@@ -78,8 +78,8 @@ public class CageDoorOpener : MonoBehaviour
 
     private void OnTargetDead(TargetDeadEvent e)
     {
-        // Only this cage's own death matters; the cast assumes the event target is a Component.
-        if (((Component)e.target).gameObject == gameObject)
+        // Only this cage's own death matters.
+        if (e.target.gameObject == gameObject)
         {
             // The cage's own death ends the listening, with or without a rope; the rope anchor is
             // removed once.
@@ -125,7 +125,7 @@ public class CageDoorOpener : MonoBehaviour
 
     IEnumerator OpenDoor()
     {
-        float tempf = 0.0f;
+        float elapsed = 0.0f;
         if (target != null)
         {
             target.basePointValue = basePointValueChange;
@@ -140,17 +140,17 @@ public class CageDoorOpener : MonoBehaviour
                 break;
             case CageDoorType.DoubleDoorSlide:
                 float mDoorMaxX = 0.2f;
-                Transform front1 = mChildren[0].transform;
-                Transform front2 = mChildren[1].transform;
+                Transform doorLeft = mChildren[0].transform;
+                Transform doorRight = mChildren[1].transform;
 
                 while (mDoorMaxX > 0)
                 {
-                    tempf += Time.deltaTime;
-                    // tempf grows every frame, so the doors accelerate; the loop ends once the
-                    // summed tempf/1.2 passes 0.2.
-                    mDoorMaxX -= tempf / 1.2f;
-                    front1.position = new Vector3(front1.position.x - tempf, front1.position.y, front1.position.z);
-                    front2.position = new Vector3(front2.position.x + tempf, front2.position.y, front2.position.z);
+                    elapsed += Time.deltaTime;
+                    // elapsed grows every frame, so the doors accelerate; the loop ends once the
+                    // summed elapsed/1.2 passes 0.2.
+                    mDoorMaxX -= elapsed / 1.2f;
+                    doorLeft.position = new Vector3(doorLeft.position.x - elapsed, doorLeft.position.y, doorLeft.position.z);
+                    doorRight.position = new Vector3(doorRight.position.x + elapsed, doorRight.position.y, doorRight.position.z);
                     yield return null;
                 }
 
@@ -170,24 +170,24 @@ public class CageDoorOpener : MonoBehaviour
 
                 while (mDoorMaxY < 1.75f)
                 {
-                    tempf += Time.deltaTime;
-                    mDoorMaxY += tempf / 1.2f;
+                    elapsed += Time.deltaTime;
+                    mDoorMaxY += elapsed / 1.2f;
                     switch (doorType)
                     {
                         case CageDoorType.SingleDoorSlideLeft:
                             // Movement is scaled by the cage's scale, so a mirrored cage (negative
                             // x scale) slides the other way.
-                            front.position = new Vector3(front.position.x - transform.localScale.x * tempf, front.position.y, front.position.z);
+                            front.position = new Vector3(front.position.x - transform.localScale.x * elapsed, front.position.y, front.position.z);
                             break;
                         case CageDoorType.SingleDoorSlideRight:
-                            front.position = new Vector3(front.position.x + transform.localScale.x * tempf, front.position.y, front.position.z);
+                            front.position = new Vector3(front.position.x + transform.localScale.x * elapsed, front.position.y, front.position.z);
                             break;
                         case CageDoorType.SingleDoorSlideUp:
-                            front.position = new Vector3(front.position.x, front.position.y + transform.localScale.y * tempf, front.position.z);
+                            front.position = new Vector3(front.position.x, front.position.y + transform.localScale.y * elapsed, front.position.z);
 
                             break;
                         case CageDoorType.SingleDoorSlideDown:
-                            front.position = new Vector3(front.position.x, front.position.y - transform.localScale.y * tempf, front.position.z);
+                            front.position = new Vector3(front.position.x, front.position.y - transform.localScale.y * elapsed, front.position.z);
                             break;
                         default:
                             break;
@@ -204,28 +204,28 @@ public class CageDoorOpener : MonoBehaviour
             case CageDoorType.SingleDoorExplode:
             case CageDoorType.SingleDoorThrowAndBlow:
 
-                Transform front1Tr = mChildren[0].transform;
-                GameObject front1go = front1Tr.gameObject;
+                Transform doorTransform = mChildren[0].transform;
+                GameObject door = doorTransform.gameObject;
                 Rigidbody2D riggy = null;
 
                 // Unparented so the door can fly and explode apart from the cage.
-                front1Tr.parent = null;
+                doorTransform.parent = null;
 
                 if (doorType == CageDoorType.SingleDoorThrowAndBlow)
                 {
-                    riggy = front1go.AddComponent<Rigidbody2D>();
+                    riggy = door.AddComponent<Rigidbody2D>();
                 }
-                BoxCollider2D bc2d = front1go.AddComponent<BoxCollider2D>();
+                BoxCollider2D bc2d = door.AddComponent<BoxCollider2D>();
                 // Collider sized from the door's scale; BuildingDestroyer uses it for the piece
                 // region and rubble UVs.
-                bc2d.size = new Vector2(3.0f * front1Tr.localScale.x, 3.4f * front1Tr.localScale.y);
+                bc2d.size = new Vector2(3.0f * doorTransform.localScale.x, 3.4f * doorTransform.localScale.y);
 
-                BuildingDestroyer bd = front1go.AddComponent<BuildingDestroyer>();
+                BuildingDestroyer bd = door.AddComponent<BuildingDestroyer>();
                 bd.debrisParticleEffect = null;
 
                 Damage dam = new Damage();
                 dam.type = DamageType.Bomb;
-                Vector3 damPos = front1Tr.position;
+                Vector3 damPos = doorTransform.position;
                 // The blast point sits 2 units left and 3 below the door, so the force pushes the
                 // pieces up and right.
                 damPos.x -= 2.0f;
@@ -257,7 +257,7 @@ public class CageDoorOpener : MonoBehaviour
                 bd.Explode(dam);
                 // Rubble pieces live under the BuildingPieceManager, so they stay after the door
                 // is destroyed.
-                Destroy(front1go);
+                Destroy(door);
                 break;
         }
     }

@@ -50,23 +50,23 @@ public class Rope : MonoBehaviour
 	{
 		Rigidbody2D bodyA = startAnchor;
 		
-		HingeJoint2D firstJoint = bodyA.gameObject.GetComponent<HingeJoint2D>();
-		if (firstJoint == null)
+		HingeJoint2D lastJoint = bodyA.gameObject.GetComponent<HingeJoint2D>();
+		if (lastJoint == null)
 		{
-			firstJoint = bodyA.gameObject.AddComponent<HingeJoint2D>();
+			lastJoint = bodyA.gameObject.AddComponent<HingeJoint2D>();
 		}
 
 		int segmentCount = 0;
 		// Set the scale of this object to 1
-		Vector3 temp = transform.localScale;
+		Vector3 segmentScale = transform.localScale;
 		// The parent is reset to unit scale so segments created next are not scaled twice; the
 		// saved scale is applied to each segment instead.
 		transform.localScale = new Vector3(1,1,1);
-		GameObject segment = MakeSegment(firstJoint);
+		GameObject segment = MakeSegment(lastJoint);
 		segment.transform.parent = transform;
-		segment.transform.localScale = temp;
+		segment.transform.localScale = segmentScale;
 		
-		firstJoint = segment.GetComponent<HingeJoint2D>();
+		lastJoint = segment.GetComponent<HingeJoint2D>();
 
 		if(endAnchor != null)
 		{
@@ -83,25 +83,25 @@ public class Rope : MonoBehaviour
 			// Stretches segments so they fill the distance exactly, e.g. distance 10.5 and width 2
 			// give 5 segments scaled by 10.5/10 = 1.05. A distance shorter than one width gives the
 			// one segment, shrunk to it.
-			temp = new Vector3(temp.x * (distance/(segmentCount*width)), temp.y, temp.z);
-			segment.transform.localScale = temp;
+			segmentScale = new Vector3(segmentScale.x * (distance/(segmentCount*width)), segmentScale.y, segmentScale.z);
+			segment.transform.localScale = segmentScale;
 		}
 		
 		// Starts at 1 because the first segment already exists; without an endAnchor segmentCount
 		// stays 0 and the rope is one segment.
 		for (int i = 1; i < segmentCount; i++)
 		{
-			segment = MakeSegment(firstJoint);
+			segment = MakeSegment(lastJoint);
 			segment.transform.parent = transform;
-			segment.transform.localScale = temp;
-			firstJoint = segment.GetComponent<HingeJoint2D>();
+			segment.transform.localScale = segmentScale;
+			lastJoint = segment.GetComponent<HingeJoint2D>();
 		}
 		
 		if(endAnchor != null)
 		{
 			// The last segment's hinge closes the chain onto the end anchor; without one it stays
 			// connected to nothing and hangs free.
-			firstJoint.connectedBody = endAnchor;
+			lastJoint.connectedBody = endAnchor;
 		}
 	}
 }

@@ -50,9 +50,9 @@ public class TicklingSetController : MonoBehaviour {
 		if (mActivated) {
 			return;
 		}
-		GameObject ropeFab = Instantiate(chainPrefab) as GameObject;
-		ropeFab.transform.parent = transform;
-		rope = ropeFab.GetComponent<Rope>();
+		GameObject chain = Instantiate(chainPrefab);
+		chain.transform.parent = transform;
+		rope = chain.GetComponent<Rope>();
 
 
 		rope.startAnchor = chainAnchorPole;
@@ -70,16 +70,16 @@ public class TicklingSetController : MonoBehaviour {
 	{
 		// Unity names the spawned instance after the prefab plus "(Clone)", so this lookup depends
 		// on chainPrefab being named CageCable.
-		Transform segment2 = transform.Find("CageCable(Clone)");
+		Transform cable = transform.Find("CageCable(Clone)");
 		yield return null;
 		
-		segment2.position = new Vector3(transform.position.x, -20.0f, 0.0f);
+		cable.position = new Vector3(transform.position.x, -20.0f, 0.0f);
 		
-		int num = segment2.childCount;
-		for (int i= 0; i < num; i++)
+		int linkCount = cable.childCount;
+		for (int i= 0; i < linkCount; i++)
 		{
-			GameObject s = segment2.GetChild(i).gameObject;
-			s.GetComponent<Renderer>().sortingLayerName = "Foreground";
+			GameObject link = cable.GetChild(i).gameObject;
+			link.GetComponent<Renderer>().sortingLayerName = "Foreground";
 			// Re-layers one link per frame rather than all in one frame.
 			yield return null;
 		}
@@ -120,8 +120,8 @@ public class TicklingSetController : MonoBehaviour {
 			if (!active) {
 				// The right-edge test runs only while inactive: once shown, the set stays active
 				// until it is 20 units past the left edge.
-				Vector3 rightOusideScreenCoordinate = Camera.main.ScreenToWorldPoint(new Vector3(Camera.main.pixelWidth, 0f, 0f));
-				outsideX = rightOusideScreenCoordinate.x + 20f;
+				Vector3 rightOutsideScreenCoordinate = Camera.main.ScreenToWorldPoint(new Vector3(Camera.main.pixelWidth, 0f, 0f));
+				outsideX = rightOutsideScreenCoordinate.x + 20f;
 				if (bearX > outsideX) {
 					onscreen = false;
 				}

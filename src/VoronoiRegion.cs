@@ -27,21 +27,21 @@ public class VoronoiGenerator {
 			randomPoints.Add (new Vector2(Random.Range (0f, bounds.size.x), Random.Range (0f, bounds.size.y)));
 		}
 		Voronoi voronoi = new Voronoi (randomPoints, null, new Rect(0, 0, bounds.size.x, bounds.size.y));
-		List<List<Vector2>> key = voronoi.Regions ();
-		foreach (List<Vector2> kvp in key) {
+		List<List<Vector2>> outlines = voronoi.Regions ();
+		foreach (List<Vector2> outline in outlines) {
 			Vector2 center = Vector2.zero;
-			foreach (Vector2 point in kvp) {
+			foreach (Vector2 point in outline) {
 				center = center + point;
 			}
 			// Center is the vertex average, not the area centroid; a region with no vertices would
 			// give NaN.
-			center = center / kvp.Count;
+			center = center / outline.Count;
 
 			VoronoiRegion region = new VoronoiRegion();
 			region.center = center;
 			region.points = new List<Vector2>();
 
-			foreach (Vector2 point in kvp) {
+			foreach (Vector2 point in outline) {
 				// Points are stored relative to center.
 				region.points.Add(point - center);
 			}
