@@ -70,11 +70,11 @@ public class LevelsPanel : SlidablePanel
 		for (int i = 0; i < buttons.Count; i++)
 		{
 			LevelDescription level = controller.LevelData[i + 1];
-			Transform go = buttons[i].transform;
+			Transform buttonTransform = buttons[i].transform;
 			bool locked = !controller.levelsUnlockedDebug && (!level.isEnabled || totalBananas < level.bananasToUnlock);
-			go.Find("Score").GetComponent<Text>().text = controller.settings.GetLevelScore(level.sceneName).ToString();
-			go.Find("Bananas").GetComponent<Text>().text = controller.settings.GetNumberOfBananas(level.sceneName) + "/5";
-			go.Find("Lock").gameObject.SetActive(locked);
+			buttonTransform.Find("Score").GetComponent<Text>().text = controller.settings.GetLevelScore(level.sceneName).ToString();
+			buttonTransform.Find("Bananas").GetComponent<Text>().text = controller.settings.GetNumberOfBananas(level.sceneName) + "/5";
+			buttonTransform.Find("Lock").gameObject.SetActive(locked);
 			buttons[i].interactable = !locked;
 		}
 	}

@@ -208,7 +208,7 @@ public class MainMenu : SlidablePanel, SlidablePanelDelegate {
         slideSound.Play();
         
         RectTransform rect = GetComponent<RectTransform>();
-        var t = rect.DOAnchorPos(new Vector2(0, originalY), 0.5f).SetEase(Ease.OutBack);
+        rect.DOAnchorPos(new Vector2(0, originalY), 0.5f).SetEase(Ease.OutBack);
 
         playButton.gameObject.SetActive(true);
         optionsExtrasButton.gameObject.SetActive(true);

@@ -51,9 +51,9 @@ public class ObjectiveLayout : MonoBehaviour {
         }
     }
     
-    public void SetBossBananas(bool banana)
+    public void SetBossBananas(bool isSet)
     {
-        bossRow.GetComponent<ObjectiveRow>().SetBossBananas(banana);
+        bossRow.GetComponent<ObjectiveRow>().SetBossBananas(isSet);
     }
     
     /// <summary>

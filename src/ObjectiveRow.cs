@@ -69,13 +69,13 @@ public class ObjectiveRow : MonoBehaviour {
     /// The boss variant swaps the icon on every child image of bananaPanel, not only the banana
     /// child.
     /// </summary>
-    public void SetBossBananas(bool banana)
+    public void SetBossBananas(bool isSet)
     {
         foreach (Transform b in bananaPanel) {
             var im = b.GetComponent<Image>();
-            im.sprite = banana ? setBananaIcon: unsetBananaIcon;
+            im.sprite = isSet ? setBananaIcon: unsetBananaIcon;
         }
-        SetColor(banana ? bananaSetColor : bananaUnsetColor);
+        SetColor(isSet ? bananaSetColor : bananaUnsetColor);
     }
 
     /// <summary>

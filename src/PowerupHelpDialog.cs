@@ -35,8 +35,7 @@ public class PowerupHelpDialog : MonoBehaviour
 		set
 		{
 			string resultText = LanguageManager.Instance.GetTextValue(value);
-			string text = resultText.Replace("[", "<color=#e19c14>").Replace("]", "</color>");
-			helpText.text = text;
+			helpText.text = resultText.Replace("[", "<color=#e19c14>").Replace("]", "</color>");
 		}
 	}
 	

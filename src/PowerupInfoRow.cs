@@ -31,8 +31,7 @@ public class PowerupInfoRow : MonoBehaviour
 		set
 		{
 			// Bracketed words become orange rich text, matching the dialogs' convention.
-			string text = value.Replace("[", "<color=#e19c14>").Replace("]", "</color>");
-			description.text = text;
+			description.text = value.Replace("[", "<color=#e19c14>").Replace("]", "</color>");
 		}
 	}
 	

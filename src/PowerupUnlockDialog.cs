@@ -8,8 +8,8 @@ using DG.Tweening;
 /// </summary>
 public class PowerupUnlockDialog : MonoBehaviour
 {
-	const string descriptionFormat = "Powerup.NewPowerup";
-	const string nextUnlockFormat = "Powerup.NextPowerup";
+	const string descriptionFormatKey = "Powerup.NewPowerup";
+	const string nextUnlockFormatKey = "Powerup.NextPowerup";
 	
 	RectTransform unlockPanel;
 	Text descriptionText;
@@ -21,7 +21,7 @@ public class PowerupUnlockDialog : MonoBehaviour
 	{
 		set
 		{
-			string format = LanguageManager.Instance.GetTextValue(descriptionFormat).Replace("[", "<color=#e19c14>").Replace("]", "</color>");
+			string format = LanguageManager.Instance.GetTextValue(descriptionFormatKey).Replace("[", "<color=#e19c14>").Replace("]", "</color>");
 			descriptionText.text = string.Format(format, LanguageManager.Instance.GetTextValue(value));
 		}
 	}
@@ -33,7 +33,7 @@ public class PowerupUnlockDialog : MonoBehaviour
 			// -1 means no further unlock is pending, so the hint text is cleared.
 			if (value != -1)
 			{
-				string format = LanguageManager.Instance.GetTextValue(nextUnlockFormat);
+				string format = LanguageManager.Instance.GetTextValue(nextUnlockFormatKey);
 				// {0} in the localized format receives the unlock threshold value.
 				nextUnlockText.text = string.Format(format, value);
 			}

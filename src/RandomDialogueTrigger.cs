@@ -124,8 +124,8 @@ public class RandomDialogueTrigger : SimpleDialogueTrigger
 
         if (this.nextDialogue != null)
         {
-            IDialogueTrigger dtb = (IDialogueTrigger)this.nextDialogue.GetComponent(typeof(IDialogueTrigger));
-            dtb.SetSelectedDialogue(index);
+            IDialogueTrigger nextTrigger = (IDialogueTrigger)this.nextDialogue.GetComponent(typeof(IDialogueTrigger));
+            nextTrigger.SetSelectedDialogue(index);
 
             // base behavior:
             StartCoroutine(NextDialogue());

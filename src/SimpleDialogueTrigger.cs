@@ -137,9 +137,9 @@ public class SimpleDialogueTrigger : MonoBehaviour, IDialogueTrigger
 			
 			if (this.previousDialogue != null)
 			{
-				IDialogueTrigger dtb = (IDialogueTrigger)this.previousDialogue.GetComponent(typeof(IDialogueTrigger));
+				IDialogueTrigger previousTrigger = (IDialogueTrigger)this.previousDialogue.GetComponent(typeof(IDialogueTrigger));
 				// previousDialogue must carry a component implementing IDialogueTrigger.
-				dtb.EndDialogue();
+				previousTrigger.EndDialogue();
 			}
 			
 			StartCoroutine(FinishDialogue());		
@@ -166,7 +166,7 @@ public class SimpleDialogueTrigger : MonoBehaviour, IDialogueTrigger
 		
 		// nextDialogue is read after the wait, so a value assigned in the meantime is the one
 		// triggered.
-		IDialogueTrigger dtb = (IDialogueTrigger)this.nextDialogue.GetComponent(typeof(IDialogueTrigger));
-		dtb.TriggerDialogue();
+		IDialogueTrigger nextTrigger = (IDialogueTrigger)this.nextDialogue.GetComponent(typeof(IDialogueTrigger));
+		nextTrigger.TriggerDialogue();
 	}    
 }

@@ -237,8 +237,8 @@ public class TargetDialogueTrigger : SimpleDialogueTrigger
         // check next dialogue state
         if (this.nextDialogue != null)
         {
-            IDialogueTrigger dtb = (IDialogueTrigger)this.nextDialogue.GetComponent(typeof(IDialogueTrigger));
-            dtb.SetSelectedDialogue(selectedDialogue);
+            IDialogueTrigger nextTrigger = (IDialogueTrigger)this.nextDialogue.GetComponent(typeof(IDialogueTrigger));
+            nextTrigger.SetSelectedDialogue(selectedDialogue);
 
             // base case :
             StartCoroutine(NextDialogue());
@@ -252,7 +252,7 @@ public class TargetDialogueTrigger : SimpleDialogueTrigger
     /// Fills the panel from the win or fail arrays at selectedDialogue. Mugs and voices may be
     /// missing for an index, but the text array must cover it.
     /// </summary>
-    private void ShowWinDialogue(bool b)
+    private void ShowWinDialogue(bool win)
     {
         float dialogueDurationOverride = 0f;
 
@@ -265,7 +265,7 @@ public class TargetDialogueTrigger : SimpleDialogueTrigger
 
         AudioClip voiceClip = null;
 
-        if (b)
+        if (win)
         {
             if (selectedDialogue < onWinMugSprites.Length)
             {

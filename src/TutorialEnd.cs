@@ -17,12 +17,12 @@ public class TutorialEnd : MonoBehaviour {
 	/// Editor display only; fGizmoLineLength does not change the collider.
 	/// </summary>
 	public void OnDrawGizmosSelected() {
-		Vector3 a = transform.position;
-		Vector3 b = a;
-		a.y -= fGizmoLineLength;
-		b.y += fGizmoLineLength;
+		Vector3 start = transform.position;
+		Vector3 end = start;
+		start.y -= fGizmoLineLength;
+		end.y += fGizmoLineLength;
 		Gizmos.color = Color.green;
-		Gizmos.DrawLine(a, b);
+		Gizmos.DrawLine(start, end);
 	}
 
 	private void LevelComplete() {
