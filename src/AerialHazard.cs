@@ -43,18 +43,18 @@ public abstract class AerialHazard : Thing {
 
 	public override void Start() {
 		if (this.waitsForZeppelin) {
-			GameObject obj = new GameObject("StartTrigger");
-			obj.transform.parent = this.transform;
-			obj.transform.position = new Vector3(this.zeppelinTriggerX, 0.0f, 0.0f);
-			obj.layer = LayerMask.NameToLayer("Level");
-			EdgeCollider2D edge = obj.AddComponent<EdgeCollider2D>();
+			GameObject triggerObject = new GameObject("StartTrigger");
+			triggerObject.transform.parent = this.transform;
+			triggerObject.transform.position = new Vector3(this.zeppelinTriggerX, 0.0f, 0.0f);
+			triggerObject.layer = LayerMask.NameToLayer("Level");
+			EdgeCollider2D edge = triggerObject.AddComponent<EdgeCollider2D>();
 			// The trigger is a vertical edge at zeppelinTriggerX, so the player crosses it at any
 			// height within its span.
 			edge.points = new Vector2[] { new Vector2(0f, -50f), new Vector2(0f, 50f) };
 			edge.isTrigger = true;
 			this.states[StateDefault].onTriggerEnter2D = OnZeppelinTriggerEnter;
 			this.SetState(StateDefault);
-			this.startTrigger = obj;
+			this.startTrigger = triggerObject;
 
 		} else {
 			this.SetState(StateHovering);

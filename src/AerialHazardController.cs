@@ -207,15 +207,15 @@ public class AerialHazardController : MonoBehaviour {
 	/// </summary>
 	public static OffScreen IsOutsideScreen(AerialHazard ah, float xSize) {
 
-		float maxX = maincamera.ScreenToWorldPoint( new Vector3( maincamera.pixelWidth, 0f, 0f) ).x + xSize;
+		float edgeX = maincamera.ScreenToWorldPoint( new Vector3( maincamera.pixelWidth, 0f, 0f) ).x + xSize;
 
-		if( ah.myTransform.position.x > maxX ) {
+		if( ah.myTransform.position.x > edgeX ) {
 			return OffScreen.Right;
 		}
 		else {
-			maxX = maincamera.ScreenToWorldPoint(Vector3.zero).x - xSize;
+			edgeX = maincamera.ScreenToWorldPoint(Vector3.zero).x - xSize;
 
-			if (ah.myTransform.position.x < maxX) {
+			if (ah.myTransform.position.x < edgeX) {
 				return OffScreen.Left;
 			}
 		}

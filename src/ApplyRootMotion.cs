@@ -34,8 +34,8 @@ public class ApplyRootMotion : MonoBehaviour {
 			previousRoot = -root * (1-previousTime);
 		}
 
-		Vector3 trans =  root - this.previousRoot;
-		this.trans.Translate( trans );
+		Vector3 delta =  root - this.previousRoot;
+		this.trans.Translate( delta );
 		previousRoot = root;
 		previousTime = time;
 	}

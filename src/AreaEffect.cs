@@ -58,18 +58,18 @@ public class AreaEffect : MonoBehaviour
 				if (diff.sqrMagnitude > waveRadius * waveRadius)
 					continue;
 
-				IDamageable dmg = targets[i].GetComponentInChildren(typeof(IDamageable)) as IDamageable;
-				if (dmg != null && !dmg.IsDead)
+				IDamageable damageable = targets[i].GetComponentInChildren(typeof(IDamageable)) as IDamageable;
+				if (damageable != null && !damageable.IsDead)
 				{
 					// Example: for a target 2 units right of the centre and a ring radius of 2.5,
 					// the point lands 0.5 units left of the centre.
 					damage.position = (Vector2) targets[i].position + diff * (waveRadius / diff.magnitude);
 
-					dmg.ApplyDamage(damage);
+					damageable.ApplyDamage(damage);
 
-					if (dmg.IsDead)
+					if (damageable.IsDead)
 					{
-						AudioClip hitSound = dmg.ExplosionSound != null ? dmg.ExplosionSound : defaultExplosionSound;
+						AudioClip hitSound = damageable.ExplosionSound != null ? damageable.ExplosionSound : defaultExplosionSound;
 
 						if (hitSound != null)
 						{

@@ -63,9 +63,9 @@ public class AudioController : MonoBehaviour
 
         for (int i = 0; i < numOfPooledSources; i++)
         {
-            GameObject temp = new GameObject("Audio Object " + i);
-            temp.AddComponent<AudioSource>();
-            freeSources.Add(temp);
+            GameObject sourceObject = new GameObject("Audio Object " + i);
+            sourceObject.AddComponent<AudioSource>();
+            freeSources.Add(sourceObject);
         }
 
         musicObject = new GameObject("Music Object");
@@ -114,23 +114,23 @@ public class AudioController : MonoBehaviour
     /// Pooled sources are reused, so properties that callers change after Play, such as volume,
     /// minDistance or rolloff, are restored before each use.
     /// </summary>
-    private void ResetDefaults(AudioSource go)
+    private void ResetDefaults(AudioSource soundSource)
     {
-        go.bypassEffects = false;
-        go.bypassListenerEffects = false;
-        go.bypassReverbZones = false;
-        go.playOnAwake = true;
-        go.priority = 128;
-        go.volume = 1.0f;
-        go.pitch = 1.0f;
-        go.panStereo = 0.0f;
+        soundSource.bypassEffects = false;
+        soundSource.bypassListenerEffects = false;
+        soundSource.bypassReverbZones = false;
+        soundSource.playOnAwake = true;
+        soundSource.priority = 128;
+        soundSource.volume = 1.0f;
+        soundSource.pitch = 1.0f;
+        soundSource.panStereo = 0.0f;
         // Fully 3D, so the object's position sets panning and attenuation.
-        go.spatialBlend = 1;                //2D <-> 3D blend
-        go.dopplerLevel = 1.0f;             //Doppler effect multiplier
-        go.rolloffMode = AudioRolloffMode.Logarithmic;
-        go.minDistance = 1;
-        go.maxDistance = 500;
-        go.spread = 0;                      //Used when sounds is being played in stereo mode
+        soundSource.spatialBlend = 1;                //2D <-> 3D blend
+        soundSource.dopplerLevel = 1.0f;             //Doppler effect multiplier
+        soundSource.rolloffMode = AudioRolloffMode.Logarithmic;
+        soundSource.minDistance = 1;
+        soundSource.maxDistance = 500;
+        soundSource.spread = 0;                      //Used when sounds is being played in stereo mode
     }
 
     #endregion
@@ -428,9 +428,9 @@ public class AudioController : MonoBehaviour
         else
         {
             int size = usedSources.Count;
-            GameObject test = new GameObject("Audio Object " + size);
-            test.AddComponent<AudioSource>();
-            usedSources.Add(test);
+            GameObject sourceObject = new GameObject("Audio Object " + size);
+            sourceObject.AddComponent<AudioSource>();
+            usedSources.Add(sourceObject);
             if (usedSources[size] == null)
                 Debug.LogError("NextFreeObject returned null ! AudioController broke down!");
             return usedSources[size];

@@ -107,13 +107,13 @@ public class LevelLooper : MonoBehaviour {
 		var extra = screenWidth * 0.5f;
 		var rightEdge = segment.loopEndObject.transform.position.x + extra;
 		var hits = Physics2D.OverlapAreaAll(new Vector2(segment.loopStartObject.transform.position.x, -50f), new Vector2(rightEdge, 50f), LayerMask.GetMask("Target"));
-		foreach(var target in hits) {
-			var targetComponent = target.GetComponent<Target>();
+		foreach(var hit in hits) {
+			var targetComponent = hit.GetComponent<Target>();
 			// When several colliders share a targetId, only the first becomes a template.
 			if (targetClones.ContainsKey(targetComponent.targetId)) {
 				continue;
 			}
-			var clone = Instantiate(target.gameObject, target.transform.position, target.transform.rotation) as GameObject;
+			var clone = Instantiate(hit.gameObject, hit.transform.position, hit.transform.rotation) as GameObject;
 			clone.transform.SetParent(targetComponent.transform.parent);
 			clone.GetComponent<Target>().targetId = targetComponent.targetId;
 			clone.SetActive(false);

@@ -154,13 +154,12 @@ public class MainCamera : MonoBehaviour
     private void GetCameraValues(ref float cameraMinYPosition, ref float zoomHelperDestinationY)
     {
         float zoom = GetComponent<Camera>().orthographicSize;
-        // Despite the name, this is half the visible width; each ray is spaced that plus 10 units
-        // apart.
-        float height = zoom * Screen.width / Screen.height;
+        // Half the visible width; each ray is spaced that plus 10 units apart.
+        float halfWidth = zoom * Screen.width / Screen.height;
 
         Vector2 cast = (Vector2)_transform.position;
-        cast.x -= height + 10;
-        float bestY, lastY = float.PositiveInfinity, minY = float.PositiveInfinity;
+        cast.x -= halfWidth + 10;
+        float bestY, lowestTopY = float.PositiveInfinity, minY = float.PositiveInfinity;
         for (int i = 0; i < 3; ++i)
         {
             int hits = Physics2D.RaycastNonAlloc(cast, -Vector2.up, rayHits, float.PositiveInfinity, rayMask);
@@ -172,12 +171,12 @@ public class MainCamera : MonoBehaviour
                 bestY = Mathf.Min(bestY, rayHits[j].collider.bounds.max.y);
                 minY = Mathf.Min(minY, rayHits[j].collider.bounds.min.y);
             }
-            lastY = Mathf.Min(lastY, bestY);
-            cast.x += height + 10;
+            lowestTopY = Mathf.Min(lowestTopY, bestY);
+            cast.x += halfWidth + 10;
         }
-        // With no terrain under any ray, lastY is infinite, so the helper line and the floor
+        // With no terrain under any ray, lowestTopY is infinite, so the helper line and the floor
         // become infinite as well.
-        zoomHelperDestinationY = lastY + 8;
+        zoomHelperDestinationY = lowestTopY + 8;
         // Puts the lower edge of the view two units above the lowest collider bottom found.
         cameraMinYPosition = minY + zoom + 2;
     }

@@ -706,16 +706,16 @@ public class SettingsHandler
 
 	public int GetNumberOfBananas(string levelName) 
 	{
-		bool[] levelData = GetLevelBananas(levelName);
+		bool[] bananas = GetLevelBananas(levelName);
 
-		if (levelData == null)
+		if (bananas == null)
 			return 0;
 
 		int count = 0;
 
 		for (int i = 0; i < 5; i++) 
 		{
-			if (levelData[i])
+			if (bananas[i])
 				count++;
 		}
 
@@ -746,14 +746,14 @@ public class SettingsHandler
 		if(container == null)
 			container = saveGameContainer;
 
-		int count = 0;
+		int total = 0;
 		
 		foreach (SavedLevelData levelData in container.save.levels) 
 		{
-			count += levelData.score;
+			total += levelData.score;
 		}
 		
-		return count;
+		return total;
 	}
 	
 	//When find a new banana it stores the updated bool[] array in this collection.

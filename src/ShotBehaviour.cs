@@ -27,7 +27,7 @@ public class ShotBehaviour : MonoBehaviour
 	{
 		Vector3 viewportPos = mainCamera.WorldToViewportPoint(_transform.position);
 
-		bool onScreen = false;
+		bool offScreen = false;
 		
 		// The right edge takes precedence over the top; shots beyond the left or bottom edges show
 		// no indicator.
@@ -36,16 +36,16 @@ public class ShotBehaviour : MonoBehaviour
 			// Placing the circle at 0.98 of the viewport keeps it just inside the edge.
 			float x = mainCamera.ViewportToWorldPoint(new Vector3(0.98f,0.5f,0)).x;
 			circle.position = new Vector2(x,_transform.position.y);
-			onScreen=true;
+			offScreen=true;
 		}
 		else if (viewportPos.y > 1) // only watch top border
 		{
 			float y = mainCamera.ViewportToWorldPoint(new Vector3(0.5f,0.98f,0)).y;
 			circle.position = new Vector2(_transform.position.x ,y);
-			onScreen = true;
+			offScreen = true;
 		}
 
-		if (onScreen)
+		if (offScreen)
 		{
 			circleRenderer.enabled = true;
 			circle.rotation =  Quaternion.FromToRotation(Vector3.up, _rigidbody.velocity);

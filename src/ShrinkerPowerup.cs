@@ -63,10 +63,10 @@ public class ShrinkerPowerup : Powerup
 		zeppelin.downwardAcceleration = oldDownwardAcc;
 
 		float propellerPitchModifier = 1.5f;
-		DG.Tweening.Core.TweenerCore<float, float, DG.Tweening.Plugins.Options.FloatOptions> scaleTween = DOTween.To(() => propellerPitchModifier, x => propellerPitchModifier = x, 1.0f, 1.0f);
+		DG.Tweening.Core.TweenerCore<float, float, DG.Tweening.Plugins.Options.FloatOptions> pitchTween = DOTween.To(() => propellerPitchModifier, x => propellerPitchModifier = x, 1.0f, 1.0f);
 
 		// Pitch is driven until the tween finishes.
-		while (!scaleTween.IsComplete()) {
+		while (!pitchTween.IsComplete()) {
 			propeller.source.pitch = zeppelin.propellerPitch * propellerPitchModifier;
 			yield return null;
 		}
