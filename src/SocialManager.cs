@@ -129,28 +129,24 @@ public class SocialManager : MonoBehaviour {
 	}
 
 		public void GetScores(int levelNumber, LeaderboardScope scope, Action<bool, Score[]> onComplete) {
+			// A load that isn't valid is a failure, not an empty board.
+			Action<LeaderboardScoreData> onScores = (LeaderboardScoreData data) => {
+				if (!data.Valid) {
+					onComplete(false, null);
+					return;
+				}
+				ProcessScores(data.Scores, onComplete);
+			};
 			if (scope == LeaderboardScope.Top) {
 				PlayGamesPlatform.Instance.LoadScores(GetLeaderboardId(levelNumber), LeaderboardStart.TopScores, 
 					10, LeaderboardCollection.Public, LeaderboardTimeSpan.AllTime, 
-					(LeaderboardScoreData data) => {
-						if (!data.Valid) {
-							onComplete(false, null);
-							return;
-						}
-						ProcessScores(data.Scores, onComplete);
-					});
+					onScores);
 			} else {
 				// Nearby and friends views centre ten entries on the player; Top ignores friends
 				// and takes the first ten public scores.
 				PlayGamesPlatform.Instance.LoadScores (GetLeaderboardId(levelNumber), LeaderboardStart.PlayerCentered, 
 					10, scope == LeaderboardScope.All ? LeaderboardCollection.Public : LeaderboardCollection.Social, 
-					LeaderboardTimeSpan.AllTime, (LeaderboardScoreData data) => {
-						if (!data.Valid) {
-							onComplete(false, null);
-							return;
-						}
-						ProcessScores(data.Scores, onComplete);
-					});
+					LeaderboardTimeSpan.AllTime, onScores);
 			}
 		}
 
